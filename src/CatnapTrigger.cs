@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// A GameTrigger with no added data.
+/// </summary>
+public class CatnapTrigger : GameTrigger
+{
+}

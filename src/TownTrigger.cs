@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class TownTrigger : GameTrigger
+{
+    public string townId;
+}
