@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// The altar object in the world that an ArcaneAltarTrigger belongs to.
+/// </summary>
+public class ArcaneAltar : MonoBehaviour
+{
+}

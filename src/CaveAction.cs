@@ -1,0 +1,9 @@
+public class CaveAction {
+	public enum ActionType {
+		ENTER,
+		EXIT,
+	}
+
+	public ActionType type;
+	public string caveId;
+}

@@ -1,0 +1,7 @@
+public class CaveEvent {
+	public enum EventType {
+		EXITED,
+	}
+
+	public EventType type;
+}

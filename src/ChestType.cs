@@ -1,0 +1,5 @@
+public enum ChestType {
+	Regular,
+	Gold,
+	Invisible,
+}

@@ -1,0 +1,4 @@
+public class EnemyBioData
+{
+	public int level;
+}

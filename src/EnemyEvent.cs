@@ -1,0 +1,10 @@
+public class EnemyEvent {
+	public enum EventType {
+		DIE,
+		DIED,
+		DESPAWN,
+	}
+
+	public EventType type;
+	public Enemy enemy;
+}

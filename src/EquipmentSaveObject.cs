@@ -1,0 +1,7 @@
+using System;
+
+[Serializable]
+public class EquipmentSaveObject {
+	public int id;
+	public int level;
+}

@@ -1,0 +1,7 @@
+using System;
+
+[Flags]
+public enum FeatureControls {
+	None = 0,
+	Triggers = 1 << 0,
+}

@@ -1,0 +1,29 @@
+using System;
+using UnityEngine;
+
+/// <summary>
+/// Signs the player in to the platform's game service before cloud saves are used.
+/// </summary>
+public class GBSocialManager {
+	public static readonly GBSocialManager instance = new GBSocialManager();
+
+	/// <summary>
+	/// Calls onResult with true once the local user is signed in, at once if already signed in.
+	/// </summary>
+	public void Authenticate(Action<bool> onResult) {
+		if (Social.localUser.authenticated) {
+			if (onResult != null) {
+				onResult(true);
+			}
+			return;
+		}
+		Social.localUser.Authenticate(success => {
+			if (!success) {
+				Debug.Log("GBSocialManager - sign-in failed");
+			}
+			if (onResult != null) {
+				onResult(success);
+			}
+		});
+	}
+}

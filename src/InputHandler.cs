@@ -1,0 +1,125 @@
+using System.Collections.Generic;
+using UniRx;
+using UnityEngine;
+
+/// <summary>
+/// Controller input: the keys of the controller layout are turned into player actions on the game
+/// stream, and HasController tells whether the player is playing with the controller (a console,
+/// or since the last controller key) rather than the pointer (since the last mouse click).
+/// </summary>
+public class InputHandler : MonoBehaviour {
+	/// <summary>
+	/// Controller buttons; the value indexes the glyphs.
+	/// </summary>
+	public enum Button {
+		None,
+		Confirm,
+		Cancel,
+		Left,
+		Right,
+		PageLeft,
+		PageRight,
+		Pause,
+		Minimap,
+	}
+
+	static readonly Dictionary<KeyCode, Button> keyLayout = new Dictionary<KeyCode, Button> {
+		{ KeyCode.Return, Button.Confirm },
+		{ KeyCode.Space, Button.Confirm },
+		{ KeyCode.Escape, Button.Cancel },
+		{ KeyCode.Backspace, Button.Cancel },
+		{ KeyCode.LeftArrow, Button.Left },
+		{ KeyCode.RightArrow, Button.Right },
+		{ KeyCode.Q, Button.PageLeft },
+		{ KeyCode.E, Button.PageRight },
+		{ KeyCode.P, Button.Pause },
+		{ KeyCode.M, Button.Minimap },
+	};
+
+	const string GlyphSheet = "Sprites/glyphs";
+
+	readonly BoolReactiveProperty hasController = new BoolReactiveProperty(false);
+	public IReadOnlyReactiveProperty<bool> HasController {
+		get { return hasController; }
+	}
+
+	void Awake() {
+		hasController.Value = IsConsole(Application.platform);
+	}
+
+	static bool IsConsole(RuntimePlatform platform) {
+		return platform == RuntimePlatform.Switch || platform == RuntimePlatform.PS4 || platform == RuntimePlatform.XboxOne;
+	}
+
+	void Update() {
+		if (!IsConsole(Application.platform) && (Input.GetMouseButtonDown(0) || Input.GetMouseButtonDown(1))) {
+			hasController.Value = false;
+		}
+		foreach (var pair in keyLayout) {
+			if (Input.GetKeyDown(pair.Key)) {
+				hasController.Value = true;
+				Press(pair.Value);
+			}
+		}
+	}
+
+	void Press(Button button) {
+		switch (button) {
+			case Button.Confirm:
+				// Accepts in menus and panels, enters the trigger under a world button.
+				Publish(PlayerAction.ActionType.UI_NEXT);
+				Publish(PlayerAction.ActionType.ENTER);
+				break;
+			case Button.Cancel:
+				Publish(PlayerAction.ActionType.UI_CLOSE);
+				break;
+			case Button.Left:
+				Publish(PlayerAction.ActionType.UI_LEFT);
+				break;
+			case Button.Right:
+				Publish(PlayerAction.ActionType.UI_RIGHT);
+				break;
+			case Button.PageLeft:
+				Publish(PlayerAction.ActionType.UI_PAGE_LEFT);
+				break;
+			case Button.PageRight:
+				Publish(PlayerAction.ActionType.UI_PAGE_RIGHT);
+				break;
+			case Button.Pause:
+				Publish(PlayerAction.ActionType.UI_SYSTEM_PAUSE);
+				break;
+			case Button.Minimap:
+				Publish(PlayerAction.ActionType.TOGGLE_MINIMAP);
+				break;
+		}
+	}
+
+	static void Publish(PlayerAction.ActionType type) {
+		Game.gameStream.Publish(new PlayerAction { type = type });
+	}
+
+	/// <summary>
+	/// The glyph of a button on the current platform's controller (missing art: placeholders named
+	/// "&lt;controller&gt;_&lt;button&gt;" in Sprites/glyphs); null for None.
+	/// </summary>
+	public Sprite GetGlyph(int buttonId) {
+		var button = (Button)buttonId;
+		if (button == Button.None) {
+			return null;
+		}
+		return SpriteLoader.Get(GlyphSheet, ControllerName() + "_" + button);
+	}
+
+	static string ControllerName() {
+		switch (Application.platform) {
+			case RuntimePlatform.Switch:
+				return "switch";
+			case RuntimePlatform.PS4:
+				return "ps4";
+			case RuntimePlatform.XboxOne:
+				return "xbox";
+			default:
+				return "keyboard";
+		}
+	}
+}

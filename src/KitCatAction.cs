@@ -1,0 +1,8 @@
+public class KitCatAction {
+	public enum ActionType {
+		ENTER,
+		SKIP,
+	}
+
+	public ActionType type;
+}

@@ -1,0 +1,7 @@
+public class MewGameEvent {
+	public enum EventType {
+		ExitEndScene,
+	}
+
+	public EventType type;
+}

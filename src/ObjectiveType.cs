@@ -1,0 +1,6 @@
+public enum ObjectiveType {
+	GOTO,
+	SPAWNER,
+	CAVE,
+	EVENT,
+}

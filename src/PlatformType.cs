@@ -1,0 +1,5 @@
+public enum PlatformType {
+	PC,
+	Switch,
+	PS4,
+}

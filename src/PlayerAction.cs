@@ -1,0 +1,24 @@
+public class PlayerAction {
+	public enum ActionType {
+		CATNAP,
+		CLOSE_INVENTORY,
+		CLOSE_MINIMAP,
+		ENTER,
+		HIDE_MINIMAP,
+		OPEN_MINIMAP,
+		SHOW_MINIMAP,
+		SORT_EQUIP,
+		TOGGLE_FLYING,
+		TOGGLE_MINIMAP,
+		UI_CLOSE,
+		UI_LEFT,
+		UI_NEXT,
+		UI_PAGE_LEFT,
+		UI_PAGE_RIGHT,
+		UI_RIGHT,
+		UI_SYSTEM_PAUSE,
+		UI_YES,
+	}
+
+	public ActionType type;
+}

@@ -1,0 +1,10 @@
+public class SceneEvent {
+	public enum EventType {
+		TransitionStarted,
+		Entered,
+		TransitionCompleted,
+		Exited,
+	}
+
+	public EventType type;
+}

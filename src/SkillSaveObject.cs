@@ -1,0 +1,7 @@
+using System;
+
+[Serializable]
+public class SkillSaveObject {
+	public string id;
+	public int level;
+}

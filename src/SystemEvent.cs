@@ -1,0 +1,18 @@
+public class SystemEvent {
+	public enum EventType {
+		RESET,
+		LATE_RESET,
+		SCENE_ACTIVATED,
+		SCENE_DEACTIVATED,
+		SCENE_INFO_LOADED,
+		SCENE_INFO_UNLOADED,
+		UPDATE_WORLD_UI,
+		MODAL_WINDOW_OPENED,
+		MODAL_WINDOW_CLOSED,
+		CONFIRMATION_WINDOW_OPENED,
+		CONFIRMATION_WINDOW_CLOSED,
+	}
+
+	public EventType type;
+	public SceneInfo info;
+}
