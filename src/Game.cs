@@ -51,6 +51,31 @@ public class Game : MonoBehaviour {
 		staticGameData = new StaticGameData();
 		gameData = new GameData();
 		BindPlayerProgression();
+		// The root outlives the boot scene: SceneStackManager.ChangeScene unloads every stacked scene.
+		DontDestroyOnLoad(gameObject);
+
+		saveManager = GetComponentInChildren<SaveManager>(true);
+		questManager = GetComponentInChildren<QuestManager>(true);
+		sceneManager = GetComponentInChildren<SceneStackManager>(true);
+		mewManager = GetComponentInChildren<MewGameManager>(true);
+		playerManager = GetComponentInChildren<PlayerManager>(true);
+		equipmentManager = GetComponentInChildren<EquipmentManager>(true);
+		skillManager = GetComponentInChildren<SkillManager>(true);
+		enemyManager = GetComponentInChildren<EnemyManager>(true);
+		chestManager = GetComponentInChildren<ChestManager>(true);
+		worldmapManager = GetComponentInChildren<WorldmapManager>(true);
+		audioManager = GetComponentInChildren<AudioManager>(true);
+		input = GetComponentInChildren<InputHandler>(true);
+		guiSystem = GetComponentInChildren<GUISystem>(true);
+		worldCamera = GetComponentInChildren<Camera>(true);
+		player = GetComponentInChildren<PlayerController>(true);
+
+		questManager.LoadData();
+		questManager.Initialize();
+		saveManager.Initialize();
+		foreach (var window in GetComponentsInChildren<CatQuest.UI.Window>(true)) {
+			window.Initialize(this);
+		}
 	}
 
 	/// <summary>

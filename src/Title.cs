@@ -4,11 +4,44 @@ using UniRx;
 using UnityEngine;
 
 /// <summary>
-/// Title screen controller: starts the game and asks for confirmations.
+/// Title screen controller: runs the title menu, starts the game and asks for confirmations.
 /// </summary>
 public class Title : MonoBehaviour
 {
     [SerializeField] private TextPanel confirmationPanel;
+    [SerializeField] private Title_Menu_Console menu;
+    [SerializeField] private MewGamePanel mewGamePanel;
+
+    void Start()
+    {
+        var saveManager = Game.instance.saveManager;
+        menu.Init();
+        menu.OnNormalNewGameSelect += () => {
+            saveManager.Reset();
+            StartGame(false);
+        };
+        menu.OnNormalContinueSelect += () => Continue(false);
+        menu.OnMewNewGameSelect += () => mewGamePanel.Show();
+        menu.OnMewContinueSelect += () => Continue(true);
+        // Settings opens the system menu, as the settings button does.
+        menu.OnSettingsSelect += () => Game.gameStream.Publish(new PlayerAction { type = PlayerAction.ActionType.UI_SYSTEM_PAUSE });
+        Game.gameStream.EventsOfType<PlayerAction>().Subscribe(menu.HandlePlayerAction).AddTo(this);
+    }
+
+    /// <summary>
+    /// Loads the normal or the bonus save and starts it; a greyed-out continue (no such save) does
+    /// nothing.
+    /// </summary>
+    private void Continue(bool isMewGame)
+    {
+        var saveManager = Game.instance.saveManager;
+        if (isMewGame ? !saveManager.HasSavedMewGame() : !saveManager.HasSavedGame())
+        {
+            return;
+        }
+        saveManager.LoadSavedGame(isMewGame ? SaveManager.MEW_SAVE_FILE_NAME : SaveManager.SAVE_FILE_NAME);
+        StartGame(isMewGame);
+    }
 
     /// <summary>
     /// Goes to the world map with the game state already loaded or reset, then starts the game
