@@ -46,7 +46,10 @@ public static class Host
 		foreach (var root in Roots())
 		{
 			if (root.name != parts[0]) continue;
-			var t = parts.Length == 1 ? root.transform : root.transform.Find(parts[1]);
+			// A segment "#n" is the n-th child (the entries of a list built at run time).
+			var t = root.transform;
+			foreach (var name in parts.Length == 1 ? new string[0] : parts[1].Split('/'))
+				t = t == null ? null : name.StartsWith("#") ? t.Cast<Transform>().ElementAtOrDefault(int.Parse(name.Substring(1))) : t.Find(name);
 			if (t != null) return t.gameObject;
 		}
 		return null;
@@ -103,10 +106,16 @@ public static class Host
 	public static void Send(string path, string message, object arg = null) => Require(path).SendMessage(message, arg);
 
 	/// <summary>
-	/// The player's body enters (or leaves) the trigger collider at path.
+	/// The player's body enters (or leaves) the trigger collider at path; as in the engine, both
+	/// objects get the message, no receiver needed (the player's, with the other collider: a pickup).
 	/// </summary>
 	public static void Trigger(string path, bool exit = false)
-		=> Send(path, exit ? "OnTriggerExit2D" : "OnTriggerEnter2D", Game.instance.player.GetComponent<Collider2D>());
+	{
+		string message = exit ? "OnTriggerExit2D" : "OnTriggerEnter2D";
+		var other = Require(path);
+		other.SendMessage(message, Game.instance.player.GetComponent<Collider2D>(), SendMessageOptions.DontRequireReceiver);
+		Game.instance.player.SendMessage(message, other.GetComponent<Collider2D>(), SendMessageOptions.DontRequireReceiver);
+	}
 
 	/// <summary>
 	/// Publishes an event of the game's own types: "QuestEvent QUEST_COMPLETE_ANIM_END",
@@ -132,7 +141,32 @@ public static class Host
 	{
 		if (type.IsEnum) return Enum.Parse(type, value, true);
 		if (type.IsInterface || typeof(Component).IsAssignableFrom(type)) return Require(value).GetComponent(type);
+		if (type == typeof(GameObject)) return Require(value);
+		if (type == typeof(Vector3)) return new Vector3(float.Parse(value.Split(',')[0], CultureInfo.InvariantCulture), float.Parse(value.Split(',')[1], CultureInfo.InvariantCulture));
+		if (type == typeof(Skill)) return Game.instance.skillManager.GetSkill(value);
+		if (type == typeof(Equipment)) return Game.instance.equipmentManager.GetEquipment(int.Parse(value));
 		return Convert.ChangeType(value, type, CultureInfo.InvariantCulture);
+	}
+
+	/// <summary>
+	/// Calls a method as a part of the game that is not written would (the panel system's SetData,
+	/// Show...): "ItemRewardPanel.SetData 5", "GameObject.SetActive true"; a field or property
+	/// reads its value: "RectTransform.sizeDelta". Arguments as Publish's fields (a skill by id,
+	/// owned gear by id); left-out optional ones take their defaults.
+	/// </summary>
+	public static object Call(string path, string method, string[] args)
+	{
+		var names = method.Split('.', 2);
+		var go = Require(path);
+		object target = names[0] == "GameObject" ? go
+			: go.GetComponent(typeof(Game).Assembly.GetTypes().Concat(typeof(GameObject).Assembly.GetTypes())
+				.FirstOrDefault(t => t.Name == names[0]) ?? throw new ArgumentException("no type " + names[0]));
+		if (args.Length == 0 && target?.GetType().GetField(names[1]) is FieldInfo field) return field.GetValue(target);
+		if (args.Length == 0 && target?.GetType().GetProperty(names[1]) is PropertyInfo property) return property.GetValue(target);
+		var m = target?.GetType().GetMethods().FirstOrDefault(x => x.Name == names[1]
+			&& x.GetParameters().Count(p => !p.IsOptional) <= args.Length && args.Length <= x.GetParameters().Length)
+			?? throw new ArgumentException("no " + method + " at " + path);
+		return m.Invoke(target, m.GetParameters().Select((p, i) => i < args.Length ? Parse(p.ParameterType, args[i]) : p.DefaultValue).ToArray());
 	}
 
 	/// <summary>
@@ -165,7 +199,10 @@ public static class Host
 			{
 				if (c is Behaviour b && !b.enabled) sb.Append(" [").Append(c.GetType().Name).Append(" disabled]");
 				if (c is TMP_Text t) sb.Append(" \"").Append(t.text).Append("\" ").Append(Hex(t.color));
+				else if (c is Text ut) sb.Append(" \"").Append(ut.text).Append("\" ").Append(Hex(ut.color));
 				else if (c is Graphic g) sb.Append(" ").Append(c.GetType().Name).Append(" alpha=").Append(g.color.a.ToString("0.##", CultureInfo.InvariantCulture));
+				if (c is SpriteRenderer sr) sb.Append(sr.enabled ? " SpriteRenderer " : " [SpriteRenderer disabled] ").Append(sr.sprite?.name).Append(" alpha=").Append(sr.color.a.ToString("0.##", CultureInfo.InvariantCulture));
+				if (c is Image image && image.sprite != null) sb.Append(" sprite=").Append(image.sprite.name);
 				if (c is CanvasGroup cg) sb.Append(" group alpha=").Append(cg.alpha.ToString("0.##", CultureInfo.InvariantCulture));
 				if (c is Toggle toggle) sb.Append(toggle.isOn ? " [x]" : " [ ]");
 				if (c is Selectable s && !s.interactable) sb.Append(" (not interactable)");

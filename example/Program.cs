@@ -2,6 +2,7 @@ using System;
 using System.Globalization;
 using System.Linq;
 using System.Text;
+using Prime31.TouchKit;
 using StandIn;
 using UniRx;
 using UnityEngine;
@@ -74,6 +75,20 @@ public static class Program
 				Host.Trigger(w[1], w.Length > 2 && w[2] == "exit");
 				Host.Step(Host.Frame);
 				break;
+			case "pause":
+				Engine.ApplicationPause(w.Length < 2 || w[1] != "off");
+				Host.Step(Host.Frame);
+				break;
+			case "call":
+				var result = Host.Call(w[1], w[2], w.Skip(3).ToArray());
+				if (result != null) Console.WriteLine("  = " + result);
+				Host.Step(Host.Frame);
+				break;
+			case "swipe":
+				TouchKit.Swipe(Enum.Parse<TKSwipeDirection>(w[1], true),
+					w.Length > 3 ? new Vector2(float.Parse(w[2], inv), float.Parse(w[3], inv)) : new Vector2(Screen.width / 2f, 50));
+				Host.Step(Host.Frame);
+				break;
 			case "show":
 				Console.Write(w.Length > 1 ? Host.Show(w[1]) : "screen: " + Host.ScreenTexts() + "\n");
 				break;
@@ -83,7 +98,7 @@ public static class Program
 				Console.Write(sb);
 				break;
 			default:
-				Console.WriteLine("? commands: click key mouse wait publish send trigger show tree quit");
+				Console.WriteLine("? commands: click key mouse wait publish send trigger pause call swipe show tree quit");
 				break;
 		}
 	}

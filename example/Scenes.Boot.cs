@@ -29,9 +29,15 @@ public static partial class Scenes
 
 		var gui = Obj("GUI", game, true);
 		gui.AddComponent<Canvas>();
+		((RectTransform)gui.transform).sizeDelta = new Vector2(StandIn.Engine.ScreenWidth, StandIn.Engine.ScreenHeight);
 		gui.AddComponent<CanvasScaler>();
 		gui.AddComponent<GUISystem>();
 		BuildHud(gui);
+		BuildPanels(gui);
+		BuildEnemies(game, gui);
+		BuildTownBoard(gui);
+		BuildCoreLoop(game, gui);
+		BuildHelpers(game, gui);
 		var transition = Obj("Transition", gui, true);
 		transition.AddComponent<Image>();
 		for (int i = 0; i < 4; i++) Text("Dots" + i, transition, "Loading" + new string('.', i));

@@ -6,7 +6,9 @@ public static partial class Scenes
 {
 	static void BuildWorldMap()
 	{
+		BuildSkillOrbs();
 		var triggers = Obj("Triggers");
+		WorldTriggers(triggers);
 		var cave = Trigger<CaveTrigger>("cave_001", triggers, new Vector3(30, -12));
 		cave.caveId = "Cave_001";
 		var spawners = Obj("Spawners");
@@ -19,6 +21,7 @@ public static partial class Scenes
 				QuestObject("bridge", objects, new Vector3(35, -40)), QuestObject("kitten", objects, new Vector3(18, -28)) },
 			new[] { Spawner("spawner_wolves", "wolf", spawners, new Vector3(10, -10)),
 				Spawner("spawner_dragons", "dragon", spawners, new Vector3(48, -46)) });
+		BuildWorldEnemies();
 	}
 
 	static void BuildCave()

@@ -55,6 +55,7 @@ public class CoreLoopDemoWindow : CatQuest.UI.Window
     public override void Initialize( Game game )
     {
         m_Game = game;
+        m_CatEntity = new CatEntity();
         m_DamageTextPrefab = Resources.Load<Text>( "Prefabs/UI/DamageFeedbackText" );
         m_CharHpTexts[0].text = string.Format( "Hp: {0}/{1}", 10, 10 );
         m_CharHpTexts[1].text = string.Format( "Hp: {0}/{1}", 10, 10 );

@@ -313,7 +313,10 @@ public class Enemy : MonoBehaviour, ICombatAnimationHandler, ICombatEntity, IWor
 				animator.SetTrigger( dieHash );
 
 				if (tell != null)
+				{
 					VFXSystem.current.ReturnTell( tell );
+					tell = null;
+				}
 
 				// Cats fade only once their death animation ends (see OnDeathAnimationEnd). Every
 				// other kind starts its fade timing here, when the combat ends.
@@ -820,6 +823,7 @@ public class Enemy : MonoBehaviour, ICombatAnimationHandler, ICombatEntity, IWor
 		if (tell != null)
 		{
 			VFXSystem.current.ReturnTell( tell );
+			tell = null;
 		}
 		
 		if (cell != null)

@@ -76,6 +76,9 @@ public class Game : MonoBehaviour {
 		foreach (var window in GetComponentsInChildren<CatQuest.UI.Window>(true)) {
 			window.Initialize(this);
 		}
+		// Leaving the bonus game's end scene loads the main menu, then finishes the bonus game's reset.
+		gameStream.EventsOfType<MewGameEvent>().Where(e => e.type == MewGameEvent.EventType.ExitEndScene)
+			.Subscribe(_ => sceneManager.ChangeScene("Title", mewManager.LateReset));
 	}
 
 	/// <summary>
@@ -137,15 +140,11 @@ public class Game : MonoBehaviour {
 
 		combat.currentHealth.Value = combat.hp.Value;
 		combat.currentMana.Value = combat.maxMana.Value;
-
-		playerData.progression.xp.Subscribe(_ => LevelUp());
 	}
 
-	bool isLevelingUp;
-
-	void LevelUp() {
-		if (isLevelingUp) return;
-		isLevelingUp = true;
+	// Levels rise at the end of the frame, once every part has seen the experience added: raised
+	// inside its change, later listeners would get the old value after the new one.
+	void LateUpdate() {
 		var progression = gameData.player.progression;
 		int maxLevel = staticGameData.values.playerStats.maxLevel;
 		while (progression.level.Value < maxLevel && progression.xp.Value >= ExpToNextLevel(progression.level.Value)) {
@@ -155,7 +154,6 @@ public class Game : MonoBehaviour {
 			gameStream.Publish(new PlayerEvent { type = PlayerEvent.EventType.LEVELED_UP });
 			gameStream.Publish(new SaveEvent { type = SaveEvent.EventType.LEVELED_UP });
 		}
-		isLevelingUp = false;
 	}
 
 	int ExpToNextLevel(int level) {

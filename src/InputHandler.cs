@@ -43,8 +43,17 @@ public class InputHandler : MonoBehaviour {
 		get { return hasController; }
 	}
 
+	bool confirmationOpen;
+
 	void Awake() {
 		hasController.Value = IsConsole(Application.platform);
+	}
+
+	void Start() {
+		Game.gameStream.EventsOfType<SystemEvent>().Subscribe(e => {
+			if (e.type == SystemEvent.EventType.CONFIRMATION_WINDOW_OPENED) confirmationOpen = true;
+			if (e.type == SystemEvent.EventType.CONFIRMATION_WINDOW_CLOSED) confirmationOpen = false;
+		}).AddTo(this);
 	}
 
 	static bool IsConsole(RuntimePlatform platform) {
@@ -66,7 +75,12 @@ public class InputHandler : MonoBehaviour {
 	void Press(Button button) {
 		switch (button) {
 			case Button.Confirm:
-				// Accepts in menus and panels, enters the trigger under a world button.
+				// Answers yes to an open confirmation window; otherwise accepts in menus and panels
+				// and enters the trigger under a world button.
+				if (confirmationOpen) {
+					Publish(PlayerAction.ActionType.UI_YES);
+					break;
+				}
 				Publish(PlayerAction.ActionType.UI_NEXT);
 				Publish(PlayerAction.ActionType.ENTER);
 				break;

@@ -42,6 +42,9 @@ public class ModifierScrollListItem : MonoBehaviour
 
     void Start ()
     {
+        panel.OnPointerEnterAsObservable().Subscribe(e => OnMouseOver?.Invoke(this));
+        panel.OnPointerExitAsObservable().Subscribe(e => OnMouseOut?.Invoke(this));
+
         panel.OnPointerClickAsObservable()
              .Subscribe(e =>
              {

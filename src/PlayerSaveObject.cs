@@ -20,12 +20,8 @@ public class PlayerSaveObject {
 	/// Brings a file of an older version up to version 1, the one SaveUtil.SavePlayer writes.
 	/// </summary>
 	public void Patch() {
-		// Version 0 files come from before the bonus mode, when save.dat was the only save file.
 		if (version < 1) {
 			version = 1;
-			if (string.IsNullOrEmpty(lastSave)) {
-				lastSave = SaveManager.SAVE_FILE_NAME;
-			}
 		}
 	}
 }

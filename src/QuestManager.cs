@@ -92,7 +92,7 @@ public class QuestManager : MonoBehaviour {
         townStream.Where (e => e.type == TownAction.ActionType.START_QUEST)
             .Subscribe (e => {
                 // Starting a side quest pauses the main quest rather than ending it; it resumes
-                // when the side quest completes.
+                // when the side quest completes or is abandoned.
                 if (mainQuest != null) {
                     mainQuest.Pause ();
                 }
@@ -502,6 +502,9 @@ public class QuestManager : MonoBehaviour {
             sideQuest.Reset ();
             sideQuest = null;
             Game.instance.gameData.player.quest.isOnSideQuest.Value = false;
+            if (mainQuest != null && !mainQuest.isComplete) {
+                mainQuest.Resume ();
+            }
         }
 
         Game.gameStream.Publish (new SaveEvent () { type=SaveEvent.EventType.QUEST_ABANDONED });

@@ -13,7 +13,7 @@ public class RTCameraFix : MonoBehaviour
 		if (cam.targetTexture)
 		{
 			Vector2 texelSize = cam.targetTexture.texelSize;
-			cam.aspect = texelSize.x / texelSize.y;
+			cam.aspect = texelSize.y / texelSize.x;
 		}
 	}
 }

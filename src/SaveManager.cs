@@ -685,11 +685,12 @@ public class SaveManager : MonoBehaviour {
 
     public void InitMewGame(MewGameModifiers modifiers)
     {
-        // This only switches the quest line and the mew fields. It relies on mew being non-null,
-        // which ResetSaveObject and UpdatePlayerProgress guarantee.
+        // This switches the quest line and the mew fields and applies them to the game. It relies
+        // on mew being non-null, which ResetSaveObject and UpdatePlayerProgress guarantee.
         currentSaveObject.mainQuestId = "MainQuest_001_Mew";
         currentSaveObject.mew.isMewGame = true;
         currentSaveObject.mew.modifiers = (int)modifiers;
+        ReloadSave();
     }
 
     /// <summary>

@@ -76,7 +76,7 @@ public class SkillOrbController : MonoBehaviour
         var skills = Game.instance.gameData.player.skills.equipped;
         // The hidden page is filled before the 180° rotation brings it into view. Slots past the
         // last skill keep their old skills here.
-        var orbs = pageTwo.GetComponentsInChildren<SkillOrb>();
+        var orbs = pageTwo.GetComponentsInChildren<SkillOrb>(true);
         for (int i = 0; i < MAX_ORBS_PER_PAGE; ++i)
         {
             int index = pageIndex * MAX_ORBS_PER_PAGE + i;

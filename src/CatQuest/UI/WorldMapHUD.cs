@@ -826,12 +826,13 @@ namespace CatQuest.UI
 		}
 
 		/// <summary>
-		/// Clearing subs stops every running objective-tracker loop. Each one then deactivates its
-		/// tracker through its completion callback.
+		/// Clearing subs stops every running objective-tracker loop; resetting the pool deactivates
+		/// their trackers.
 		/// </summary>
 		private void Reset()
 		{
 			subs.Clear();
+			objectiveTrackerPool.Reset();
 			m_LevelStatsGroup.alpha = 0f;
 		}
 
