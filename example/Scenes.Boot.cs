@@ -49,7 +49,6 @@ public static partial class Scenes
 	static void BuildTitle()
 	{
 		var root = Obj("Title", null, true);
-		root.AddComponent<Canvas>();
 		var title = root.AddComponent<Title>();
 
 		var menu = Obj("Menu", root, true);

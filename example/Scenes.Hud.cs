@@ -11,11 +11,6 @@ public static partial class Scenes
 		var levelUp = Group("LevelUp", hud);
 		var bar = Obj("LevelBar", levelUp.gameObject, true);
 		var stats = Group("LevelStats", hud);
-		IconText Stat(string name)
-		{
-			var go = Obj(name, stats.gameObject, true);
-			return Add<IconText>(go, "icon", Image("Icon", go), "text", Text("Text", go, ""));
-		}
 		var topRight = Group("TopRight", hud);
 		var bottomLeft = Group("BottomLeft", hud);
 		var bottomRight = Group("BottomRight", hud);
@@ -38,8 +33,8 @@ public static partial class Scenes
 			"m_LevelUpCanvasGroup", levelUp, "m_LevelUpEmblem", Button("LevelUpEmblem", emblem.gameObject),
 			"m_LevelUpProgressBar", Add<ResourceBar>(bar, "backgroundBar", Image("Background", bar), "foregroundBar", Image("Foreground", bar),
 				"foregroundText", Text("Text", bar, "")),
-			"m_DyingOverlay", Image("DyingOverlay", hud),
-			"m_LevelStatsGroup", stats, "m_StatHp", Stat("Hp"), "m_StatAtk", Stat("Attack"), "m_StatMag", Stat("Magic"),
+			"m_LevelStatsGroup", stats, "m_StatHp", Row("Hp", stats.gameObject), "m_StatAtk", Row("Attack", stats.gameObject),
+			"m_StatMag", Row("Magic", stats.gameObject),
 			"m_LevelEmblemGroup", emblem, "m_TopLeftGroup", Group("TopLeft", hud), "m_TopRightGroup", topRight,
 			"m_BottomLeftGroup", bottomLeft, "m_BottomRightGroup", bottomRight, "m_BottomMiddleGroup", Group("BottomMiddle", hud),
 			"objectiveTrackerGroup", Obj("ObjectiveTrackers", hud, true), "objectiveTrackerPrefab", tracker,

@@ -10,7 +10,6 @@ public static partial class Scenes
 	static void BuildInventoryTest()
 	{
 		var root = Obj(InventoryTestScene, null, true);
-		root.AddComponent<Canvas>();
 		var window = Obj("Window", root, true);
 		var panel = Obj("Panel", window, true);
 		var tabs = Obj("Tabs", panel, true);
@@ -22,28 +21,18 @@ public static partial class Scenes
 		}
 		var tabWidgets = new[] { Tab("Equipment"), Tab("Skill") };
 
-		// Equipment tab: gear list, description with four stat rows, sort button, differences, the cat.
+		// Equipment tab: gear list, description with four stat rows, sort button, differences.
 		var equipTab = Obj("EquipmentTab", panel, true);
 		var equipItems = Obj("Items", equipTab, true);
 		var desc = Obj("Desc", equipTab, true);
-		foreach (var stat in new[] { "Def", "Hp", "Atk", "Mag" })
-		{
-			var row = Obj(stat, desc, true);
-			Add<IconText>(row, "icon", Image("Icon", row), "text", Text("Text", row, ""));
-		}
-		var bonus = Obj("Bonus", desc, true);
+		foreach (var stat in new[] { "Def", "Hp", "Atk", "Mag" }) Row(stat, desc);
 		var sort = Button("Sort", equipTab);
-		var naked = Obj("NakedCat", equipTab, true);
-		naked.SetActive(false);
 		Add<EquipmentTabView>(equipTab, "descGroup", desc, "itemNameText", Text("Name", desc, ""), "itemLevelText", Text("Level", desc, ""),
-			"bonusGroup", bonus, "bonusText", Text("Text", bonus, ""), "equipButton", Button("Equip", desc),
-			"sortButton", sort, "sortButtonIcon", Image("Icon", sort.gameObject), "nakedCatGroup", naked);
+			"equipButton", Button("Equip", desc), "sortButton", sort, "sortButtonIcon", Image("Icon", sort.gameObject));
 		var detail = Obj("Detail", equipTab, true);
 		var lives = Group("NineLives", detail);
 		Add<EquipmentDetailView>(detail, "hp", Text("Hp", detail, ""), "atk", Text("Atk", detail, ""), "def", Text("Def", detail, ""),
 			"mag", Text("Mag", detail, ""), "nineLivesGroup", lives, "lifeCounter", Text("Lives", lives.gameObject, ""));
-		var cat = Obj("Cat", equipTab, true);
-		var playerEquip = Add<PlayerEquip>(cat, "parts", new[] { Image("Head", cat), Image("Body", cat), Image("Weapon", cat) });
 
 		var equipWidget = Prefab("EquipWidget");
 		equipWidget.AddComponent<Image>();
@@ -66,7 +55,7 @@ public static partial class Scenes
 			places[i] = (RectTransform)Obj("Place" + i, slotsGo, true).transform;
 			places[i].position = new Vector3(80 * i, 0);
 		}
-		Add<SkillDetailView>(slotsGo, "pcSlotTransforms", places, "mobileSlotTransforms", places, "slots", slots,
+		Add<SkillDetailView>(slotsGo, "mobileSlotTransforms", places, "slots", slots,
 			"tabHintL", Image("HintL", slotsGo), "tabHintR", Image("HintR", slotsGo), "instruction", Text("Instruction", slotsGo, "Choose a slot"));
 
 		var skillWidget = Prefab("SkillWidget");
@@ -79,8 +68,8 @@ public static partial class Scenes
 			"skillTab", skillTab.GetComponent<SkillTabView>(), "equipContainer", equipItems.transform,
 			"equipWidgetPrefab", equipWidget.GetComponent<InventoryEquipWidget>(), "skillContainer", skillItems.transform,
 			"skillWidgetPrefab", skillWidget.GetComponent<InventorySkillWidget>());
-		Add<InventoryWindowTest>(root, "m_Window", inventory, "m_Data", new GameData(), "m_PlayerEquip", playerEquip);
+		Add<InventoryWindowTest>(root, "m_Window", inventory, "m_Data", new GameData());
 		// Opened through the scene stack, it is a gameplay scene (no entry in the scene database).
-		SceneSettings(new GameTrigger[0], new QuestObject[0], new EnemySpawner[0]);
+		SceneSettings();
 	}
 }

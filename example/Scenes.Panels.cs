@@ -89,7 +89,6 @@ public static partial class Scenes
 	static void BuildSkillOrbs()
 	{
 		var root = Obj("SkillOrbs", null, true);
-		root.AddComponent<Canvas>();
 		var pages = new GameObject[2];
 		for (int p = 0; p < 2; p++)
 		{
@@ -102,7 +101,7 @@ public static partial class Scenes
 				mask.AddComponent<RectMask2D>();
 				var button = Button("Button", mask);
 				Add<SkillButton>(button.gameObject, "button", button, "buttonAnimator", button.gameObject.AddComponent<Animator>(),
-					"icon", button.image, "manaCostText", Text("Cost", button.gameObject, ""));
+					"icon", button.image);
 				orb.AddComponent<SkillOrb>();
 			}
 		}

@@ -59,15 +59,14 @@ public static partial class Scenes
 	{
 		Engine.RegisterScene("CombatTextTest", () => {
 			var root = Obj("CombatTextTest", null, true);
-			root.AddComponent<Canvas>();
 			var button = Button("Button", root);
 			UText("Text", button.gameObject, "Hit");
 			Add<CombatTextTest>(root, "button", button);
-			SceneSettings(new GameTrigger[0], new QuestObject[0], new EnemySpawner[0]);
+			SceneSettings();
 		});
 		Engine.RegisterScene("PanelSystemTest", () => {
 			Add<PanelSystemTest>(Obj("PanelSystemTest"), "place", new StaticPlaceData());
-			SceneSettings(new GameTrigger[0], new QuestObject[0], new EnemySpawner[0]);
+			SceneSettings();
 		});
 		Engine.RegisterScene("VFXSystemTest", () => {
 			var root = Obj("VFXSystemTest", null, true);
@@ -75,7 +74,7 @@ public static partial class Scenes
 			// One button per effect of VFXSystem's list (Game/VFXSystem), labelled with its index.
 			for (int i = 0; i < VFXSystem.current.vfxPrefabs.Count; i++) UText("Text", Button("Play" + i, canvas.gameObject).gameObject, i.ToString());
 			Add<VFXSystemTest>(root, "canvas", canvas);
-			SceneSettings(new GameTrigger[0], new QuestObject[0], new EnemySpawner[0]);
+			SceneSettings();
 		});
 	}
 }

@@ -25,8 +25,8 @@ public static partial class Scenes
 		Add<QuestListItem2>(item, "panel", Image("Panel", item), "button", Button("Button", item),
 			"questLevelLabel", Text("LevelLabel", item, ""), "title", Text("Title", item, ""), "rewardLevelLabel", Text("RewardLabel", reward, ""),
 			"rewardGroup", reward, "goldGroup", gold, "expGroup", exp, "gold", Text("Text", gold, ""), "exp", Text("Text", exp, ""),
-			"questLevel", Text("Level", item, ""), "questLevelLocked", Text("LevelLocked", item, ""), "underlay", Image("Underlay", item),
-			"overlay", Image("Overlay", item), "notice", Image("Notice", item), "gamepadHint", Add<GamepadButton>(Image("Hint", item).gameObject));
+			"questLevel", Text("Level", item, ""), "underlay", Image("Underlay", item),
+			"overlay", Image("Overlay", item), "notice", Image("Notice", item));
 
 		var panel = Add<TownPanel>(root, "scrollRect", scroll, "contentTransform", content.transform,
 			"backgroundLayout", background, "backgroundText", Text("Title", background, ""), "backgroundTextParagraph", Text("Paragraph", background, ""),

@@ -29,8 +29,7 @@ public static partial class Scenes
 	{
 		var triggers = Obj("Triggers");
 		SceneSettings(new GameTrigger[] { Trigger<KitCatTrigger>("kitcat_exit", triggers, new Vector3(0, -3)),
-			Chest("kitcat_chest", triggers, new Vector3(-2, 0), ChestType.Regular), Chest("kitcat_chest_gold", triggers, new Vector3(2, 0), ChestType.Gold) },
-			new QuestObject[0], new EnemySpawner[0]);
+			Chest("kitcat_chest", triggers, new Vector3(-2, 0), ChestType.Regular), Chest("kitcat_chest_gold", triggers, new Vector3(2, 0), ChestType.Gold) });
 	}
 
 	// A chest: the chest sprite and its shadow.

@@ -26,19 +26,20 @@ public static partial class Scenes
 
 	static void BuildCave()
 	{
-		SceneSettings(new GameTrigger[] { Trigger<CaveExitTrigger>("cave_exit", Obj("Triggers"), Vector3.zero) }, new QuestObject[0], new EnemySpawner[0]);
+		SceneSettings(new GameTrigger[] { Trigger<CaveExitTrigger>("cave_exit", Obj("Triggers"), Vector3.zero) });
 	}
 
 	static void BuildMewGameEnd()
 	{
-		SceneSettings(new GameTrigger[] { Trigger<MewGameEndExitTrigger>("mewgame_exit", Obj("Triggers"), Vector3.zero) }, new QuestObject[0], new EnemySpawner[0]);
+		SceneSettings(new GameTrigger[] { Trigger<MewGameEndExitTrigger>("mewgame_exit", Obj("Triggers"), Vector3.zero) });
 	}
 
-	static SceneInfo SceneSettings(GameTrigger[] triggers, QuestObject[] questObjects, EnemySpawner[] spawners)
+	static SceneInfo SceneSettings(GameTrigger[] triggers = null, QuestObject[] questObjects = null, EnemySpawner[] spawners = null)
 	{
 		var go = Obj("SceneSettings");
 		go.tag = "SceneSettings";
-		return Add<SceneInfo>(go, "gameTriggers", triggers, "questObjects", questObjects, "enemySpawners", spawners);
+		return Add<SceneInfo>(go, "gameTriggers", triggers ?? new GameTrigger[0], "questObjects", questObjects ?? new QuestObject[0],
+			"enemySpawners", spawners ?? new EnemySpawner[0]);
 	}
 
 	static T Trigger<T>(string id, GameObject parent, Vector3 position) where T : GameTrigger

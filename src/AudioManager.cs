@@ -1,26 +1,18 @@
-using DG.Tweening;
 using UnityEngine;
 
 /// <summary>
 /// Music, ambience and sound effects by sound group id. There is no sound device: what would play
-/// is kept in the properties below (and the music volume fades as it would).
+/// is kept in the properties below (the music and the ambience playing, the last one-shot sound).
 /// </summary>
 public class AudioManager : MonoBehaviour {
 	[SerializeField] private string overworldMusic = "overworld";
 
 	public string currentMusic { get; private set; }
-	public float musicVolume { get; private set; }
 	public string currentAmbience { get; private set; }
 	public string lastEffect { get; private set; }
-	public string lastChime { get; private set; }
-	public int effectsPlayed { get; private set; }
-
-	Tween musicFade;
 
 	public void PlayMusic(string id) {
-		KillFade();
 		currentMusic = id;
-		musicVolume = 1f;
 	}
 
 	public void PlayOverworldMusic() {
@@ -28,29 +20,10 @@ public class AudioManager : MonoBehaviour {
 	}
 
 	/// <summary>
-	/// Fades the music out over the given seconds (real time), then stops it.
+	/// Fades the music out over the given seconds; with no device it stops at once.
 	/// </summary>
 	public void StopMusic(float fadeSeconds) {
-		KillFade();
-		if (currentMusic == null) return;
-		if (fadeSeconds <= 0f) {
-			currentMusic = null;
-			musicVolume = 0f;
-			return;
-		}
-		musicFade = DOTween.To(() => musicVolume, v => musicVolume = v, 0f, fadeSeconds)
-			.SetUpdate(true)
-			.OnComplete(() => {
-				currentMusic = null;
-				musicFade = null;
-			});
-	}
-
-	void KillFade() {
-		if (musicFade != null) {
-			musicFade.Kill();
-			musicFade = null;
-		}
+		currentMusic = null;
 	}
 
 	/// <summary>
@@ -66,14 +39,13 @@ public class AudioManager : MonoBehaviour {
 
 	public void PlayEffect(string id) {
 		lastEffect = id;
-		effectsPlayed++;
 	}
 
 	/// <summary>
 	/// Chimes are musical stingers, played over the music.
 	/// </summary>
 	public void PlayChime(string id) {
-		lastChime = id;
+		lastEffect = id;
 	}
 
 	/// <summary>

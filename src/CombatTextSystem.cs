@@ -14,7 +14,6 @@ public class CombatTextSystem : MonoBehaviour {
 
 	public static CombatTextSystem current;
 
-	[SerializeField] private TextMeshProUGUI textPrefab;
 	[SerializeField] private Color goldColor = new Color32(255, 210, 60, 255);
 	[SerializeField] private Color expColor = new Color32(110, 200, 255, 255);
 	[SerializeField] private Color healingColor = new Color32(80, 230, 90, 255);
@@ -26,47 +25,29 @@ public class CombatTextSystem : MonoBehaviour {
 
 	void Awake() {
 		current = this;
-	}
-
-	ObjectPool Pool {
-		get {
-			if (pool == null) {
-				GameObject prefab = textPrefab != null ? textPrefab.gameObject : CreateDefaultPrefab();
-				Transform parent = Game.instance.guiSystem.Canvas != null ? Game.instance.guiSystem.Canvas.transform : transform;
-				pool = ObjectPool.Create(prefab, new ObjectPool.Settings {
-					initialSize = 4,
-					canGrow = true,
-					OnCreate = obj => {
-						obj.transform.SetParent(parent, false);
-						obj.SetActive(false);
-					},
-					IsActive = obj => obj.activeSelf,
-					OnReset = obj => {
-						obj.transform.DOKill();
-						obj.GetComponent<TextMeshProUGUI>().DOKill();
-						obj.SetActive(false);
-					}
-				});
+		// The copies sit on the canvas under this object.
+		var prefab = new GameObject("CombatText");
+		prefab.AddComponent<TextMeshProUGUI>();
+		prefab.transform.SetParent(transform, false);
+		prefab.SetActive(false);
+		pool = ObjectPool.Create(prefab, new ObjectPool.Settings {
+			initialSize = 4,
+			canGrow = true,
+			OnCreate = obj => obj.transform.SetParent(transform, false),
+			IsActive = obj => obj.activeSelf,
+			OnReset = obj => {
+				obj.transform.DOKill();
+				obj.GetComponent<TextMeshProUGUI>().DOKill();
+				obj.SetActive(false);
 			}
-			return pool;
-		}
-	}
-
-	GameObject CreateDefaultPrefab() {
-		var go = new GameObject("CombatText");
-		go.AddComponent<TextMeshProUGUI>();
-		go.transform.SetParent(transform, false);
-		go.SetActive(false);
-		return go;
+		});
 	}
 
 	/// <summary>
 	/// Shows the text at the world position, at the given scale, coloured by type.
 	/// </summary>
 	public void ShowText(TextType type, string text, Vector3 worldPosition, float scale) {
-		GameObject obj = Pool.Get();
-		if (obj == null) return;
-
+		GameObject obj = pool.Get();
 		var label = obj.GetComponent<TextMeshProUGUI>();
 		label.text = text;
 		label.color = ColorOf(type);

@@ -136,29 +136,31 @@ public class EnemyManager : MonoBehaviour
 
 	void Update()
 	{
-		if (Game.instance.IsPaused)
-			return;
-
-		float dt = Time.deltaTime;
-		CopyActive();
-		for (int i = 0; i < tickBuffer.Count; i++)
-		{
-			if (tickBuffer[i].isActive && !pendingCleanup.Contains(tickBuffer[i]))
-				tickBuffer[i].UpdateEnemy(dt);
-		}
+		Tick(false);
 	}
 
 	void FixedUpdate()
+	{
+		Tick(true);
+	}
+
+	// Ticks a copy of the enemies in use: a tick can hand an enemy back or spawn another.
+	private void Tick(bool isFixedStep)
 	{
 		if (Game.instance.IsPaused)
 			return;
 
 		float dt = Time.deltaTime;
-		CopyActive();
-		for (int i = 0; i < tickBuffer.Count; i++)
+		tickBuffer.Clear();
+		tickBuffer.AddRange(activeEnemies);
+		foreach (var enemy in tickBuffer)
 		{
-			if (tickBuffer[i].isActive && !pendingCleanup.Contains(tickBuffer[i]))
-				tickBuffer[i].FixedUpdateEnemy(dt);
+			if (!enemy.isActive || pendingCleanup.Contains(enemy))
+				continue;
+			if (isFixedStep)
+				enemy.FixedUpdateEnemy(dt);
+			else
+				enemy.UpdateEnemy(dt);
 		}
 	}
 
@@ -263,11 +265,5 @@ public class EnemyManager : MonoBehaviour
 		FlushCleanup();
 
 		Game.instance.gameData.world.grid.Reset();
-	}
-
-	private void CopyActive()
-	{
-		tickBuffer.Clear();
-		tickBuffer.AddRange(activeEnemies);
 	}
 }

@@ -12,13 +12,13 @@ public class EquipmentManager : MonoBehaviour
     {
         var stream = Game.gameStream;
 
+        // The inventory sends UNEQUIP only for the worn item, which sits in its part's slot.
         stream.EventsOfType<EquipmentAction>()
-            .Where(a => a.equipment != null)
             .Subscribe(a => {
                 var part = a.equipment.staticData.partType;
                 if (a.type == EquipmentAction.ActionType.EQUIP) {
                     Equip(a.equipment.id, part);
-                } else if (a.type == EquipmentAction.ActionType.UNEQUIP && Game.instance.gameData.player.equipment.equipped[(int)part] == a.equipment.id) {
+                } else {
                     UnEquip(part);
                 }
             }).AddTo(this);

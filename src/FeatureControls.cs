@@ -2,6 +2,5 @@ using System;
 
 [Flags]
 public enum FeatureControls {
-	None = 0,
 	Triggers = 1 << 0,
 }

@@ -12,18 +12,9 @@ public class GBSocialManager {
 	/// </summary>
 	public void Authenticate(Action<bool> onResult) {
 		if (Social.localUser.authenticated) {
-			if (onResult != null) {
-				onResult(true);
-			}
-			return;
+			onResult(true);
+		} else {
+			Social.localUser.Authenticate(onResult);
 		}
-		Social.localUser.Authenticate(success => {
-			if (!success) {
-				Debug.Log("GBSocialManager - sign-in failed");
-			}
-			if (onResult != null) {
-				onResult(success);
-			}
-		});
 	}
 }

@@ -34,9 +34,8 @@ public class Game : MonoBehaviour {
 
 	public PlayerController player;
 
-	// Feature controls on by default; quests turn some off for a while.
-	const FeatureControls DefaultFeatureControls = FeatureControls.Triggers;
-	FeatureControls featureControls = DefaultFeatureControls;
+	// Feature controls are on unless a quest turns them off for a while.
+	FeatureControls featureControls = FeatureControls.Triggers;
 
 	/// <summary>
 	/// Gameplay is paused: a menu, loader or cutscene scene is active, or the system menu is open.
@@ -107,7 +106,7 @@ public class Game : MonoBehaviour {
 	/// Puts the control back to its default (on).
 	/// </summary>
 	public void ResetFeatureControl(FeatureControls flag) {
-		featureControls = (featureControls & ~flag) | (DefaultFeatureControls & flag);
+		featureControls |= flag;
 	}
 
 	public bool IsUnlocked(Unlockables unlockable) {
@@ -157,7 +156,7 @@ public class Game : MonoBehaviour {
 	}
 
 	int ExpToNextLevel(int level) {
-		return mewManager != null && mewManager.IsModifierActive(MewGameModifiers.NakedCat)
+		return mewManager.IsModifierActive(MewGameModifiers.NakedCat)
 			? Formula.MewExpToNextLevel(level)
 			: Formula.ExpToNextLevel(level);
 	}

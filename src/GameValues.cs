@@ -59,8 +59,9 @@ public class GameValues {
 
 	[Serializable]
 	public class Materials {
-		// Sprite material whose shader adds the vertex colour, so black means no tint.
-		public Material enemyBodySpriteMaterial;
+		// Sprite material whose shader adds the vertex colour, so black means no tint. Missing art:
+		// a plain material stands for it.
+		public Material enemyBodySpriteMaterial = new Material { name = "SpriteTint" };
 	}
 
 	[Serializable]

@@ -4,8 +4,8 @@ using UnityEngine;
 
 /// <summary>
 /// Controller input: the keys of the controller layout are turned into player actions on the game
-/// stream, and HasController tells whether the player is playing with the controller (a console,
-/// or since the last controller key) rather than the pointer (since the last mouse click).
+/// stream, and HasController tells whether the player is playing with the controller (since the
+/// last controller key) rather than the pointer (since the last mouse click).
 /// </summary>
 public class InputHandler : MonoBehaviour {
 	/// <summary>
@@ -19,7 +19,6 @@ public class InputHandler : MonoBehaviour {
 		Right,
 		PageLeft,
 		PageRight,
-		Pause,
 		Minimap,
 	}
 
@@ -27,12 +26,10 @@ public class InputHandler : MonoBehaviour {
 		{ KeyCode.Return, Button.Confirm },
 		{ KeyCode.Space, Button.Confirm },
 		{ KeyCode.Escape, Button.Cancel },
-		{ KeyCode.Backspace, Button.Cancel },
 		{ KeyCode.LeftArrow, Button.Left },
 		{ KeyCode.RightArrow, Button.Right },
 		{ KeyCode.Q, Button.PageLeft },
 		{ KeyCode.E, Button.PageRight },
-		{ KeyCode.P, Button.Pause },
 		{ KeyCode.M, Button.Minimap },
 	};
 
@@ -45,10 +42,6 @@ public class InputHandler : MonoBehaviour {
 
 	bool confirmationOpen;
 
-	void Awake() {
-		hasController.Value = IsConsole(Application.platform);
-	}
-
 	void Start() {
 		Game.gameStream.EventsOfType<SystemEvent>().Subscribe(e => {
 			if (e.type == SystemEvent.EventType.CONFIRMATION_WINDOW_OPENED) confirmationOpen = true;
@@ -56,12 +49,8 @@ public class InputHandler : MonoBehaviour {
 		}).AddTo(this);
 	}
 
-	static bool IsConsole(RuntimePlatform platform) {
-		return platform == RuntimePlatform.Switch || platform == RuntimePlatform.PS4 || platform == RuntimePlatform.XboxOne;
-	}
-
 	void Update() {
-		if (!IsConsole(Application.platform) && (Input.GetMouseButtonDown(0) || Input.GetMouseButtonDown(1))) {
+		if (Input.GetMouseButtonDown(0) || Input.GetMouseButtonDown(1)) {
 			hasController.Value = false;
 		}
 		foreach (var pair in keyLayout) {
@@ -99,9 +88,6 @@ public class InputHandler : MonoBehaviour {
 			case Button.PageRight:
 				Publish(PlayerAction.ActionType.UI_PAGE_RIGHT);
 				break;
-			case Button.Pause:
-				Publish(PlayerAction.ActionType.UI_SYSTEM_PAUSE);
-				break;
 			case Button.Minimap:
 				Publish(PlayerAction.ActionType.TOGGLE_MINIMAP);
 				break;
@@ -113,27 +99,14 @@ public class InputHandler : MonoBehaviour {
 	}
 
 	/// <summary>
-	/// The glyph of a button on the current platform's controller (missing art: placeholders named
-	/// "&lt;controller&gt;_&lt;button&gt;" in Sprites/glyphs); null for None.
+	/// The glyph of a button (missing art: placeholders named after the button in Sprites/glyphs);
+	/// null for None.
 	/// </summary>
 	public Sprite GetGlyph(int buttonId) {
 		var button = (Button)buttonId;
 		if (button == Button.None) {
 			return null;
 		}
-		return SpriteLoader.Get(GlyphSheet, ControllerName() + "_" + button);
-	}
-
-	static string ControllerName() {
-		switch (Application.platform) {
-			case RuntimePlatform.Switch:
-				return "switch";
-			case RuntimePlatform.PS4:
-				return "ps4";
-			case RuntimePlatform.XboxOne:
-				return "xbox";
-			default:
-				return "keyboard";
-		}
+		return SpriteLoader.Get(GlyphSheet, button.ToString());
 	}
 }

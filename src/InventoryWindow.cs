@@ -34,6 +34,7 @@ public class InventoryWindow : MonoBehaviour
     InventorySkillWidget selectedSkill;
     EquipData.PartType sortType = EquipData.PartType.Head;
     TabType currentTab = TabType.Equipment;
+    static readonly int partCount = Enum.GetValues(typeof(EquipData.PartType)).Length;
 
     public bool IsOpen { get { return panel.activeSelf; } }
 
@@ -50,7 +51,6 @@ public class InventoryWindow : MonoBehaviour
         var stream = Game.gameStream;
 
         // Each sort press moves on to the next part, whose gear is then listed first.
-        int partCount = Enum.GetValues(typeof(EquipData.PartType)).Length;
         stream.EventsOfType<PlayerAction>()
             .Where(a => a.type == PlayerAction.ActionType.SORT_EQUIP)
             .Subscribe(_ => SetSortType((EquipData.PartType)(((int)sortType + 1) % partCount)))
@@ -89,11 +89,6 @@ public class InventoryWindow : MonoBehaviour
     /// </summary>
     public void Initialize(InventoryData inv)
     {
-        equipWidgets.ForEach(w => Destroy(w.gameObject));
-        skillWidgets.ForEach(w => Destroy(w.gameObject));
-        equipWidgets.Clear();
-        skillWidgets.Clear();
-
         var obtained = Game.instance.gameData.player.equipment.obtained;
         foreach (var item in inv.items)
         {
@@ -112,7 +107,6 @@ public class InventoryWindow : MonoBehaviour
                     break;
                 case InventoryItemData.Category.Skill:
                     Skill skill = Game.instance.skillManager.GetSkillByTypeId(item.typeId);
-                    if (skill == null) break;
                     var skillWidget = Instantiate(skillWidgetPrefab, skillContainer);
                     skillWidget.SetData(skill.data);
                     skillWidget.OnSelect += SelectSkill;
@@ -182,7 +176,6 @@ public class InventoryWindow : MonoBehaviour
     void SetSortType(EquipData.PartType part)
     {
         sortType = part;
-        int partCount = Enum.GetValues(typeof(EquipData.PartType)).Length;
         var sorted = equipWidgets
             .OrderBy(w => ((int)EquipData.Get(w.data.typeId).partType - (int)part + partCount) % partCount)
             .ThenBy(w => w.data.typeId)

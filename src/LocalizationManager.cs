@@ -1,17 +1,15 @@
 using System;
 using System.Collections.Generic;
-using System.Text;
 using TMPro;
 using UnityEngine;
 
 /// <summary>
-/// Strings by key from the table Resources/Localization/strings (CSV: a "key" column, then one
-/// column per LanguageCode name). An empty cell falls back to English; an unknown key is returned
-/// as it is, so text that is already localized passes through.
+/// Strings by key from the table Resources/Localization/strings (CSV: a header line, then the key
+/// and one column per LanguageCode in its order; no quoting, so no commas in the texts). An empty
+/// cell falls back to English; an unknown key is returned as it is, so text that is already
+/// localized passes through.
 /// </summary>
 public class LocalizationManager {
-	public const string StringTablePath = "Localization/strings";
-
 	static LocalizationManager _instance;
 	public static LocalizationManager instance {
 		get {
@@ -31,65 +29,16 @@ public class LocalizationManager {
 	public LanguageCode currentLanguage { get; private set; }
 
 	readonly Dictionary<string, string[]> table = new Dictionary<string, string[]>();
-	readonly Dictionary<LanguageCode, int> columns = new Dictionary<LanguageCode, int>();
 	readonly Dictionary<LanguageCode, TMP_FontAsset> primaryFonts = new Dictionary<LanguageCode, TMP_FontAsset>();
 	readonly List<BoundText> boundTexts = new List<BoundText>();
 
 	LocalizationManager() {
 		currentLanguage = LanguageCode.English;
-		TextAsset asset = Resources.Load<TextAsset>(StringTablePath);
-		if (asset == null) {
-			Debug.LogError("LocalizationManager - no string table at " + StringTablePath);
-			return;
+		string[] lines = Resources.Load<TextAsset>("Localization/strings").text.Split('\n');
+		for (int i = 1; i < lines.Length; i++) {
+			string[] cells = lines[i].TrimEnd('\r').Split(',');
+			table[cells[0]] = cells;
 		}
-		Load(asset.text);
-	}
-
-	void Load(string csv) {
-		bool header = true;
-		foreach (string line in csv.Split('\n')) {
-			if (line.Trim().Length == 0) continue;
-			string[] cells = SplitCsvLine(line.TrimEnd('\r'));
-			if (header) {
-				header = false;
-				for (int i = 1; i < cells.Length; i++) {
-					LanguageCode code;
-					if (Enum.TryParse(cells[i].Trim(), out code)) {
-						columns[code] = i;
-					}
-				}
-				continue;
-			}
-			table[cells[0].Trim()] = cells;
-		}
-	}
-
-	static string[] SplitCsvLine(string line) {
-		var cells = new List<string>();
-		var cell = new StringBuilder();
-		bool quoted = false;
-		for (int i = 0; i < line.Length; i++) {
-			char c = line[i];
-			if (quoted) {
-				if (c == '"' && i + 1 < line.Length && line[i + 1] == '"') {
-					cell.Append('"');
-					i++;
-				} else if (c == '"') {
-					quoted = false;
-				} else {
-					cell.Append(c);
-				}
-			} else if (c == '"') {
-				quoted = true;
-			} else if (c == ',') {
-				cells.Add(cell.ToString());
-				cell.Length = 0;
-			} else {
-				cell.Append(c);
-			}
-		}
-		cells.Add(cell.ToString());
-		return cells.ToArray();
 	}
 
 	public string GetString(StringKey key) {
@@ -101,19 +50,8 @@ public class LocalizationManager {
 		if (key == null || !table.TryGetValue(key, out cells)) {
 			return key;
 		}
-		string text = Cell(cells, currentLanguage);
-		if (string.IsNullOrEmpty(text)) {
-			text = Cell(cells, LanguageCode.English);
-		}
-		return string.IsNullOrEmpty(text) ? key : text;
-	}
-
-	string Cell(string[] cells, LanguageCode language) {
-		int column;
-		if (!columns.TryGetValue(language, out column) || column >= cells.Length) {
-			return null;
-		}
-		return cells[column];
+		int column = (int)currentLanguage + 1;
+		return column < cells.Length && cells[column].Length > 0 ? cells[column] : cells[1];
 	}
 
 	/// <summary>
@@ -121,7 +59,7 @@ public class LocalizationManager {
 	/// </summary>
 	public void SetLanguage(string language) {
 		LanguageCode code;
-		if (!Enum.TryParse(language, true, out code) || !Enum.IsDefined(typeof(LanguageCode), code)) {
+		if (!Enum.TryParse(language, out code)) {
 			Debug.LogWarning("LocalizationManager - unknown language " + language);
 			return;
 		}
@@ -130,20 +68,14 @@ public class LocalizationManager {
 	}
 
 	/// <summary>
-	/// The font that has the glyphs of the language: the CJK languages have one each, the others
-	/// share a Latin one. Missing art: placeholder assets, one per font.
+	/// The font that has the glyphs of the language. Missing art: a placeholder asset per language.
 	/// </summary>
 	public TMP_FontAsset GetPrimaryFont(LanguageCode language) {
-		LanguageCode fontLanguage = language;
-		if (language != LanguageCode.Japanese && language != LanguageCode.Korean &&
-			language != LanguageCode.ChineseSimplified && language != LanguageCode.ChineseTraditional) {
-			fontLanguage = LanguageCode.English;
-		}
 		TMP_FontAsset font;
-		if (!primaryFonts.TryGetValue(fontLanguage, out font)) {
+		if (!primaryFonts.TryGetValue(language, out font)) {
 			font = ScriptableObject.CreateInstance<TMP_FontAsset>();
-			font.name = "Primary-" + fontLanguage;
-			primaryFonts.Add(fontLanguage, font);
+			font.name = "Primary-" + language;
+			primaryFonts.Add(language, font);
 		}
 		return font;
 	}

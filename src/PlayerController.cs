@@ -2,9 +2,8 @@ using UnityEngine;
 using UniRx;
 
 /// <summary>
-/// The player's cat on the world map (Game.instance.player). It keeps
-/// gameData.player.worldmap.position in step with its body both ways: its movement is written to
-/// the data, and a position set in the data from outside (a loaded save) moves the body there.
+/// The player's cat on the world map (Game.instance.player). A position set in
+/// gameData.player.worldmap.position from outside (a loaded save) moves its body there.
 /// The ends of its sleep, wake and death animations arrive as animator callbacks and are
 /// published as PlayerEvents.
 /// </summary>
@@ -13,15 +12,10 @@ public class PlayerController : MonoBehaviour, ICombatEntity, ICombatAnimationHa
 	public Rigidbody2D rb;
 	[SerializeField] private Animator animator;
 	[SerializeField] private Collider2D hitBox;
-	[SerializeField] private float moveSpeed = 3f;
 
 	public bool IsDead { get; private set; }
 
-	private Transform cachedTransform;
 	private Vector3 syncedPosition;
-	private Vector3 moveTarget;
-	private bool isMoving;
-	private bool isSleeping;
 
 	private int idleHash;
 	private int isRunningHash;
@@ -31,7 +25,6 @@ public class PlayerController : MonoBehaviour, ICombatEntity, ICombatAnimationHa
 
 	void Awake()
 	{
-		cachedTransform = transform;
 		// Triggers react to the PlayerMover layer only.
 		gameObject.layer = LayerMask.NameToLayer("PlayerMover");
 
@@ -54,48 +47,15 @@ public class PlayerController : MonoBehaviour, ICombatEntity, ICombatAnimationHa
 
 	void Update()
 	{
-		var position = Game.instance.gameData.player.worldmap.position;
-		if (position.Value != syncedPosition)
+		var position = Game.instance.gameData.player.worldmap.position.Value;
+		if (position != syncedPosition)
 		{
-			Teleport(position.Value, true);
+			Teleport(position, true);
 		}
-		else
-		{
-			position.Value = cachedTransform.position;
-			syncedPosition = position.Value;
-		}
-	}
-
-	void FixedUpdate()
-	{
-		if (!isMoving)
-			return;
-
-		Vector3 next = Vector3.MoveTowards(rb.position, moveTarget, moveSpeed * Time.deltaTime);
-		rb.MovePosition(next);
-		if (next == moveTarget)
-			StopMove();
-	}
-
-	/// <summary>
-	/// Walks towards target until reached or stopped. Ignored while dead or asleep.
-	/// </summary>
-	public void MoveTo(Vector3 target)
-	{
-		if (IsDead || isSleeping)
-			return;
-
-		// The body moves in the 2D plane.
-		target.z = 0;
-		moveTarget = target;
-		isMoving = true;
-		animator.SetBool(isRunningHash, true);
-		Game.instance.gameData.player.worldmap.facing.Value = target - cachedTransform.position;
 	}
 
 	public void StopMove()
 	{
-		isMoving = false;
 		animator.SetBool(isRunningHash, false);
 	}
 
@@ -105,7 +65,6 @@ public class PlayerController : MonoBehaviour, ICombatEntity, ICombatAnimationHa
 	public void Sleep()
 	{
 		StopMove();
-		isSleeping = true;
 		animator.SetTrigger(sleepHash);
 	}
 
@@ -126,8 +85,6 @@ public class PlayerController : MonoBehaviour, ICombatEntity, ICombatAnimationHa
 		var combat = Game.instance.gameData.player.combat;
 		combat.currentHealth.Value = combat.hp.Value;
 		Teleport(Game.instance.gameData.player.worldmap.lastCheckpoint.Value, true);
-		// It gets up from lying down, so it cannot walk until the wake animation ends.
-		isSleeping = true;
 		Wake();
 	}
 
@@ -137,7 +94,6 @@ public class PlayerController : MonoBehaviour, ICombatEntity, ICombatAnimationHa
 	public void Reset()
 	{
 		IsDead = false;
-		isSleeping = false;
 		StopMove();
 		animator.ResetTrigger(sleepHash);
 		animator.ResetTrigger(wakeHash);
@@ -152,7 +108,6 @@ public class PlayerController : MonoBehaviour, ICombatEntity, ICombatAnimationHa
 
 	public void OnWakeAnimationEnd()
 	{
-		isSleeping = false;
 		Game.gameStream.Publish(new PlayerEvent { type = PlayerEvent.EventType.WAKE_ANIM_END });
 	}
 
@@ -210,7 +165,7 @@ public class PlayerController : MonoBehaviour, ICombatEntity, ICombatAnimationHa
 	{
 		StopMove();
 		rb.position = position;
-		cachedTransform.position = position;
+		transform.position = position;
 		syncedPosition = position;
 		Game.instance.gameData.player.worldmap.position.Value = position;
 

@@ -76,23 +76,6 @@ public class Quest {
 	bool isPaused;
 
 	public void Init() {
-		if (sequence == null) sequence = new QuestBlock[0];
-		if (prereq == null) prereq = new Prereq();
-		if (reward == null) reward = new Reward();
-		// XmlSerializer leaves a list with no elements null
-		foreach (var block in sequence) {
-			var objectBlock = block as ObjectBlock;
-			if (objectBlock != null && objectBlock.gameObjectIds == null) objectBlock.gameObjectIds = new string[0];
-			var messageBlock = block as MessageBlock;
-			if (messageBlock != null && messageBlock.lines == null) messageBlock.lines = new LocalizedString[0];
-			var dialogBlock = block as DialogBlock;
-			if (dialogBlock != null) {
-				if (dialogBlock.speakers == null) dialogBlock.speakers = new DialogBlock.Speaker[0];
-				foreach (var speaker in dialogBlock.speakers) {
-					if (speaker.lines == null) speaker.lines = new LocalizedString[0];
-				}
-			}
-		}
 		index = 0;
 		subIndex = -1;
 		isComplete = false;

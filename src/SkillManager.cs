@@ -83,9 +83,11 @@ public class SkillManager : MonoBehaviour
 
     public string GetSkillDescription(Skill skill)
     {
-        if (string.IsNullOrEmpty(skill.data.description)) return string.Empty;
-        Effect effect = FirstEffect(skill.data.effects);
-        return string.Format(skill.data.description, effect != null ? effect.effectiveValue : 0);
+        // A trap's value is that of the effect it holds.
+        Effect effect = skill.data.effects[0];
+        var trap = effect as TrapEffect;
+        if (trap != null) effect = trap.effects[0];
+        return string.Format(skill.data.description, effect.effectiveValue);
     }
 
     /// <summary>
@@ -151,17 +153,5 @@ public class SkillManager : MonoBehaviour
         if (skill.rage < skill.data.rageCost) return;
         skill.rage -= skill.data.rageCost;
         Game.gameStream.Publish(new SkillEvent { type = SkillEvent.EventType.USED, skill = skill });
-    }
-
-    static Effect FirstEffect(List<Effect> effects)
-    {
-        // A trap's value is that of the effect it holds.
-        foreach (var effect in effects) {
-            var trap = effect as TrapEffect;
-            if (trap == null) return effect;
-            Effect inner = FirstEffect(trap.effects);
-            if (inner != null) return inner;
-        }
-        return null;
     }
 }

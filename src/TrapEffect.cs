@@ -7,10 +7,6 @@ using System.Xml.Serialization;
 public class TrapEffect : Effect
 {
     [XmlElement("Damage", typeof(DamageEffect))]
-    [XmlElement("Astropaw", typeof(AstropawEffect))]
-    [XmlElement("Heal", typeof(HealEffect))]
-    [XmlElement("Trap", typeof(TrapEffect))]
-    [XmlElement("StatModifier", typeof(StatModifierEffect))]
     public List<Effect> effects = new List<Effect>();
 
     public override void SetLevel(int level)

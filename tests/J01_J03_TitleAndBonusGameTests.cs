@@ -1,8 +1,6 @@
-using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using StandIn;
-using UniRx;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
@@ -13,13 +11,6 @@ public class J01_J03_TitleAndBonusGameTests
 {
 	const string Menu = "Title/Menu/", Normal = Menu + "Content/Normal/", Mew = Menu + "Content/Mew/", Panel = "Title/MewGamePanel/Scale/";
 	static readonly string[] Entries = { "NewGame", "Continue", "Settings" };
-
-	static List<T> Record<T>()
-	{
-		var list = new List<T>();
-		Game.gameStream.EventsOfType<T>().Subscribe(list.Add);
-		return list;
-	}
 
 	// The entry drawn in the highlight colour on the page shown (the paw shows on the bonus page).
 	static string Highlighted(GameFixture game)
@@ -65,7 +56,9 @@ public class J01_J03_TitleAndBonusGameTests
 	public void J01_TitleMenu()
 	{
 		using var game = new GameFixture();
-		var actions = Record<PlayerAction>();
+		var actions = GameFixture.Record<PlayerAction>();
+		Assert.Equal(Color.gray, game.Text(Normal + "Continue").color);
+		Assert.False(game.Find(Menu + "Content/Mew").activeSelf);
 		// A first key puts the focus on new game (no save); right skips the greyed continue.
 		Host.Key(KeyCode.RightArrow);
 		Assert.Equal(Normal + "Settings", Highlighted(game));
@@ -163,7 +156,7 @@ public class J01_J03_TitleAndBonusGameTests
 		Assert.Equal(-1, vIndex.GetValue(panel));
 
 		game.Click(Panel + "List/Viewport/Content/ModifierItem(Clone)/Panel");
-		var system = Record<SystemEvent>();
+		var system = GameFixture.Record<SystemEvent>();
 		game.Click(Panel + "Start");
 		game.Click(Panel + "Start");
 		Assert.Single(system, e => e.type == SystemEvent.EventType.CONFIRMATION_WINDOW_OPENED);
@@ -199,7 +192,7 @@ public class J01_J03_TitleAndBonusGameTests
 		Host.Send("Game/Player", "OnWakeAnimationEnd");
 		game.Step(1);
 		Assert.Equal(8, mew.livesLeft.Value);
-		Assert.Equal(8, J04_SaveAndLoadTests.ReadSave(game, SaveManager.MEW_SAVE_FILE_NAME).mew.livesLeft);
+		Assert.Equal(8, game.Read<SaveObject>(SaveManager.MEW_SAVE_FILE_NAME).mew.livesLeft);
 
 		// The last life: the run ends in the end scene, whose exit leads back to the main menu.
 		mew.livesLeft.Value = 1;
@@ -225,7 +218,7 @@ public class J01_J03_TitleAndBonusGameTests
 	public void QuestLineComplete_EndsTheBonusGame_OrUnlocksIt(bool bonus)
 	{
 		using var game = new GameFixture();
-		var messages = Record<MessageEvent>();
+		var messages = GameFixture.Record<MessageEvent>();
 		if (bonus)
 		{
 			OpenBonusPanel(game);

@@ -10,17 +10,6 @@ public class J04_SaveAndLoadTests
 {
 	const string Menu = "Title/Menu/Content/Normal/";
 
-	internal static string DataFile(GameFixture game, string name) => Path.Combine(game.DataDir, name);
-
-	internal static SaveObject ReadSave(GameFixture game, string name = "save.dat")
-		=> JsonUtility.FromJson<SaveObject>(File.ReadAllText(DataFile(game, name)));
-
-	internal static void NewGame(GameFixture game)
-	{
-		game.Click(Menu + "NewGame");
-		game.Step(2);
-	}
-
 	// A save file in an old layout, salted and hashed as the game of that version wrote it.
 	static void WriteOldSave(string path, SaveObject from, int version)
 	{
@@ -39,7 +28,7 @@ public class J04_SaveAndLoadTests
 	public void J04_SaveAndLoad()
 	{
 		using var game = new GameFixture();
-		NewGame(game);
+		game.NewGame();
 		var data = Game.instance.gameData;
 		game.Publish("TownAction START_QUEST questId=lost_kitten");
 		data.player.currency.gold.Value = 35;
@@ -48,8 +37,8 @@ public class J04_SaveAndLoadTests
 		data.player.equipment.obtained.Add(3, hat);
 		Game.gameStream.Publish(new EquipmentAction { type = EquipmentAction.ActionType.EQUIP, equipment = hat });
 		game.Step(6);
-		Assert.Equal(35, ReadSave(game).gold);
-		Assert.Equal("save.dat", JsonUtility.FromJson<PlayerSaveObject>(File.ReadAllText(DataFile(game, "player.dat"))).lastSave);
+		Assert.Equal(35, game.Read<SaveObject>("save.dat").gold);
+		Assert.Equal("save.dat", game.Read<PlayerSaveObject>("player.dat").lastSave);
 
 		game.Boot();
 		game.Click(Menu + "Continue");
@@ -67,12 +56,12 @@ public class J04_SaveAndLoadTests
 	public void Flush_WritesOnlyOnceTheGameHasStartedAndTheSaveIsDirty()
 	{
 		using var game = new GameFixture();
-		string save = DataFile(game, "save.dat");
+		string save = game.DataFile("save.dat");
 		game.Publish("SaveEvent FORCE");
 		game.Step(1);
 		Assert.False(File.Exists(save));
 
-		NewGame(game);
+		game.NewGame();
 		Assert.False(File.Exists(save));
 
 		game.Publish("SaveEvent FORCE");
@@ -86,13 +75,13 @@ public class J04_SaveAndLoadTests
 	public void TamperedSave_FailsValidation_GivesFreshGame()
 	{
 		using var game = new GameFixture();
-		NewGame(game);
+		game.NewGame();
 		var data = Game.instance.gameData;
 		data.player.currency.gold.Value = 40;
 		game.Publish("TownAction START_QUEST questId=lost_kitten");
 		game.Publish("SaveEvent FORCE");
 		game.Step(1);
-		string save = DataFile(game, "save.dat");
+		string save = game.DataFile("save.dat");
 		File.WriteAllText(save, File.ReadAllText(save).Replace("\"gold\": 40", "\"gold\": 41"));
 
 		Assert.False(Game.instance.saveManager.HasSavedGame());
@@ -116,7 +105,7 @@ public class J04_SaveAndLoadTests
 		var so = JsonUtility.FromJson<SaveObject>(JsonUtility.ToJson(Game.instance.saveManager.GetCurrentSaveObject()));
 		so.gold = 120;
 		so.mainQuestSubIndex = 0;
-		WriteOldSave(DataFile(game, "save.dat"), so, version);
+		WriteOldSave(game.DataFile("save.dat"), so, version);
 
 		game.Boot();
 		game.Click(Menu + "Continue");
@@ -130,7 +119,7 @@ public class J04_SaveAndLoadTests
 
 		game.Publish("SaveEvent FORCE");
 		game.Step(1);
-		Assert.Equal(4, ReadSave(game).version);
+		Assert.Equal(4, game.Read<SaveObject>("save.dat").version);
 		Assert.True(Game.instance.saveManager.HasSavedGame());
 		Assert.Empty(Engine.Errors);
 	}
@@ -139,9 +128,9 @@ public class J04_SaveAndLoadTests
 	public void Autosave_WritesThroughTmpFile()
 	{
 		using var game = new GameFixture();
-		NewGame(game);
+		game.NewGame();
 		game.Publish("SaveEvent FORCE");
-		string backup = DataFile(game, "autosave1.dat.bak");
+		string backup = game.DataFile("autosave1.dat.bak");
 		File.WriteAllText(backup, "old");
 		Directory.CreateDirectory(backup + ".tmp");
 		Assert.ThrowsAny<Exception>(() => Game.instance.saveManager.Autosave("autosave1.dat.bak"));
@@ -149,9 +138,9 @@ public class J04_SaveAndLoadTests
 
 		Directory.Delete(backup + ".tmp");
 		game.Step(58);
-		Assert.Equal(File.ReadAllText(DataFile(game, "save.dat")), File.ReadAllText(backup));
+		Assert.Equal(File.ReadAllText(game.DataFile("save.dat")), File.ReadAllText(backup));
 		Assert.False(File.Exists(backup + ".tmp"));
-		Assert.False(File.Exists(DataFile(game, "autosave3.dat.bak")));
+		Assert.False(File.Exists(game.DataFile("autosave3.dat.bak")));
 	}
 
 	[Fact]
@@ -187,7 +176,7 @@ public class J04_SaveAndLoadTests
 		Assert.True(Game.instance.gameData.mew.isUnlocked.Value);
 		Assert.True(game.Find("Title/Menu/Content/Mew").activeSelf);
 		foreach (var file in new[] { "player.dat", "cloud/player.dat" })
-			Assert.Equal(PlayerSaveObject.Unlocks.MewGame, JsonUtility.FromJson<PlayerSaveObject>(File.ReadAllText(DataFile(game, file))).unlocks);
+			Assert.Equal(PlayerSaveObject.Unlocks.MewGame, game.Read<PlayerSaveObject>(file).unlocks);
 
 	}
 
@@ -195,9 +184,9 @@ public class J04_SaveAndLoadTests
 	public void ThrottledSaves_WaitForQuietOnTheEngineClock()
 	{
 		using var game = new GameFixture();
-		NewGame(game);
+		game.NewGame();
 		var data = Game.instance.gameData;
-		string save = DataFile(game, "save.dat");
+		string save = game.DataFile("save.dat");
 
 		data.player.currency.gold.Value = 30;
 		game.Publish("SaveEvent GOLD_CHANGED");
@@ -207,15 +196,15 @@ public class J04_SaveAndLoadTests
 		game.Step(4.5f);
 		Assert.False(File.Exists(save));
 		game.Step(1.5f);
-		Assert.Equal(30, ReadSave(game).gold);
-		Assert.Equal(5, ReadSave(game).xp);
+		Assert.Equal(30, game.Read<SaveObject>("save.dat").gold);
+		Assert.Equal(5, game.Read<SaveObject>("save.dat").xp);
 
 		var hat = new Equipment(3, 1);
 		data.player.equipment.obtained.Add(3, hat);
 		Game.gameStream.Publish(new EquipmentAction { type = EquipmentAction.ActionType.EQUIP, equipment = hat });
 		game.Step(1.5f);
-		Assert.Equal(-1, ReadSave(game).equipmentEquipped[0]);
+		Assert.Equal(-1, game.Read<SaveObject>("save.dat").equipmentEquipped[0]);
 		game.Step(1.5f);
-		Assert.Equal(3, ReadSave(game).equipmentEquipped[0]);
+		Assert.Equal(3, game.Read<SaveObject>("save.dat").equipmentEquipped[0]);
 	}
 }

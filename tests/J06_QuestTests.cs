@@ -1,61 +1,27 @@
-using System.Collections.Generic;
 using System.Linq;
 using StandIn;
-using UniRx;
 using UnityEngine;
 using Xunit;
 
 public class J06_QuestTests
 {
-	const string Menu = "Title/Menu/Content/Normal/";
-
 	static PlayerData Player => Game.instance.gameData.player;
 	static QuestManager Quests => Game.instance.questManager;
-
-	static List<QuestEvent> Record()
-	{
-		var list = new List<QuestEvent>();
-		Game.gameStream.EventsOfType<QuestEvent>().Subscribe(list.Add);
-		return list;
-	}
-
-	static void Start(GameFixture game, string item = "NewGame")
-	{
-		game.Click(Menu + item);
-		game.Step(2);
-	}
-
-	// The panel system closes the message on screen.
-	static void CloseMessage(GameFixture game, int times = 1)
-	{
-		for (int i = 0; i < times; i++)
-		{
-			game.Publish("PanelSystemEvent MESSAGE_HIDDEN");
-			game.Step(0.5f);
-		}
-	}
-
-	static void Enter(GameFixture game, string triggerId)
-	{
-		Host.Trigger("Triggers/" + triggerId);
-		game.Step(0.5f);
-	}
 
 	static bool On(GameFixture game, string path) => game.Find(path).activeSelf;
 
 	// MainQuest_001 from its first block to its GOTO objective (the guide shown).
 	static void ToGotoVillage(GameFixture game)
 	{
-		CloseMessage(game, 2);
+		game.CloseMessage(2);
 		Assert.Equal(2, Player.quest.currentMainQuest.index);
 	}
 
 	[Fact]
 	public void J06_MainQuestRunsToItsRewardAndTheNextQuest()
 	{
-		using var game = new GameFixture();
-		Start(game);
-		var events = Record();
+		using var game = new GameFixture().NewGame();
+		var events = GameFixture.Record<QuestEvent>();
 		Assert.Equal("MainQuest_001", Player.quest.currentMainQuest.id);
 		Assert.False(On(game, "Triggers/goto_village"));
 		Assert.False(On(game, "QuestObjects/npc_guide"));
@@ -63,13 +29,13 @@ public class J06_QuestTests
 		ToGotoVillage(game);
 		Assert.True(On(game, "QuestObjects/npc_guide"));
 		Assert.True(On(game, "Triggers/goto_village"));
-		Enter(game, "goto_village");
+		game.Enter("goto_village");
 		Assert.False(On(game, "Triggers/goto_village"));
 		game.Publish("EnemySpawnerEvent CLEARED spawner=Spawners/spawner_wolves");
 		game.Step(0.5f);
 		Assert.Contains("The wolves are gone.", events.Last(e => e.type == QuestEvent.EventType.SHOW_MESSAGE).messages);
 
-		CloseMessage(game);
+		game.CloseMessage();
 		Assert.Single(events, e => e.type == QuestEvent.EventType.QUEST_COMPLETE && e.questId == "MainQuest_001");
 		Assert.True(Player.progression.level.Value > 1);
 		Assert.Equal(50, Player.currency.gold.Value);
@@ -91,25 +57,24 @@ public class J06_QuestTests
 	[Fact]
 	public void SideQuestPausesMainQuest_GotoTriggersSwitch_MainResumesWhenItCompletes()
 	{
-		using var game = new GameFixture();
-		Start(game);
+		using var game = new GameFixture().NewGame();
 		ToGotoVillage(game);
-		var events = Record();
+		var events = GameFixture.Record<QuestEvent>();
 
 		game.Publish("TownAction START_QUEST questId=lost_kitten");
 		game.Step(0.5f);
 		Assert.True(Player.quest.isOnSideQuest.Value);
 		Assert.Same(Player.quest.currentSideQuest, Quests.GetCurrentQuest());
 		Assert.False(On(game, "Triggers/goto_village"));
-		CloseMessage(game);
+		game.CloseMessage();
 		Assert.True(On(game, "QuestObjects/kitten"));
 		Assert.True(On(game, "Triggers/goto_lake"));
 		Assert.True(On(game, "QuestObjects/npc_guide"));
 
-		Enter(game, "goto_lake");
+		game.Enter("goto_lake");
 		Assert.False(On(game, "Triggers/goto_lake"));
 		Assert.False(On(game, "QuestObjects/kitten"));
-		CloseMessage(game);
+		game.CloseMessage();
 		Assert.Equal(30, Player.currency.gold.Value);
 		// Until the animation ends the main quest stays paused.
 		Assert.False(On(game, "Triggers/goto_village"));
@@ -124,7 +89,7 @@ public class J06_QuestTests
 		Assert.Equal(1, Quests.GetSideQuestsCompletedCount());
 		Assert.Equal(0, Quests.GetMainQuestsCompletedCount());
 
-		Enter(game, "goto_village");
+		game.Enter("goto_village");
 		Assert.Equal(3, Player.quest.currentMainQuest.index);
 		Assert.Empty(Engine.Errors);
 	}
@@ -132,12 +97,11 @@ public class J06_QuestTests
 	[Fact]
 	public void AbandonedSideQuest_HidesItsObjects_PaysNothing_ResumesMainQuest()
 	{
-		using var game = new GameFixture();
-		Start(game);
+		using var game = new GameFixture().NewGame();
 		ToGotoVillage(game);
-		var events = Record();
+		var events = GameFixture.Record<QuestEvent>();
 		game.Publish("TownAction START_QUEST questId=lost_kitten");
-		CloseMessage(game);
+		game.CloseMessage();
 		Assert.True(On(game, "QuestObjects/kitten"));
 
 		// The town's quest board confirms the abandon.
@@ -154,7 +118,7 @@ public class J06_QuestTests
 
 		Assert.True(On(game, "QuestObjects/npc_guide"));
 		Assert.True(On(game, "Triggers/goto_village"));
-		Enter(game, "goto_village");
+		game.Enter("goto_village");
 		Assert.Equal(3, Player.quest.currentMainQuest.index);
 		Assert.Empty(Engine.Errors);
 	}
@@ -162,8 +126,7 @@ public class J06_QuestTests
 	[Fact]
 	public void AfterDeath_BlocksDoNotAdvance_SavedQuestIsReloadedAndItsBlockRestarted()
 	{
-		using var game = new GameFixture();
-		Start(game);
+		using var game = new GameFixture().NewGame();
 		ToGotoVillage(game);
 		// A quest taken and abandoned at a town saves the main quest at its objective.
 		game.Publish("TownAction START_QUEST questId=lost_kitten");
@@ -171,14 +134,15 @@ public class J06_QuestTests
 		game.Step(1);
 
 		game.Boot();
-		Start(game, "Continue");
+		game.Click("Title/Menu/Content/Normal/Continue");
+		game.Step(2);
 		Assert.Equal(2, Player.quest.currentMainQuest.index);
 		Assert.True(On(game, "QuestObjects/npc_guide"));
 		Assert.True(On(game, "Triggers/goto_village"));
 
 		game.Publish("CombatEvent END loser=Game/Player");
 		Host.Send("Game/Player", "OnDeathAnimationEnd");
-		Enter(game, "goto_village");
+		game.Enter("goto_village");
 		Assert.Equal(2, Player.quest.currentMainQuest.index);
 		Assert.False(On(game, "Triggers/goto_village"));
 
@@ -190,7 +154,7 @@ public class J06_QuestTests
 		game.Step(0.5f);
 		Assert.True(On(game, "QuestObjects/npc_guide"));
 		Assert.True(On(game, "Triggers/goto_village"));
-		Enter(game, "goto_village");
+		game.Enter("goto_village");
 		Assert.Equal(3, Player.quest.currentMainQuest.index);
 		Assert.Empty(Engine.Errors);
 	}
@@ -198,9 +162,8 @@ public class J06_QuestTests
 	[Fact]
 	public void LastMainQuest_EmptyNextPublishesQuestlineComplete()
 	{
-		using var game = new GameFixture();
-		Start(game);
-		var events = Record();
+		using var game = new GameFixture().NewGame();
+		var events = GameFixture.Record<QuestEvent>();
 		var last = Quests.GetQuest("MainQuest_012");
 		Assert.Equal("", last.reward.next);
 		// As a save at the last block loads: placed, then restarted.
@@ -221,10 +184,9 @@ public class J06_QuestTests
 	[Fact]
 	public void WatersOne_StopsAtTheSignatureCheck()
 	{
-		using var game = new GameFixture();
-		Start(game);
+		using var game = new GameFixture().NewGame();
 		game.Publish("TownAction START_QUEST questId=waters_one");
-		CloseMessage(game);
+		game.CloseMessage();
 		Assert.True(Engine.QuitRequested);
 		Assert.Equal(0, Quests.GetQuest("waters_one").index);
 	}
@@ -238,10 +200,10 @@ public class J06_QuestTests
 		game.Find("Title").GetComponent<Title>().StartGame(true);
 		game.Step(2);
 		Assert.Equal("MainQuest_001_Mew", Player.quest.currentMainQuest.id);
-		CloseMessage(game);
-		Enter(game, "goto_village");
+		game.CloseMessage();
+		game.Enter("goto_village");
 		game.Publish("EnemySpawnerEvent CLEARED spawner=Spawners/spawner_wolves");
-		CloseMessage(game);
+		game.CloseMessage();
 		Assert.True(Player.quest.currentMainQuest.isComplete);
 		Assert.Equal(50, Player.currency.gold.Value);
 		Assert.Equal(1, Player.progression.level.Value);
@@ -267,7 +229,7 @@ public class J06_QuestTests
 			var settings = new GameObject("SceneSettings") { tag = "SceneSettings" };
 			settings.AddComponent<SceneInfo>().gameTriggers = new[] { Trigger("cellar"), Trigger("goto_village"), Trigger("attic") };
 		});
-		Start(game);
+		game.NewGame();
 		var village = Quests.GetTrigger("goto_village");
 
 		Game.instance.worldmapManager.EnterSubscene("Subscene_Cellar", null);

@@ -2,17 +2,12 @@ using System.Collections.Generic;
 using System.Linq;
 using StandIn;
 using TMPro;
-using UniRx;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
 
 public class J07_SceneTests
 {
-	// The loaded scenes that hold objects, bottom first.
-	internal static string[] Loaded() => Enumerable.Range(0, SceneManager.sceneCount).Select(SceneManager.GetSceneAt)
-		.Where(s => s.rootCount > 0).Select(s => s.name).ToArray();
-
 	[Fact]
 	public void J07_ChangeSceneFadesTheMaskWithLoadingDots()
 	{
@@ -37,7 +32,7 @@ public class J07_SceneTests
 		Assert.False(effect.enabled);
 		Assert.Equal(0, effect.maskValue);
 		Assert.DoesNotContain(dots, d => d.enabled);
-		Assert.Equal(new[] { GardaroConstants.MainWorldMap }, Loaded());
+		Assert.Equal(new[] { GardaroConstants.MainWorldMap }, GameFixture.Loaded());
 		Assert.Equal(SceneType.Overworld, scenes.currentScene.type);
 		Assert.False(Game.instance.IsPaused);
 		Assert.Empty(Engine.Errors);
@@ -46,19 +41,16 @@ public class J07_SceneTests
 	[Fact]
 	public void PushThenPop_ReturnsToTheSceneBelowAsItWas()
 	{
-		using var game = new GameFixture();
-		game.Click("Title/Menu/Content/Normal/NewGame");
-		game.Step(2);
+		using var game = new GameFixture().NewGame();
 		var scenes = Game.instance.sceneManager;
-		var events = new List<SceneEvent.EventType>();
-		Game.gameStream.EventsOfType<SceneEvent>().Subscribe(e => events.Add(e.type));
+		var events = GameFixture.Record<SceneEvent>();
 		var worldMap = SceneManager.GetActiveScene();
 		var triggers = game.Find("Triggers");
 		var cave = game.Find("Triggers/cave_001");
 
 		scenes.PushScene("Cave_001");
 		game.Step(2);
-		Assert.Equal(new[] { GardaroConstants.MainWorldMap, "Cave_001" }, Loaded());
+		Assert.Equal(new[] { GardaroConstants.MainWorldMap, "Cave_001" }, GameFixture.Loaded());
 		Assert.Equal("Cave_001", SceneManager.GetActiveScene().name);
 		Assert.DoesNotContain(worldMap.GetRootGameObjects(), r => r.activeSelf);
 		Assert.Equal(SceneType.Cave, scenes.currentScene.type);
@@ -66,7 +58,7 @@ public class J07_SceneTests
 
 		scenes.PopScene();
 		game.Step(2);
-		Assert.Equal(new[] { GardaroConstants.MainWorldMap }, Loaded());
+		Assert.Equal(new[] { GardaroConstants.MainWorldMap }, GameFixture.Loaded());
 		Assert.Equal(worldMap, SceneManager.GetActiveScene());
 		Assert.All(worldMap.GetRootGameObjects(), r => Assert.True(r.activeSelf));
 		Assert.Same(triggers, game.Find("Triggers"));
@@ -77,7 +69,7 @@ public class J07_SceneTests
 		Assert.False(scenes.IsInTransition);
 		Assert.Equal(new[] {
 			SceneEvent.EventType.TransitionStarted, SceneEvent.EventType.Entered, SceneEvent.EventType.TransitionCompleted,
-			SceneEvent.EventType.TransitionStarted, SceneEvent.EventType.Exited, SceneEvent.EventType.TransitionCompleted }, events);
+			SceneEvent.EventType.TransitionStarted, SceneEvent.EventType.Exited, SceneEvent.EventType.TransitionCompleted }, events.Select(e => e.type));
 		Assert.Empty(Engine.Errors);
 	}
 

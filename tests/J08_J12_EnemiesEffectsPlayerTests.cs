@@ -12,21 +12,6 @@ using Xunit;
 // 4 x 4 cells of 16 units.
 public class J08_J12_EnemiesEffectsPlayerTests
 {
-	static GameFixture NewGame()
-	{
-		var game = new GameFixture();
-		game.Click("Title/Menu/Content/Normal/NewGame");
-		game.Step(2);
-		return game;
-	}
-
-	static List<T> Events<T>()
-	{
-		var list = new List<T>();
-		Game.gameStream.EventsOfType<T>().Subscribe(list.Add);
-		return list;
-	}
-
 	static EnemySpawner Spawner(string id) => Game.instance.enemyManager.GetSpawner(id);
 
 	// The player is put there, as a loaded checkpoint puts it (the grid follows at once).
@@ -69,9 +54,9 @@ public class J08_J12_EnemiesEffectsPlayerTests
 	[Fact]
 	public void J08_WorldGrid()
 	{
-		using var game = NewGame();
+		using var game = new GameFixture().NewGame();
 		var cats = Spawner("spawner_cats");
-		var despawns = Events<EnemyEvent>();
+		var despawns = GameFixture.Record<EnemyEvent>();
 		Assert.Equal("0,0 0,1 1,0 1,1", Active(Game.instance.gameData.world.grid));
 		Assert.True(cats.isCellActive);
 		Assert.Equal(2, cats.enemies.Count);
@@ -122,11 +107,9 @@ public class J08_J12_EnemiesEffectsPlayerTests
 	[Fact]
 	public void J09_EnemySpawning()
 	{
-		using var game = NewGame();
-		var events = Events<EnemySpawnerEvent>();
-		game.Publish("PanelSystemEvent MESSAGE_HIDDEN");
-		game.Publish("PanelSystemEvent MESSAGE_HIDDEN");
-		game.Step(1);
+		using var game = new GameFixture().NewGame();
+		var events = GameFixture.Record<EnemySpawnerEvent>();
+		game.CloseMessage(2);
 		Host.Trigger("Triggers/goto_village");
 		game.Step(0.1f);
 		var wolves = Spawner("spawner_wolves").enemies.ToArray();
@@ -135,9 +118,9 @@ public class J08_J12_EnemiesEffectsPlayerTests
 
 		foreach (var wolf in wolves) Lose(wolf);
 		game.Step(0.9f);
-		Assert.Empty(events.Where(e => e.type == EnemySpawnerEvent.EventType.CLEARED));
+		Assert.DoesNotContain(events, e => e.type == EnemySpawnerEvent.EventType.CLEARED);
 		game.Step(0.2f);
-		Assert.Single(events.Where(e => e.type == EnemySpawnerEvent.EventType.CLEARED));
+		Assert.Single(events, e => e.type == EnemySpawnerEvent.EventType.CLEARED);
 		Assert.All(wolves, w => Assert.False(w.isActive || w.gameObject.activeSelf));
 		Assert.Equal(4, Game.instance.gameData.player.quest.currentMainQuest.index); // on to the message after the wolves
 		Assert.Empty(Engine.Errors);
@@ -146,9 +129,9 @@ public class J08_J12_EnemiesEffectsPlayerTests
 	[Fact]
 	public void Spawner_RespawnsAfterItsTime_SpawnsOnlyTheShortfall_NeverCleared()
 	{
-		using var game = NewGame();
+		using var game = new GameFixture().NewGame();
 		var cats = Spawner("spawner_cats");
-		var events = Events<EnemySpawnerEvent>();
+		var events = GameFixture.Record<EnemySpawnerEvent>();
 		float died = 0, spawned = 0;
 		Game.gameStream.EventsOfType<EnemyEvent>().Where(e => e.type == EnemyEvent.EventType.DIED).Subscribe(_ => died = Time.time);
 		Game.gameStream.EventsOfType<EnemySpawnerEvent>().Subscribe(_ => spawned = Time.time);
@@ -179,9 +162,9 @@ public class J08_J12_EnemiesEffectsPlayerTests
 	[Fact]
 	public void QuestOnlySpawner_SpawnsWhenActivatedAndInView_DeactivateDespawnsWithoutClearing()
 	{
-		using var game = NewGame();
+		using var game = new GameFixture().NewGame();
 		var wolves = Spawner("spawner_wolves");
-		var events = Events<EnemySpawnerEvent>();
+		var events = GameFixture.Record<EnemySpawnerEvent>();
 		Assert.True(wolves.isCellActive);
 		Assert.Empty(wolves.enemies);
 
@@ -206,7 +189,7 @@ public class J08_J12_EnemiesEffectsPlayerTests
 	[Fact]
 	public void J10_EnemyBehaviour()
 	{
-		using var game = NewGame();
+		using var game = new GameFixture().NewGame();
 		var cat = Spawner("spawner_cats").enemies[0];
 		Assert.Equal((1, 40, 40), (cat.data.bio.level, cat.data.combat.hp.Value, cat.data.combat.currentHealth.Value));
 		Assert.False(cat.isQuestObjective);
@@ -224,7 +207,7 @@ public class J08_J12_EnemiesEffectsPlayerTests
 		game.Step(0.1f);
 		Assert.True(cat.transform.Find("TargetingCircle").gameObject.activeSelf);
 
-		var died = Events<EnemyEvent>();
+		var died = GameFixture.Record<EnemyEvent>();
 		Lose(cat);
 		Assert.Equal(EnemyEvent.EventType.DIE, died.Single().type);
 		Assert.False(cat.hitBox.enabled);
@@ -247,7 +230,7 @@ public class J08_J12_EnemiesEffectsPlayerTests
 	[InlineData(true, 84, 10, 14, 9, 3)]
 	public void Enemy_StatsByLevel_StrongerEnemiesRaiseAllButDefence(bool stronger, int hp, int defence, int attack, int magic, int level)
 	{
-		using var game = NewGame();
+		using var game = new GameFixture().NewGame();
 		var mew = Game.instance.gameData.mew;
 		mew.isMewGame = stronger;
 		mew.modifiers = MewGameModifiers.StrongerEnemies;
@@ -264,9 +247,9 @@ public class J08_J12_EnemiesEffectsPlayerTests
 	[InlineData("dragon", 3.4f, 4f)]
 	public void Enemy_DeathFadeAndDied_TimedByKind(string kind, float fadeFrom, float died)
 	{
-		using var game = NewGame();
+		using var game = new GameFixture().NewGame();
 		var enemy = SpawnOne(game, kind);
-		var events = Events<EnemyEvent>();
+		var events = GameFixture.Record<EnemyEvent>();
 		var body = enemy.GetBodySprites()[0];
 		Lose(enemy);
 		game.Step(fadeFrom - 0.05f);
@@ -282,7 +265,7 @@ public class J08_J12_EnemiesEffectsPlayerTests
 	[Fact]
 	public void Enemy_Knockback_FirstCooldownOneFrameThenInterval_ShakeAlways()
 	{
-		using var game = NewGame();
+		using var game = new GameFixture().NewGame();
 		var cat = Spawner("spawner_cats").enemies[0];
 		cat.rb.position = new Vector2(4, -3);
 		Place(game, 3, -3);
@@ -304,9 +287,9 @@ public class J08_J12_EnemiesEffectsPlayerTests
 	[Fact]
 	public void Enemy_WarningCircle_ScaledAndReturned_DeathDoesNotHideAnothersCircle()
 	{
-		using var game = NewGame();
+		using var game = new GameFixture().NewGame();
 		var cats = Spawner("spawner_cats").enemies.ToArray();
-		var attacks = Events<CombatEvent>();
+		var attacks = GameFixture.Record<CombatEvent>();
 		EnemyTell Tell() => Game.instance.GetComponentsInChildren<EnemyTell>().SingleOrDefault();
 
 		cats[0].OnAttackAnimationStart();
@@ -337,7 +320,7 @@ public class J08_J12_EnemiesEffectsPlayerTests
 	[Fact]
 	public void J11_EffectsAndPickups()
 	{
-		using var game = NewGame();
+		using var game = new GameFixture().NewGame();
 		var cat = Spawner("spawner_cats").enemies[0];
 		Game.gameStream.Publish(new CombatEvent { type = CombatEvent.EventType.RESOLVE_ATTACK, source = Game.instance.player, target = cat });
 		var hit = Effects("Basic Attack").Single(a => a.enabled);
@@ -358,7 +341,7 @@ public class J08_J12_EnemiesEffectsPlayerTests
 		game.Step(1);
 		Assert.False(dust.enabled);
 
-		var attacks = Events<CombatEvent>();
+		var attacks = GameFixture.Record<CombatEvent>();
 		var trap = Game.instance.skillManager.GetSkill("cattrap");
 		VFXSystem.current.PlaySkill("cattrap", Game.instance.player, trap);
 		var laid = Effects("cattrap").Single(a => a.enabled).gameObject;
@@ -371,7 +354,7 @@ public class J08_J12_EnemiesEffectsPlayerTests
 	[Fact]
 	public void PooledEffect_FreedWhenItsAnimatorLeavesTheVfxState()
 	{
-		using var game = NewGame();
+		using var game = new GameFixture().NewGame();
 		VFXSystem.current.Play(VisualEffect.Dying, Vector3.zero);
 		VFXSystem.current.Play(VisualEffect.Dying, Vector3.one);
 		game.Step(Host.Frame * 2);
@@ -391,7 +374,7 @@ public class J08_J12_EnemiesEffectsPlayerTests
 	[Fact]
 	public void Collectibles_LevelOneGoldMultiplierRoundsToEven_XpShownButNotCredited()
 	{
-		using var game = NewGame();
+		using var game = new GameFixture().NewGame();
 		var data = Game.instance.gameData;
 		Collectible Drop(Collectible.Type type, int value)
 		{
@@ -415,7 +398,7 @@ public class J08_J12_EnemiesEffectsPlayerTests
 	[Fact]
 	public void CollectibleSpawnCount_ByTier()
 	{
-		using var game = NewGame();
+		using var game = new GameFixture().NewGame();
 		var vfx = VFXSystem.current;
 		Assert.Equal(new[] { 1, 1, 3, 3, 5, 5 }, new[] { 0, 9, 10, 49, 50, 1000 }.Select(vfx.GetCollectibleSpawnCount));
 		vfx.collectibleTierCaps.Clear();
@@ -425,7 +408,7 @@ public class J08_J12_EnemiesEffectsPlayerTests
 	[Fact]
 	public void J12_PlayerUpkeep()
 	{
-		using var game = NewGame();
+		using var game = new GameFixture().NewGame();
 		var combat = Game.instance.gameData.player.combat;
 		combat.currentHealth.Value = 17;
 		combat.currentMana.Value = 3;
@@ -433,7 +416,7 @@ public class J08_J12_EnemiesEffectsPlayerTests
 		var mana = new List<int>();
 		combat.currentHealth.Subscribe(hp.Add);
 		combat.currentMana.Subscribe(mana.Add);
-		var events = Events<PlayerEvent>();
+		var events = GameFixture.Record<PlayerEvent>();
 		game.Publish("PlayerAction CATNAP");
 		Game.instance.player.SendMessage("OnSleepAnimationEnd");
 		game.Step(2.4f);
@@ -451,7 +434,7 @@ public class J08_J12_EnemiesEffectsPlayerTests
 	[Fact]
 	public void DefenceRegen_AfterDelayPlusInterval_ThenEveryInterval_HeldInCombat()
 	{
-		using var game = NewGame();
+		using var game = new GameFixture().NewGame();
 		var defence = Game.instance.gameData.player.combat.currentDefence;
 		defence.Value = 2;
 		game.Publish("CombatEvent ENTER");
@@ -478,7 +461,7 @@ public class J08_J12_EnemiesEffectsPlayerTests
 	[InlineData("Subscene_Hut", true)]
 	public void Death_ReloadsIfSaved_RespawnsAtCheckpointAfterLeavingTheSubscene(string subscene, bool saved)
 	{
-		using var game = NewGame();
+		using var game = new GameFixture().NewGame();
 		Engine.RegisterScene("Subscene_Hut", () => new GameObject("SceneSettings") { tag = "SceneSettings" }.AddComponent<SceneInfo>());
 		var data = Game.instance.gameData;
 		var player = Game.instance.player;
@@ -492,8 +475,8 @@ public class J08_J12_EnemiesEffectsPlayerTests
 		game.Step(2);
 		data.player.worldmap.lastCheckpoint.Value = new Vector3(5, -5);
 		data.player.combat.currentMana.Value = 3;
-		var caves = Events<CaveEvent>();
-		var camera = Events<GBCameraEvent>();
+		var caves = GameFixture.Record<CaveEvent>();
+		var camera = GameFixture.Record<GBCameraEvent>();
 
 		Lose(player);
 		player.SendMessage("OnDeathAnimationEnd");

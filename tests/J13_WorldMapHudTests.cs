@@ -1,54 +1,9 @@
-using System.Collections.Generic;
 using System.Linq;
 using CatQuest.UI;
 using StandIn;
-using UniRx;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
-
-/// <summary>
-/// A new game on the world map, with what the tests of J13, J14 and J19 need: the events
-/// published (as the host prints them), the world buttons showing, entering and pressing.
-/// </summary>
-sealed class WorldMap : System.IDisposable
-{
-	public const string Buttons = "Game/GUI/HUD/WorldButtons";
-	public readonly GameFixture Game;
-	public readonly List<string> Events = new List<string>();
-
-	public WorldMap()
-	{
-		Game = new GameFixture();
-		Game.Click("Title/Menu/Content/Normal/NewGame");
-		Game.Step(2);
-		global::Game.gameStream.EventsOfType<object>().Subscribe(e => Events.Add(Host.Describe(e)));
-	}
-
-	public void Enter(string trigger, bool exit = false)
-	{
-		Host.Trigger("Triggers/" + trigger, exit);
-		Game.Step(0.5f);
-	}
-
-	// A press of the world button's key, as a player with a controller gives it.
-	public void Press()
-	{
-		Host.Key(KeyCode.Return);
-		Game.Step(0.5f);
-	}
-
-	// The triggers of the buttons on screen.
-	public string[] Shown() => Host.Find(Buttons).GetComponentsInChildren<WorldButton>(true)
-		.Where(b => b.gameObject.activeSelf).Select(b => b.trigger.name).ToArray();
-
-	public WorldButton Button(string trigger) => Host.Find(Buttons).GetComponentsInChildren<WorldButton>(true)
-		.Single(b => b.gameObject.activeSelf && b.trigger.name == trigger);
-
-	public int Count(string evt) => Events.Count(e => e == evt);
-
-	public void Dispose() => Game.Dispose();
-}
 
 public class J13_WorldMapHudTests
 {
@@ -67,26 +22,26 @@ public class J13_WorldMapHudTests
 		var cave = w.Button("cave_001");
 		Assert.Equal("UI_enter_button", cave.button.image.sprite.name);
 		Assert.Equal("Lv. 5", Label(cave));
-		w.Game.Click(WorldMap.Buttons + "/#0/Button");
-		w.Game.Step(0.5f);
+		w.Click(WorldMap.Buttons + "/#0/Button");
+		w.Step(0.5f);
 		Assert.Contains("CaveAction ENTER caveId=Cave_001", w.Events);
 		Assert.Empty(w.Shown());
 
 		// Flying, once a part of the game unlocks it.
-		Assert.False(w.Game.Find(Hud + "BottomLeft/Flying").activeSelf);
+		Assert.False(w.Find(Hud + "BottomLeft/Flying").activeSelf);
 		Data.player.meta.unlocks.Value = Unlockables.Flying;
-		w.Game.Click(Hud + "BottomLeft/Flying");
+		w.Click(Hud + "BottomLeft/Flying");
 		Assert.Contains("PlayerAction TOGGLE_FLYING", w.Events);
 
 		// The minimap opens: the world UI and the buttons fade away, and come back when it closes.
-		w.Game.Publish("PlayerAction OPEN_MINIMAP");
-		w.Game.Step(0.6f);
-		Assert.False(w.Game.Find(Hud + "TopRight").activeSelf);
-		Assert.False(w.Game.Find(WorldMap.Buttons).activeSelf);
-		w.Game.Publish("PlayerAction CLOSE_MINIMAP");
-		w.Game.Step(0.6f);
-		Assert.Equal(1f, w.Game.Find(Hud + "TopRight").GetComponent<CanvasGroup>().alpha);
-		Assert.True(w.Game.Find(WorldMap.Buttons).activeSelf);
+		w.Publish("PlayerAction OPEN_MINIMAP");
+		w.Step(0.6f);
+		Assert.False(w.Find(Hud + "TopRight").activeSelf);
+		Assert.False(w.Find(WorldMap.Buttons).activeSelf);
+		w.Publish("PlayerAction CLOSE_MINIMAP");
+		w.Step(0.6f);
+		Assert.Equal(1f, w.Find(Hud + "TopRight").GetComponent<CanvasGroup>().alpha);
+		Assert.True(w.Find(WorldMap.Buttons).activeSelf);
 		Assert.Empty(Engine.Errors);
 	}
 
@@ -102,7 +57,7 @@ public class J13_WorldMapHudTests
 
 		// Only the player sets triggers off, not an enemy's body.
 		var wolf = new GameObject("wolf").AddComponent<CircleCollider2D>();
-		w.Game.Find("Triggers/chest_001").SendMessage("OnTriggerEnter2D", wolf);
+		w.Find("Triggers/chest_001").SendMessage("OnTriggerEnter2D", wolf);
 		Assert.Equal(1, w.Count("WorldMapTriggerEvent ENTER trigger=chest_001"));
 
 		// Leaving an earlier trigger leaves the newest button; leaving the newest hides it for good.
@@ -116,7 +71,7 @@ public class J13_WorldMapHudTests
 		Host.Trigger("Triggers/chest_001");
 		Host.Trigger("Triggers/town_village");
 		Assert.Equal(2, w.Shown().Length);
-		w.Game.Publish("WorldMapTriggerEvent EXIT");
+		w.Publish("WorldMapTriggerEvent EXIT");
 		Assert.Empty(w.Shown());
 		w.Press();
 		Assert.DoesNotContain(w.Events, e => e.StartsWith("TriggerAction"));
@@ -133,7 +88,7 @@ public class J13_WorldMapHudTests
 		{
 			if (trigger.EndsWith("Trigger"))
 			{
-				var go = Scenes.Obj(trigger, w.Game.Find("Triggers"));
+				var go = Scenes.Obj(trigger, w.Find("Triggers"));
 				go.AddComponent<BoxCollider2D>();
 				go.AddComponent(typeof(Game).Assembly.GetType(trigger));
 			}
@@ -164,7 +119,7 @@ public class J13_WorldMapHudTests
 		// A skill at its top level: the altar shows MAX and opens nothing.
 		var skill = Game.instance.skillManager.GetSkill("fireball");
 		skill.level = skill.data.maxLevel;
-		w.Game.Publish("SkillEvent UPGRADED");
+		w.Publish("SkillEvent UPGRADED");
 		Assert.Equal("MAX", Label(w.Button("altar_fireball")));
 		Assert.False(w.Button("altar_fireball").button.interactable);
 		w.Press();
@@ -179,7 +134,7 @@ public class J13_WorldMapHudTests
 
 		// In KitCat's shop (pushed as the shop's part does) chests are bought again and again.
 		Game.instance.sceneManager.PushScene("KitCat");
-		w.Game.Step(2);
+		w.Step(2);
 		w.Enter("kitcat_chest_gold");
 		var chest = w.Button("kitcat_chest_gold");
 		Assert.Equal("UI_buy_button", chest.button.image.sprite.name);
@@ -215,7 +170,7 @@ public class J13_WorldMapHudTests
 		w.Enter("cave_001");
 		Game.instance.sceneManager.PushScene("Cave_001");
 		w.Press();
-		w.Game.Step(2);
+		w.Step(2);
 		w.Press();
 		Assert.DoesNotContain(w.Events, e => e.StartsWith("CaveAction"));
 	}
@@ -225,46 +180,46 @@ public class J13_WorldMapHudTests
 	{
 		using var w = new WorldMap();
 		var progression = Data.player.progression;
-		var level = w.Game.Text(Hud + "LevelEmblem/Level");
-		var bar = w.Game.Text(Hud + "LevelUp/LevelBar/Text");
+		var level = w.Text(Hud + "LevelEmblem/Level");
+		var bar = w.Text(Hud + "LevelUp/LevelBar/Text");
 		progression.xp.Value += 5;
-		w.Game.Step(0.5f);
+		w.Step(0.5f);
 		Assert.Equal("5", bar.text);
 		Assert.Equal(1, progression.lastLevel);
 
 		progression.xp.Value += Formula.ExpToNextLevel(1);
-		w.Game.Step(0.5f);
+		w.Step(0.5f);
 		Assert.Equal("1", level.text);
 		Assert.Equal("1", bar.text);
-		Assert.Equal(100f, ((RectTransform)w.Game.Find(Hud + "LevelUp/LevelBar/Foreground").transform).sizeDelta.x, 1);
-		w.Game.Step(0.5f);
+		Assert.Equal(100f, ((RectTransform)w.Find(Hud + "LevelUp/LevelBar/Foreground").transform).sizeDelta.x, 1);
+		w.Step(0.5f);
 		Assert.Equal("2", level.text);
-		w.Game.Step(1.5f);
+		w.Step(1.5f);
 		Assert.Equal("5", bar.text);
-		Assert.Equal(new[] { "+10", "+1", "+1" }, new[] { "Hp", "Attack", "Magic" }.Select(s => w.Game.Text(Hud + "LevelStats/" + s + "/Text").text));
+		Assert.Equal(new[] { "+10", "+1", "+1" }, new[] { "Hp", "Attack", "Magic" }.Select(s => w.Text(Hud + "LevelStats/" + s + "/Text").text));
 		Assert.Equal(2, progression.lastLevel);
-		w.Game.Step(4);
-		Assert.Equal(0f, w.Game.Find(Hud + "LevelUp").GetComponent<CanvasGroup>().alpha);
-		Assert.False(w.Game.Find(Hud + "LevelStats").activeSelf);
+		w.Step(4);
+		Assert.Equal(0f, w.Find(Hud + "LevelUp").GetComponent<CanvasGroup>().alpha);
+		Assert.False(w.Find(Hud + "LevelStats").activeSelf);
 	}
 
 	[Fact]
 	public void WorldUiHiddenWhileAModalIsOpen()
 	{
 		using var w = new WorldMap();
-		var groups = new[] { "TopLeft", "TopRight", "BottomLeft", "BottomRight", "BottomMiddle" }.Select(g => w.Game.Find(Hud + g)).ToArray();
-		w.Game.Publish("SystemEvent MODAL_WINDOW_OPENED");
-		w.Game.Step(0.5f);
+		var groups = new[] { "TopLeft", "TopRight", "BottomLeft", "BottomRight", "BottomMiddle" }.Select(g => w.Find(Hud + g)).ToArray();
+		w.Publish("SystemEvent MODAL_WINDOW_OPENED");
+		w.Step(0.5f);
 		Assert.All(groups, g => Assert.False(g.activeSelf));
-		w.Game.Publish("SystemEvent MODAL_WINDOW_CLOSED");
-		w.Game.Step(0.5f);
+		w.Publish("SystemEvent MODAL_WINDOW_CLOSED");
+		w.Step(0.5f);
 		Assert.All(groups, g => Assert.True(g.activeSelf && g.GetComponent<CanvasGroup>().alpha == 1 && g.GetComponent<CanvasGroup>().interactable));
 
 		// While a quest keeps the inventory shut, closing a modal brings nothing back.
-		w.Game.Publish("SystemEvent MODAL_WINDOW_OPENED");
+		w.Publish("SystemEvent MODAL_WINDOW_OPENED");
 		Data.system.CanOpenInventory = false;
-		w.Game.Publish("SystemEvent MODAL_WINDOW_CLOSED");
-		w.Game.Step(0.5f);
+		w.Publish("SystemEvent MODAL_WINDOW_CLOSED");
+		w.Step(0.5f);
 		Assert.All(groups, g => Assert.False(g.activeSelf));
 	}
 
@@ -272,32 +227,28 @@ public class J13_WorldMapHudTests
 	public void ObjectiveTracker_InTheViewBandOrOnTheEdge_GoneAtObjectiveEndAndReset()
 	{
 		using var w = new WorldMap();
-		for (int i = 0; i < 2; i++)
-		{
-			w.Game.Publish("PanelSystemEvent MESSAGE_HIDDEN");
-			w.Game.Step(1);
-		}
+		w.CloseMessage(2);
 		Assert.Contains("QuestEvent OBJECTIVE_START questId=MainQuest_001 block=ObjectiveBlock triggerId=goto_village", w.Events);
-		var tracker = (RectTransform)w.Game.Find(Hud + "ObjectiveTrackers/ObjectiveTracker(Clone)").transform;
+		var tracker = (RectTransform)w.Find(Hud + "ObjectiveTrackers/ObjectiveTracker(Clone)").transform;
 		Assert.True(tracker.gameObject.activeSelf);
 		// Off screen (the camera on the player at 0,0; the village at 6,-6): on the inner edge, towards it.
 		Assert.Equal(new Vector2(405, -405), tracker.anchoredPosition);
 		Assert.Equal(45f, tracker.localRotation.eulerAngles.z, 1);
 
 		Game.instance.worldCamera.transform.position = new Vector3(6, -3, -10);
-		w.Game.Step(0.6f);
+		w.Step(0.6f);
 		Assert.Equal(new Vector2(0, -324), tracker.anchoredPosition);
 		Assert.Equal(0f, tracker.localRotation.eulerAngles.z, 1);
 		// Below the band kept free at the bottom it counts as off screen again.
-		w.Game.Find("Game/GUI/HUD").GetComponent<WorldMapHUD>().objectiveTrackerOffset = 324;
-		w.Game.Step(0.6f);
+		w.Find("Game/GUI/HUD").GetComponent<WorldMapHUD>().objectiveTrackerOffset = 324;
+		w.Step(0.6f);
 		Assert.Equal(45f, tracker.localRotation.eulerAngles.z, 1);
 
 		w.Enter("goto_village");
 		Assert.Contains("QuestEvent OBJECTIVE_END questId=MainQuest_001 block=ObjectiveBlock triggerId=goto_village", w.Events);
 		Assert.Single(tracker.parent.GetComponentsInChildren<Image>());
-		w.Game.Publish("SystemEvent RESET");
-		w.Game.Step(0.5f);
+		w.Publish("SystemEvent RESET");
+		w.Step(0.5f);
 		Assert.Empty(tracker.parent.GetComponentsInChildren<Image>());
 	}
 }

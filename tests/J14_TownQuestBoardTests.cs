@@ -18,7 +18,7 @@ public class J14_TownQuestBoardTests
 		return w;
 	}
 
-	static string[] Listed(WorldMap w) => w.Game.Find(Items).GetComponentsInChildren<QuestListItem2>().Select(i => i.quest.id).ToArray();
+	static string[] Listed(WorldMap w) => w.Find(Items).GetComponentsInChildren<QuestListItem2>().Select(i => i.quest.id).ToArray();
 
 	[Fact]
 	public void J14_TownQuestBoard()
@@ -26,61 +26,61 @@ public class J14_TownQuestBoardTests
 		using var w = OpenVillageBoard();
 		Assert.Contains("TownAction ENTER townId=village", w.Events);
 		Assert.Equal(new[] { "lost_kitten" }, Listed(w));
-		Assert.Equal("The Lost Kitten", w.Game.Text(Items + "/#0/Title").text);
-		Assert.Equal("30", w.Game.Text(Items + "/#0/Reward/Gold/Text").text);
+		Assert.Equal("The Lost Kitten", w.Text(Items + "/#0/Title").text);
+		Assert.Equal("30", w.Text(Items + "/#0/Reward/Gold/Text").text);
 
-		w.Game.Click(Items + "/#0/Panel");
+		w.Click(Items + "/#0/Panel");
 		Assert.Contains("TownAction SELECT_QUEST questId=lost_kitten", w.Events);
-		w.Game.Step(0.5f);
+		w.Step(0.5f);
 		// On a side quest the board offers to abandon it.
-		Assert.False(w.Game.Find(Board + "/QuestList").activeSelf);
-		Assert.Equal("Abandon quest", w.Game.Text(Board + "/Background/Title").text);
-		w.Game.Click(Board + "/Background/Abandon");
+		Assert.False(w.Find(Board + "/QuestList").activeSelf);
+		Assert.Equal("Abandon quest", w.Text(Board + "/Background/Title").text);
+		w.Click(Board + "/Background/Abandon");
 		Assert.Contains("TownAction ABANDON_QUEST", w.Events);
-		w.Game.Step(0.5f);
-		Assert.True(w.Game.Find(Board + "/QuestList").activeSelf);
-		Assert.False(w.Game.Find(Board + "/Background").activeSelf);
+		w.Step(0.5f);
+		Assert.True(w.Find(Board + "/QuestList").activeSelf);
+		Assert.False(w.Find(Board + "/Background").activeSelf);
 
-		w.Game.Click(Board + "/Close");
-		Assert.False(w.Game.Find(Board).activeSelf);
+		w.Click(Board + "/Close");
+		Assert.False(w.Find(Board).activeSelf);
 	}
 
 	[Fact]
 	public void ListsUnlockedQuests_ScrollsToTheLastOpenOne_AllDoneWhenNoneIsUnlocked()
 	{
 		using var w = OpenVillageBoard();
-		var panel = w.Game.Find(Board).GetComponent<TownPanel>();
+		var panel = w.Find(Board).GetComponent<TownPanel>();
 		var content = panel.contentTransform;
 		// Called as the panel system calls it for a town; waters_one waits for MainQuest_001.
 		var town = new StaticTownData { questIds = new[] { "lost_kitten", "MainQuest_001", "waters_one", "MainQuest_012" } };
 		panel.SetData(town);
-		w.Game.Step(0.1f);
+		w.Step(0.1f);
 		Assert.Equal(new[] { "lost_kitten", "MainQuest_001", "MainQuest_012" }, Listed(w));
 		Assert.Equal(175f, content.anchoredPosition.y);
 		// Above the player's level: the level in red on the locked paper.
-		Assert.Equal(Game.instance.staticGameData.values.typography.redTextColor, w.Game.Text(Items + "/#2/Level").color);
-		Assert.Equal("UI_questboard_paper_04", w.Game.Find(Items + "/#2/Notice").GetComponent<Image>().sprite.name);
+		Assert.Equal(Game.instance.staticGameData.values.typography.redTextColor, w.Text(Items + "/#2/Level").color);
+		Assert.Equal("UI_questboard_paper_04", w.Sprite(Items + "/#2/Notice"));
 		// An item is highlighted while pressed.
-		var underlay = w.Game.Find(Items + "/#2/Underlay").GetComponent<Image>();
+		var underlay = w.Find(Items + "/#2/Underlay").GetComponent<Image>();
 		var press = new PointerEventData(null);
-		ExecuteEvents.Execute(w.Game.Find(Items + "/#2/Panel"), press, ExecuteEvents.pointerDownHandler);
+		ExecuteEvents.Execute(w.Find(Items + "/#2/Panel"), press, ExecuteEvents.pointerDownHandler);
 		Assert.Equal((Color)new Color32(255, 199, 0, 255), underlay.color);
-		ExecuteEvents.Execute(w.Game.Find(Items + "/#2/Panel"), press, ExecuteEvents.pointerUpHandler);
+		ExecuteEvents.Execute(w.Find(Items + "/#2/Panel"), press, ExecuteEvents.pointerUpHandler);
 		Assert.Equal((Color)new Color32(235, 211, 156, 255), underlay.color);
 
 		Game.instance.questManager.GetQuest("MainQuest_012").SetIsComplete(true);
 		panel.SetData(town);
 		Assert.Equal(75f, content.anchoredPosition.y);
-		Assert.Equal("Complete", w.Game.Text(Items + "/#2/Level").text);
-		Assert.True(w.Game.Find(Items + "/#2/Overlay").activeSelf);
-		w.Game.Click(Items + "/#2/Panel");
+		Assert.Equal("Complete", w.Text(Items + "/#2/Level").text);
+		Assert.True(w.Find(Items + "/#2/Overlay").activeSelf);
+		w.Click(Items + "/#2/Panel");
 		Assert.DoesNotContain(w.Events, e => e.StartsWith("TownAction SELECT_QUEST"));
 
 		panel.SetData(new StaticTownData { questIds = new[] { "waters_one" } });
 		Assert.Empty(Listed(w));
-		Assert.Equal("All quests completed", w.Game.Text(Board + "/Background/Title").text);
-		Assert.True(w.Game.Find(Board + "/Background").activeSelf);
-		Assert.False(w.Game.Find(Board + "/Background/Abandon").activeSelf);
-		Assert.False(w.Game.Find(Board + "/QuestList").activeSelf);
+		Assert.Equal("All quests completed", w.Text(Board + "/Background/Title").text);
+		Assert.True(w.Find(Board + "/Background").activeSelf);
+		Assert.False(w.Find(Board + "/Background/Abandon").activeSelf);
+		Assert.False(w.Find(Board + "/QuestList").activeSelf);
 	}
 }

@@ -12,15 +12,7 @@ public class J15_EquipmentInventoryTests
 	const string Tab = Panel + "EquipmentTab/";
 
 	// The game's inventory test scene opened through the scene stack: gear 3-32 and skills 1-4.
-	public static GameFixture OpenInventory()
-	{
-		var game = new GameFixture();
-		Game.instance.sceneManager.ChangeScene(Scenes.InventoryTestScene);
-		game.Step(2);
-		return game;
-	}
-
-	public static string Sprite(GameFixture game, string path) => game.Find(path).GetComponent<Image>().sprite?.name;
+	public static GameFixture OpenInventory() => new GameFixture().Open(Scenes.InventoryTestScene);
 
 	static TextMeshProUGUI Diff(GameFixture game, string stat) => game.Text(Tab + "Detail/" + stat);
 
@@ -35,26 +27,24 @@ public class J15_EquipmentInventoryTests
 
 		// Sorted by the head first: the straw hat (3) is selected, nothing is worn yet.
 		Assert.Equal(("Straw Hat", "Lv. 1"), (T(game, "Desc/Name"), T(game, "Desc/Level")));
-		Assert.Equal("UI_icon_head", Sprite(game, Tab + "Sort/Icon"));
-		Assert.Equal("UI_button_OK", Sprite(game, Tab + "Desc/Equip"));
+		Assert.Equal("UI_icon_head", game.Sprite(Tab + "Sort/Icon"));
+		Assert.Equal("UI_button_OK", game.Sprite(Tab + "Desc/Equip"));
 
 		game.Click(Tab + "Desc/Equip");
 		Assert.Equal(new[] { 3, -1, -1 }, equipped);
 		Assert.True(game.Find(Tab + "Items/#0/Equipped").activeSelf);
-		Assert.Equal("UI_button_NO", Sprite(game, Tab + "Desc/Equip"));
-		Assert.Equal("head_3", Sprite(game, Tab + "Cat/Head"));
+		Assert.Equal("UI_button_NO", game.Sprite(Tab + "Desc/Equip"));
 
 		game.Click(Tab + "Desc/Equip");
 		Assert.Equal(new[] { -1, -1, -1 }, equipped);
-		Assert.False(game.Find(Tab + "Cat/Head").GetComponent<Image>().enabled);
 
 		// Each sort press lists the next part's gear first.
 		game.Click(Tab + "Sort");
-		Assert.Equal("UI_icon_body", Sprite(game, Tab + "Sort/Icon"));
-		Assert.Equal("body_4", Sprite(game, Tab + "Items/#0/Icon"));
+		Assert.Equal("UI_icon_body", game.Sprite(Tab + "Sort/Icon"));
+		Assert.Equal("body_4", game.Sprite(Tab + "Items/#0/Icon"));
 		game.Click(Tab + "Sort");
 		game.Click(Tab + "Sort");
-		Assert.Equal("UI_icon_head", Sprite(game, Tab + "Sort/Icon"));
+		Assert.Equal("UI_icon_head", game.Sprite(Tab + "Sort/Icon"));
 		Assert.Empty(Engine.Errors);
 	}
 

@@ -31,7 +31,7 @@ public class J16_SkillInventoryTests
 		Assert.Equal("10", T(game, "Desc/Number")); // 150% of magic 7, floored
 		Assert.Equal("DMG", T(game, "Desc/Label"));
 		Assert.Contains("deals 150% of your magic", T(game, "Desc/Description"));
-		Assert.Equal("UI_button_OK", Sprite(game, Tab + "Desc/Equip"));
+		Assert.Equal("UI_button_OK", game.Sprite(Tab + "Desc/Equip"));
 
 		// Equip mode: the slots pulse until one is chosen.
 		game.Click(Tab + "Desc/Equip");
@@ -41,14 +41,14 @@ public class J16_SkillInventoryTests
 		game.Click(Slots + "Slot2/Icon");
 		Assert.Same(Game.instance.skillManager.GetSkill("fireball"), equipped[2]);
 		Assert.False(InEquipMode(game));
-		Assert.Equal("UI_skill_fireball", Sprite(game, Slots + "Slot2/Icon"));
+		Assert.Equal("UI_skill_fireball", game.Sprite(Slots + "Slot2/Icon"));
 		Assert.True(game.Find(Tab + "Items/#0/Equipped").activeSelf);
-		Assert.Equal("UI_button_NO", Sprite(game, Tab + "Desc/Equip"));
+		Assert.Equal("UI_button_NO", game.Sprite(Tab + "Desc/Equip"));
 
 		// The remove button takes it off again.
 		game.Click(Tab + "Desc/Equip");
 		Assert.Null(equipped[2]);
-		Assert.Equal("UI_skill_empty", Sprite(game, Slots + "Slot2/Icon"));
+		Assert.Equal("UI_skill_empty", game.Sprite(Slots + "Slot2/Icon"));
 		Assert.Empty(Engine.Errors);
 	}
 

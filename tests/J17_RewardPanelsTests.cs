@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using StandIn;
-using UniRx;
 using UnityEngine;
 using Xunit;
 
@@ -19,13 +18,6 @@ public class J17_RewardPanelsTests
 
 	static bool On(GameFixture game, string path) => game.Find(P + path).activeSelf;
 
-	static List<T> Heard<T>()
-	{
-		var list = new List<T>();
-		Game.gameStream.EventsOfType<T>().Subscribe(list.Add);
-		return list;
-	}
-
 	static Equipment Obtain(int id, int level)
 		=> Game.instance.gameData.player.equipment.obtained[id] = new Equipment(id, level);
 
@@ -33,7 +25,7 @@ public class J17_RewardPanelsTests
 	public void J17_RewardAndMessagePanels()
 	{
 		using var game = new GameFixture();
-		var actions = Heard<PlayerAction>();
+		var actions = GameFixture.Record<PlayerAction>();
 		Show<ItemRewardPanel>(game, "ItemReward").SetData(Obtain(5, 1));
 		game.Step(0.6f);
 		Assert.Equal(("Apprentice Wand", "3"), (T(game, "ItemReward/Name"), T(game, "ItemReward/Mag/Text")));
@@ -81,8 +73,8 @@ public class J17_RewardPanelsTests
 	public void Gallery_ClicksCountOnceShown_HideAnnouncesAtOnce()
 	{
 		using var game = new GameFixture();
-		var actions = Heard<PlayerAction>();
-		var events = Heard<PanelSystemEvent>();
+		var actions = GameFixture.Record<PlayerAction>();
+		var events = GameFixture.Record<PanelSystemEvent>();
 		var gallery = Show<GalleryPanel>(game, "Gallery");
 		bool shown = false, hidden = false;
 		gallery.Show(() => shown = true);

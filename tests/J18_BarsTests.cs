@@ -13,9 +13,7 @@ public class J18_BarsTests
 	[Fact]
 	public void J18_BarsAndToasts()
 	{
-		using var game = new GameFixture();
-		game.Click("Title/Menu/Content/Normal/NewGame");
-		game.Step(2);
+		using var game = new GameFixture().NewGame();
 		var combat = Game.instance.gameData.player.combat;
 		var icon = game.Find("Game/GUI/Bars/Hp/Icon").GetComponent<Image>();
 		Assert.Equal((200f, "UI_statDef"), (W(game, "Hp/HpForeground"), icon.sprite.name));

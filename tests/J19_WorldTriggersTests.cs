@@ -6,7 +6,7 @@ using Xunit;
 public class J19_WorldTriggersTests
 {
 	static float[] Alphas(WorldMap w, string trigger)
-		=> w.Game.Find("Triggers/" + trigger).GetComponentsInChildren<SpriteRenderer>().Select(r => r.color.a).ToArray();
+		=> w.Find("Triggers/" + trigger).GetComponentsInChildren<SpriteRenderer>().Select(r => r.color.a).ToArray();
 
 	[Fact]
 	public void J19_WorldTriggers()
@@ -30,9 +30,9 @@ public class J19_WorldTriggersTests
 		Assert.Equal("sfx_rustle", audio.lastEffect);
 		Assert.Empty(w.Shown());
 
-		var signpost = w.Game.Find("Triggers/signpost").GetComponent<MessageTrigger>();
+		var signpost = w.Find("Triggers/signpost").GetComponent<MessageTrigger>();
 		Assert.Equal(new[] { "North: the capital.", "South: the harbour." }, signpost.data.lines);
-		var chest = w.Game.Find("Triggers/chest_gold").GetComponent<ChestTrigger>();
+		var chest = w.Find("Triggers/chest_gold").GetComponent<ChestTrigger>();
 		Assert.Equal("chest_gold", chest.GetComponentInChildren<SpriteRenderer>().sprite.name);
 		Assert.Equal(3, chest.level);
 		Assert.Empty(Engine.Errors);
@@ -42,26 +42,25 @@ public class J19_WorldTriggersTests
 	public void TreeShakesOncePerEntry()
 	{
 		using var w = new WorldMap();
-		var audio = Game.instance.audioManager;
-		var tree = w.Game.Find("Triggers/tree").transform;
-		int played = audio.effectsPlayed;
+		var tree = w.Find("Triggers/tree").transform;
 		Host.Trigger("Triggers/tree");
-		w.Game.Step(0.05f);
+		w.Step(0.05f);
 		Assert.NotEqual(Vector3.one, tree.localScale);
+		// A second enter while inside does not restart the 0.3 s shake.
 		Host.Trigger("Triggers/tree");
-		w.Game.Step(0.5f);
+		w.Step(0.27f);
 		Assert.Equal(Vector3.one, tree.localScale);
-		Assert.Equal(played + 1, audio.effectsPlayed);
-		w.Enter("tree", exit: true);
-		w.Enter("tree");
-		Assert.Equal(played + 2, audio.effectsPlayed);
+		Host.Trigger("Triggers/tree", exit: true);
+		Host.Trigger("Triggers/tree");
+		w.Step(0.05f);
+		Assert.NotEqual(Vector3.one, tree.localScale);
 	}
 
 	[Fact]
 	public void ChestLevelInABonusGame_ChestLooks_MessagesByIdFromTheDatabase()
 	{
 		using var w = new WorldMap();
-		var chest = w.Game.Find("Triggers/chest_001").GetComponent<ChestTrigger>();
+		var chest = w.Find("Triggers/chest_001").GetComponent<ChestTrigger>();
 		Game.instance.gameData.mew.isMewGame = true;
 		Assert.Equal(20, chest.level);
 		chest.useMewSettings = false;
@@ -82,8 +81,8 @@ public class J19_WorldTriggersTests
 		var sign = Scenes.Obj("sign_unknown");
 		sign.AddComponent<BoxCollider2D>();
 		sign.AddComponent<MessageTrigger>().messageTriggerId = "no_such_message";
-		w.Game.Step(0.1f);
+		w.Step(0.1f);
 		Assert.Contains(Engine.Errors, e => e.Contains("no data found for messageTriggerId no_such_message"));
-		Assert.Equal("An old monument. The carving shows a cat facing a dragon.", w.Game.Find("Triggers/monument").GetComponent<MessageTrigger>().data.lines[0]);
+		Assert.Equal("An old monument. The carving shows a cat facing a dragon.", w.Find("Triggers/monument").GetComponent<MessageTrigger>().data.lines[0]);
 	}
 }

@@ -1,16 +1,9 @@
 using StandIn;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using Xunit;
 
 public class J21_CutsceneTests
 {
-	static void Change(GameFixture game, string scene)
-	{
-		Game.instance.sceneManager.ChangeScene(scene);
-		game.Step(2);
-	}
-
 	// The cutscene's timeline ends.
 	static void End(GameFixture game, string scene)
 	{
@@ -24,23 +17,23 @@ public class J21_CutsceneTests
 		using var game = new GameFixture();
 		try
 		{
-			Change(game, "Cutscene_Gardaro");
+			game.Open("Cutscene_Gardaro");
 			Assert.True(Game.instance.IsPaused);
 			End(game, "Cutscene_Gardaro");
-			Assert.Equal(new[] { "LanguageSelect" }, J07_SceneTests.Loaded());
+			Assert.Equal(new[] { "LanguageSelect" }, GameFixture.Loaded());
 
 			// A language chosen before.
 			PlayerPrefs.SetString("Language", "French");
-			Change(game, "Cutscene_Gardaro");
+			game.Open("Cutscene_Gardaro");
 			End(game, "Cutscene_Gardaro");
-			Assert.Equal(new[] { "Cutscene_Prologue" }, J07_SceneTests.Loaded());
+			Assert.Equal(new[] { "Cutscene_Prologue" }, GameFixture.Loaded());
 			Assert.Equal(LanguageCode.French, LocalizationManager.instance.currentLanguage);
 
-			Change(game, "Cutscene_LeaveFoundersIsle");
+			game.Open("Cutscene_LeaveFoundersIsle");
 			End(game, "Cutscene_LeaveFoundersIsle");
-			Assert.Equal(new[] { "Cutscene_LeaveFoundersIsle", "Cutscene_EnterFelingard" }, J07_SceneTests.Loaded());
+			Assert.Equal(new[] { "Cutscene_LeaveFoundersIsle", "Cutscene_EnterFelingard" }, GameFixture.Loaded());
 			End(game, "Cutscene_EnterFelingard");
-			Assert.Equal(new[] { GardaroConstants.MainWorldMap }, J07_SceneTests.Loaded());
+			Assert.Equal(new[] { GardaroConstants.MainWorldMap }, GameFixture.Loaded());
 			Assert.False(Game.instance.IsPaused);
 			Assert.Empty(Engine.Errors);
 		}
@@ -54,7 +47,7 @@ public class J21_CutsceneTests
 	public void Intro_SkippedOnlyAfterHoldingForPressDuration()
 	{
 		using var game = new GameFixture();
-		Change(game, "Cutscene_Intro");
+		game.Open("Cutscene_Intro");
 		var audio = Game.instance.audioManager;
 		var hint = game.Find("Cutscene_Intro/BottomCenter").GetComponent<CanvasGroup>();
 		Assert.Equal("drakoth", audio.currentMusic);
@@ -80,7 +73,7 @@ public class J21_CutsceneTests
 		game.Step(1);
 		Engine.SetMouseButton(0, false);
 		game.Step(1);
-		Assert.Equal(new[] { GardaroConstants.MainWorldMap }, J07_SceneTests.Loaded());
+		Assert.Equal(new[] { GardaroConstants.MainWorldMap }, GameFixture.Loaded());
 		Assert.Null(audio.currentMusic);
 		Assert.Empty(Engine.Errors);
 	}

@@ -1,7 +1,6 @@
-using System.Collections.Generic;
+using System.Linq;
 using Prime31.TouchKit;
 using StandIn;
-using UniRx;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -14,9 +13,7 @@ public class J22_SkillOrbTests
 	// A new game on the world map, with skills put in slots as the inventory does.
 	static GameFixture WorldMapWithSkills(params string[] ids)
 	{
-		var game = new GameFixture();
-		game.Click("Title/Menu/Content/Normal/NewGame");
-		game.Step(2);
+		var game = new GameFixture().NewGame();
 		for (int i = 0; i < ids.Length; i++)
 			if (ids[i] != null) game.Publish("SkillAction EQUIP skill=" + ids[i] + " slot=" + i);
 		return game;
@@ -38,9 +35,9 @@ public class J22_SkillOrbTests
 
 		// The second page holds slot 3; swiping back fills the first page with slots 0-2.
 		Swipe(game, TKSwipeDirection.Left);
-		Assert.Equal("UI_skill_astropaw", game.Find("SkillOrbs/PageTwo/Orb0").GetComponent<Image>().sprite.name);
+		Assert.Equal("UI_skill_astropaw", game.Sprite("SkillOrbs/PageTwo/Orb0"));
 		Swipe(game, TKSwipeDirection.Right);
-		Assert.Equal("UI_skill_fireball", game.Find("SkillOrbs/PageOne/Orb0").GetComponent<Image>().sprite.name);
+		Assert.Equal("UI_skill_fireball", game.Sprite("SkillOrbs/PageOne/Orb0"));
 		Assert.True(game.Find("SkillOrbs/PageOne/Orb1").activeSelf);
 		Assert.False(game.Find("SkillOrbs/PageOne/Orb2").activeSelf);
 
@@ -59,11 +56,10 @@ public class J22_SkillOrbTests
 		Assert.True(button.interactable);
 		Assert.Equal(1 + 130, mask.sizeDelta.y, 1); // overfilled
 
-		var used = new List<Skill>();
-		Game.gameStream.EventsOfType<SkillEvent>().Where(e => e.type == SkillEvent.EventType.USED).Subscribe(e => used.Add(e.skill));
+		var events = GameFixture.Record<SkillEvent>();
 		game.Click("SkillOrbs/PageOne/Orb0/Mask/Button");
 		game.Step(0.3f);
-		Assert.Equal(new[] { fireball }, used);
+		Assert.Equal(new[] { fireball }, events.Where(e => e.type == SkillEvent.EventType.USED).Select(e => e.skill));
 		Assert.Equal(30, fireball.rage);
 		Assert.False(button.interactable);
 		Assert.Equal(1 + 30, mask.sizeDelta.y, 1);
@@ -84,7 +80,7 @@ public class J22_SkillOrbTests
 		Assert.Equal(180, Turned(game));
 		Swipe(game, TKSwipeDirection.Right);
 		Assert.Equal(0, Turned(game) % 360);
-		Assert.Equal("UI_skill_fireball", game.Find("SkillOrbs/PageOne/Orb0").GetComponent<Image>().sprite.name);
+		Assert.Equal("UI_skill_fireball", game.Sprite("SkillOrbs/PageOne/Orb0"));
 		Assert.Empty(Engine.Errors);
 	}
 }

@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using System.Text;
 using rail;
 using Xunit;
@@ -89,14 +88,6 @@ public class J23_RailNetworkTests
 		var remote = new RailID(42);
 		Assert.Equal("x", Read(b, bId, remote, 1, 1));
 		Assert.Equal(aId.id_, remote.id_);
-
-		// Host names: the list is filled from the native array; a null list gets only the result.
-		var ips = new List<string> { "stale" };
-		Assert.Equal(RailResult.kSuccess, a.ResolveHostname("localhost", ips));
-		Assert.Equal(new[] { "127.0.0.1" }, ips);
-		Assert.Equal(RailResult.kSuccess, a.ResolveHostname("localhost", null));
-		Assert.Equal(RailResult.kErrorNetworkHostnameNotResolved, a.ResolveHostname("example.invalid", ips));
-		Assert.Empty(ips);
 		Assert.Equal(RailResult.kSuccess, a.GetSessionState(bId, null));
 	}
 

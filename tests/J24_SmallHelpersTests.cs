@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using StandIn;
 using TMPro;
-using UniRx;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -24,12 +23,10 @@ public class J24_SmallHelpersTests
 	{
 		using var game = new GameFixture();
 		Assert.False(game.Find("Title/Menu/LeftHint").activeSelf); // the gamepad glyph hides at start
-		game.Click("Title/Menu/Content/Normal/NewGame");
-		game.Step(2);
+		game.NewGame();
 		var data = Game.instance.gameData;
 		var audio = Game.instance.audioManager;
-		var actions = new List<PlayerAction.ActionType>();
-		Game.gameStream.EventsOfType<PlayerAction>().Subscribe(a => actions.Add(a.type));
+		var actions = GameFixture.Record<PlayerAction>();
 
 		// The level-up effect follows the player, plays on a level-up and hides at the clip's end.
 		data.player.worldmap.position.Value = new Vector3(3, -2);
@@ -43,7 +40,7 @@ public class J24_SmallHelpersTests
 		Assert.False(vfx.GetComponent<Animator>().enabled);
 
 		game.Click("Game/GUI/HUD/TopRight/Settings");
-		Assert.Equal(new[] { PlayerAction.ActionType.UI_SYSTEM_PAUSE }, actions);
+		Assert.Equal(PlayerAction.ActionType.UI_SYSTEM_PAUSE, Assert.Single(actions).type);
 
 		// Animation events of the player's body: sounds, and a trail of dust or of water splashes.
 		Host.Send("Game/Player/Body", "Footstep");
@@ -58,7 +55,7 @@ public class J24_SmallHelpersTests
 		Host.Send("Game/Player/Body", "Slash");
 		Assert.Equal("sfx_slash", audio.lastEffect);
 		Host.Send("Game/Player/Body", "PlayChime", "chime_quest");
-		Assert.Equal("chime_quest", audio.lastChime);
+		Assert.Equal("chime_quest", audio.lastEffect);
 
 		// The warning circle grows inside its range with the progress and hides with the minimap.
 		var tell = VFXSystem.current.PlayTell("tell_circle", Vector3.zero);

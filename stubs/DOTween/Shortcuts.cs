@@ -10,7 +10,8 @@ namespace DG.Tweening
     public static class ShortcutExtensions
     {
         // Kills the tweens whose target is this component (sequences take the target of their first tween).
-        public static int DOKill(this Component target, bool complete = false) => DOTween.Kill(target, complete);
+        // src never asks to complete them first.
+        public static int DOKill(this Component target, bool complete = false) => DOTween.Kill(target);
 
         // Tweens the alpha only; the colour's other channels stay free to change.
         static Tweener Make(object target, float duration, Func<Color> get, Action<Color> set, float endAlpha)
@@ -61,13 +62,13 @@ namespace DG.Tweening
         public static Tweener DOBlendableScaleBy(this Transform target, Vector3 byValue, float duration)
             => DOTween.Blend(target, duration, () => target.localScale, v => target.localScale = v, _ => byValue, (v, d, p) => v + d * p);
 
-        // The local position swings toward punch and back, vibrato half-swings fading out, ending where it started.
-        public static Tweener DOPunchPosition(this Transform target, Vector3 punch, float duration, int vibrato = 10)
-            => Offset(target, duration, p => punch * ((1 - p) * (float)Math.Sin(p * Math.Max(vibrato, 1) * Math.PI)));
+        // The local position swings toward punch and back, 10 half-swings fading out, ending where it started.
+        public static Tweener DOPunchPosition(this Transform target, Vector3 punch, float duration)
+            => Offset(target, duration, p => punch * ((1 - p) * (float)Math.Sin(p * 10 * Math.PI)));
 
         // A deterministic shake in the x/y plane: vibrato shakes a second through fixed directions, fading out,
         // ending where it started.
-        public static Tweener DOShakePosition(this Transform target, float duration, float strength = 1f, int vibrato = 10)
+        public static Tweener DOShakePosition(this Transform target, float duration, float strength, int vibrato)
         {
             int shakes = Math.Max(2, (int)Math.Round(vibrato * duration));
             Func<int, Vector3> point = k =>
@@ -120,9 +121,6 @@ namespace DG.Tweening
             => Make(target, duration, () => target.color, c => target.color = c, endValue);
 
         // ---------- TextMesh Pro ----------
-
-        public static Tweener DOFade(this TMP_Text target, float endValue, float duration)
-            => Make(target, duration, () => target.color, c => target.color = c, endValue);
 
         public static Tweener DOColor(this TMP_Text target, Color endValue, float duration)
             => DOTween.Make(target, duration, () => target.color, c => target.color = c, endValue, DOTween.Lerp);

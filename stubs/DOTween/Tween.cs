@@ -64,14 +64,9 @@ namespace DG.Tweening
         internal bool started, completed, killed, inSequence;
         internal int createdFrame;
         float elapsed;
-        int loop;
 
         internal abstract void Startup();                 // reads start values
         internal abstract void Goto(float time);          // applies the state at this time within one loop
-        internal virtual void Rewind() => Goto(0);
-
-        bool Forward(int l) => loopType != LoopType.Yoyo || l % 2 == 0;
-        internal float FullDuration => loops < 0 ? duration : duration * loops;
 
         internal void Begin()
         {
@@ -82,7 +77,6 @@ namespace DG.Tweening
 
         internal void Update(float dt)
         {
-            if (killed) return;
             if (!started)
             {
                 delayDone += dt;
@@ -92,33 +86,15 @@ namespace DG.Tweening
                 if (killed) return;
             }
             float total = loops < 0 ? float.PositiveInfinity : duration * loops;
-            elapsed = duration <= 0 ? total : Math.Min(elapsed + dt, total);
-            int toLoop = duration <= 0 ? Math.Max(loops - 1, 0) : elapsed >= total ? loops - 1 : (int)(elapsed / duration);
-            float t = elapsed >= total ? duration : elapsed - toLoop * duration;
-            for (; loop < toLoop && !killed; loop++)
-            {
-                Goto(Forward(loop) ? duration : 0);
-                if (loopType == LoopType.Restart) Rewind();
-            }
-            if (killed) return;
-            Goto(Forward(loop) ? t : duration - t);
+            elapsed = Math.Min(elapsed + dt, total);
+            int loop = duration <= 0 ? 0 : Math.Min((int)(elapsed / duration), loops < 0 ? int.MaxValue : loops - 1);
+            float t = elapsed - loop * duration;
+            Goto(loopType == LoopType.Yoyo && loop % 2 == 1 ? duration - t : t);
             if (killed) return;
             onUpdate?.Invoke();
             if (killed || elapsed < total) return;
-            completed = true;
             onComplete?.Invoke();
             DoKill();
-        }
-
-        // Jumps to the end and calls OnComplete (not for infinite loops).
-        internal void DoComplete()
-        {
-            if (killed || completed || loops < 0) return;
-            if (!started) Begin();
-            loop = loops - 1;
-            Goto(Forward(loop) ? duration : 0);
-            completed = true;
-            onComplete?.Invoke();
         }
 
         internal void DoKill()
@@ -128,15 +104,13 @@ namespace DG.Tweening
             onKill?.Invoke();
         }
 
-        // Position inside a sequence (time from 0 to FullDuration, loops of a nested tween included).
+        // Position inside a sequence (time from 0 to duration).
         internal void SequencedGoto(float time)
         {
             if (!started) Begin();
-            int l = duration <= 0 ? 0 : Math.Min((int)(time / duration), Math.Max(loops, 1) - 1);
-            float t = time - l * duration;
-            Goto(Forward(l) ? t : duration - t);
+            Goto(time);
             onUpdate?.Invoke();
-            if (!completed && time >= FullDuration) { completed = true; onComplete?.Invoke(); }
+            if (!completed && time >= duration) { completed = true; onComplete?.Invoke(); }
         }
     }
 
@@ -165,13 +139,11 @@ namespace DG.Tweening
 
         Sequence Insert(float at, Tween t)
         {
-            if (t == null || t.inSequence) return this;
             t.inSequence = true;
-            if (t.loops < 0) t.loops = 1;
             if (target == null) target = t.target;
             lastStart = at;
             items.Add(new Item { at = at + t.delay, tween = t });
-            duration = Math.Max(duration, at + t.delay + t.FullDuration);
+            duration = Math.Max(duration, at + t.delay + t.duration);
             return this;
         }
 
@@ -192,28 +164,15 @@ namespace DG.Tweening
 
         internal override void Startup() { }
 
-        internal override void Rewind()
-        {
-            for (int i = items.Count - 1; i >= 0; i--)
-                if (items[i].tween != null && items[i].tween.started) items[i].tween.SequencedGoto(0);
-            cur = -1;
-        }
-
-        // Callbacks run when the time passes them going forward; nested tweens take their local time.
+        // Callbacks run when the time passes them; nested tweens take their local time.
         internal override void Goto(float time)
         {
-            bool forward = time >= cur;
             for (int n = 0; n < items.Count && !killed; n++)
             {
-                var it = items[forward ? n : items.Count - 1 - n];
-                if (it.callback != null)
-                {
-                    if (forward && cur < it.at && time >= it.at) it.callback();
-                    continue;
-                }
-                float end = it.at + it.tween.FullDuration;
-                if (forward ? time >= it.at && cur < end : cur >= it.at && time < end)
-                    it.tween.SequencedGoto(Math.Min(Math.Max(time - it.at, 0), it.tween.FullDuration));
+                var it = items[n];
+                if (it.callback != null) { if (cur < it.at && time >= it.at) it.callback(); }
+                else if (time >= it.at && cur < it.at + it.tween.duration)
+                    it.tween.SequencedGoto(Math.Min(time - it.at, it.tween.duration));
             }
             cur = time;
         }
@@ -254,28 +213,26 @@ namespace DG.Tweening
             tweens.RemoveAll(t => t.killed || t.inSequence);
         }
 
-        internal static int Kill(object target, bool complete)
+        internal static int Kill(object target)
         {
             Ensure();
             int n = 0;
             foreach (var t in tweens.ToArray())
             {
                 if (t.killed || t.inSequence || !Equals(t.target, target)) continue;
-                if (complete) t.DoComplete();
                 t.DoKill();
                 n++;
             }
             return n;
         }
 
-        internal static Tweener Make<T>(object target, float duration, Func<T> get, Action<T> set, T end, Func<T, T, float, T> lerp, Func<T, T, T> add = null)
+        internal static Tweener Make<T>(object target, float duration, Func<T> get, Action<T> set, T end, Func<T, T, float, T> lerp)
         {
             var t = new Tweener { target = target, duration = duration };
             t.setup = () =>
             {
                 T a = get();
-                T b = t.isRelative && add != null ? add(a, end) : end;
-                return p => set(lerp(a, b, p));
+                return p => set(lerp(a, end, p));
             };
             return Add(t);
         }
@@ -299,10 +256,10 @@ namespace DG.Tweening
         internal static Color Lerp(Color a, Color b, float p) => new Color(Lerp(a.r, b.r, p), Lerp(a.g, b.g, p), Lerp(a.b, b.b, p), Lerp(a.a, b.a, p));
 
         public static Tweener To(DOGetter<float> getter, DOSetter<float> setter, float endValue, float duration)
-            => Make(null, duration, () => getter(), v => setter(v), endValue, Lerp, (a, b) => a + b);
+            => Make(null, duration, () => getter(), v => setter(v), endValue, Lerp);
 
         public static Tweener To(DOGetter<Vector2> getter, DOSetter<Vector2> setter, Vector2 endValue, float duration)
-            => Make(null, duration, () => getter(), v => setter(v), endValue, Lerp, (a, b) => a + b);
+            => Make(null, duration, () => getter(), v => setter(v), endValue, Lerp);
 
         // A virtual tween: calls setter with values from startValue to endValue.
         public static Tweener To(DOSetter<float> setter, float startValue, float endValue, float duration)
@@ -313,26 +270,19 @@ namespace DG.Tweening
 
     public static class TweenExtensions
     {
-        public static void Kill(this Tween t, bool complete = false)
+        public static void Kill(this Tween t)
         {
-            if (t == null || t.inSequence) return;
-            if (complete) t.DoComplete();
-            t.DoKill();
+            if (!t.inSequence) t.DoKill();
         }
     }
 
     public static class TweenSettingsExtensions
     {
         public static T SetEase<T>(this T t, Ease ease) where T : Tween { t.ease = ease; return t; }
-        public static T SetLoops<T>(this T t, int loops, LoopType loopType) where T : Tween { t.loops = loops == 0 ? 1 : loops; t.loopType = loopType; return t; }
+        public static T SetLoops<T>(this T t, int loops, LoopType loopType) where T : Tween { t.loops = loops; t.loopType = loopType; return t; }
         public static T SetDelay<T>(this T t, float delay) where T : Tween { t.delay = delay; return t; }
         public static T SetUpdate<T>(this T t, bool isIndependentUpdate) where T : Tween { t.unscaled = isIndependentUpdate; return t; }
-        public static T SetUpdate<T>(this T t, UpdateType updateType, bool isIndependentUpdate = false) where T : Tween
-        {
-            t.isFixed = updateType == UpdateType.Fixed;
-            t.unscaled = isIndependentUpdate;
-            return t;
-        }
+        public static T SetUpdate<T>(this T t, UpdateType updateType) where T : Tween { t.isFixed = updateType == UpdateType.Fixed; return t; }
         public static T SetTarget<T>(this T t, object target) where T : Tween { t.target = target; return t; }
         public static T SetRelative<T>(this T t) where T : Tween { t.isRelative = true; return t; }
         public static T OnStart<T>(this T t, TweenCallback action) where T : Tween { t.onStart = action; return t; }

@@ -12,7 +12,7 @@ namespace MelreRio
         static Action<bool, string, string> fetched;
         static int generation = -1;
 
-        // (success, filename, json); success is false when the file is missing or unreadable.
+        // (success, filename, json); success is false when the file is missing.
         // Handlers belong to the engine world they were added in: StandIn.Engine.Reset drops them.
         public static event Action<bool, string, string> OnSavedGameFetched
         {
@@ -45,14 +45,7 @@ namespace MelreRio
 
         public void FetchSavedGame(string filename)
         {
-            string json = null;
-            try
-            {
-                if (File.Exists(PathOf(filename)))
-                    json = File.ReadAllText(PathOf(filename));
-            }
-            catch (IOException) { }
-            catch (UnauthorizedAccessException) { }
+            string json = File.Exists(PathOf(filename)) ? File.ReadAllText(PathOf(filename)) : null;
             Sync();
             fetched?.Invoke(json != null, filename, json);
         }

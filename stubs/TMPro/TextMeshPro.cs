@@ -14,7 +14,7 @@ namespace TMPro
         [SerializeField] protected float m_fontSize = 36f;
         [SerializeField] protected TMP_FontAsset m_fontAsset;
 
-        public virtual string text { get => m_text; set => m_text = value ?? ""; }
+        public string text { get => m_text; set => m_text = value ?? ""; }
         public float fontSize { get => m_fontSize; set => m_fontSize = value; }
         public TMP_FontAsset font { get => m_fontAsset; set => m_fontAsset = value; }
 

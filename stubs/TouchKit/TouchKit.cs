@@ -14,8 +14,6 @@ namespace Prime31.TouchKit
         Up = 4,
         Down = 8,
         Horizontal = Left | Right,
-        Vertical = Up | Down,
-        All = Horizontal | Vertical,
     }
 
     public struct TKRect
@@ -30,16 +28,11 @@ namespace Prime31.TouchKit
         public bool contains(Vector2 p) { return p.x >= x && p.x <= x + width && p.y >= y && p.y <= y + height; }
     }
 
-    public abstract class TKAbstractGestureRecognizer
-    {
-        public TKRect? boundaryFrame;
-
-        internal abstract void Swipe(TKSwipeDirection dir, Vector2 position);
-    }
-
-    public class TKSwipeRecognizer : TKAbstractGestureRecognizer
+    public class TKSwipeRecognizer
     {
         readonly TKSwipeDirection swipesToDetect;
+
+        public TKRect? boundaryFrame;
 
         public TKSwipeDirection completedSwipeDirection { get; private set; }
 
@@ -47,7 +40,7 @@ namespace Prime31.TouchKit
 
         public TKSwipeRecognizer(TKSwipeDirection swipesToDetect) { this.swipesToDetect = swipesToDetect; }
 
-        internal override void Swipe(TKSwipeDirection dir, Vector2 position)
+        internal void Swipe(TKSwipeDirection dir, Vector2 position)
         {
             if ((swipesToDetect & dir) == 0 || (boundaryFrame.HasValue && !boundaryFrame.Value.contains(position)))
                 return;
@@ -59,7 +52,7 @@ namespace Prime31.TouchKit
     public class TouchKit
     {
         static TouchKit _instance;
-        static readonly List<TKAbstractGestureRecognizer> recognizers = new List<TKAbstractGestureRecognizer>();
+        static readonly List<TKSwipeRecognizer> recognizers = new List<TKSwipeRecognizer>();
 
         // Swipe positions and boundary frames share this coordinate space (by default the screen's).
         public Vector2 designTimeResolution = new Vector2(Screen.width, Screen.height);
@@ -76,7 +69,7 @@ namespace Prime31.TouchKit
             generation = StandIn.Engine.Generation;
         }
 
-        public static void addGestureRecognizer(TKAbstractGestureRecognizer recognizer)
+        public static void addGestureRecognizer(TKSwipeRecognizer recognizer)
         {
             Sync();
             if (!recognizers.Contains(recognizer))

@@ -1,7 +1,6 @@
 // Stand-in for UniRx (reactive extensions for Unity): Unit, Subject, disposables, and the main-thread schedulers,
 // whose clocks run on the engine's frames (scaled or unscaled time).
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.ExceptionServices;
@@ -18,7 +17,7 @@ namespace UniRx
         public override int GetHashCode() => 0;
     }
 
-    public class Subject<T> : IObservable<T>, IObserver<T>
+    public class Subject<T> : IObservable<T>
     {
         sealed class Entry : IDisposable
         {
@@ -29,23 +28,12 @@ namespace UniRx
 
         readonly List<Entry> observers = new List<Entry>();
         bool stopped;
-        Exception error;
 
         public void OnNext(T value)
         {
             if (stopped) return;
             foreach (var e in observers.ToArray())
                 if (e.owner != null) e.observer.OnNext(value);
-        }
-
-        public void OnError(Exception exception)
-        {
-            if (stopped) return;
-            stopped = true;
-            error = exception;
-            var all = observers.ToArray();
-            observers.Clear();
-            foreach (var e in all) if (e.owner != null) { e.owner = null; e.observer.OnError(exception); }
         }
 
         public void OnCompleted()
@@ -59,11 +47,7 @@ namespace UniRx
 
         public IDisposable Subscribe(IObserver<T> observer)
         {
-            if (stopped)
-            {
-                if (error != null) observer.OnError(error); else observer.OnCompleted();
-                return Disposable.Empty;
-            }
+            if (stopped) { observer.OnCompleted(); return Disposable.Empty; }
             var e = new Entry { observer = observer, owner = this };
             observers.Add(e);
             return e;
@@ -105,29 +89,16 @@ namespace UniRx
         }
     }
 
-    public class CompositeDisposable : ICollection<IDisposable>, IDisposable
+    public class CompositeDisposable : IDisposable
     {
         readonly List<IDisposable> items = new List<IDisposable>();
 
         public bool IsDisposed { get; private set; }
-        public int Count => items.Count;
-        public bool IsReadOnly => false;
-
-        public CompositeDisposable() { }
-        public CompositeDisposable(params IDisposable[] disposables) { items.AddRange(disposables); }
 
         public void Add(IDisposable item)
         {
-            if (item == null) throw new ArgumentNullException(nameof(item));
             if (IsDisposed) item.Dispose();
             else items.Add(item);
-        }
-
-        public bool Remove(IDisposable item)
-        {
-            if (!items.Remove(item)) return false;
-            item.Dispose();
-            return true;
         }
 
         // Disposes every item; the collection stays usable.
@@ -144,39 +115,30 @@ namespace UniRx
             IsDisposed = true;
             Clear();
         }
-
-        public bool Contains(IDisposable item) => items.Contains(item);
-        public void CopyTo(IDisposable[] array, int arrayIndex) => items.CopyTo(array, arrayIndex);
-        public IEnumerator<IDisposable> GetEnumerator() => items.GetEnumerator();
-        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }
 
     internal sealed class AnonymousObservable<T> : IObservable<T>
     {
         readonly Func<IObserver<T>, IDisposable> subscribe;
         public AnonymousObservable(Func<IObserver<T>, IDisposable> subscribe) { this.subscribe = subscribe; }
-        public IDisposable Subscribe(IObserver<T> observer) => subscribe(observer) ?? Disposable.Empty;
+        public IDisposable Subscribe(IObserver<T> observer) => subscribe(observer);
     }
 
-    // Stops after the first OnError/OnCompleted.
+    // Stops after OnCompleted; nothing here raises errors, so OnError rethrows.
     internal sealed class AnonymousObserver<T> : IObserver<T>
     {
         readonly Action<T> onNext;
-        readonly Action<Exception> onError;
         readonly Action onCompleted;
         bool stopped;
 
-        public AnonymousObserver(Action<T> onNext, Action<Exception> onError, Action onCompleted)
+        public AnonymousObserver(Action<T> onNext, Action onCompleted)
         {
             this.onNext = onNext;
-            this.onError = onError ?? Rethrow;
             this.onCompleted = onCompleted;
         }
 
-        internal static void Rethrow(Exception e) => ExceptionDispatchInfo.Capture(e).Throw();
-
         public void OnNext(T value) { if (!stopped) onNext?.Invoke(value); }
-        public void OnError(Exception error) { if (stopped) return; stopped = true; onError(error); }
+        public void OnError(Exception error) => ExceptionDispatchInfo.Capture(error).Throw();
         public void OnCompleted() { if (stopped) return; stopped = true; onCompleted?.Invoke(); }
     }
 
@@ -228,9 +190,7 @@ namespace UniRx
 
         static void Ensure()
         {
-            if (generation == StandIn.Engine.Generation && StandIn.Engine.UpdateHooks.Contains(tick)) return;
-            if (generation != StandIn.Engine.Generation) items.Clear();
-            generation = StandIn.Engine.Generation;
+            if (generation != StandIn.Engine.Generation) { items.Clear(); generation = StandIn.Engine.Generation; }
             if (!StandIn.Engine.UpdateHooks.Contains(tick)) StandIn.Engine.UpdateHooks.Add(tick);
         }
 

@@ -10,19 +10,14 @@ namespace UniRx
     {
         internal static IObservable<T> Create<T>(Func<IObserver<T>, IDisposable> subscribe) => new AnonymousObservable<T>(subscribe);
 
-        static IObserver<T> Observer<T>(Action<T> onNext, Action<Exception> onError, Action onCompleted)
-            => new AnonymousObserver<T>(onNext, onError, onCompleted);
+        static IObserver<T> Observer<T>(Action<T> onNext, Action onCompleted) => new AnonymousObserver<T>(onNext, onCompleted);
 
         // ---------- subscribing ----------
 
         public static IDisposable Subscribe<T>(this IObservable<T> source, Action<T> onNext) => Subscribe(source, onNext, null);
 
         public static IDisposable Subscribe<T>(this IObservable<T> source, Action<T> onNext, Action onCompleted)
-        {
-            var d = new SingleDisposable();
-            d.Set(source.Subscribe(Observer(onNext, null, () => { d.Dispose(); onCompleted?.Invoke(); })));
-            return d;
-        }
+            => source.Subscribe(Observer(onNext, onCompleted));
 
         public static IDisposable SubscribeWithState<T, TState>(this IObservable<T> source, TState state, Action<T, TState> onNext)
             => Subscribe(source, x => onNext(x, state));
@@ -33,7 +28,7 @@ namespace UniRx
         public static IDisposable SubscribeWithState2<T, TState1, TState2>(this IObservable<T> source, TState1 state1, TState2 state2, Action<T, TState1, TState2> onNext, Action<TState1, TState2> onCompleted)
             => Subscribe(source, x => onNext(x, state1, state2), () => onCompleted(state1, state2));
 
-        public static T AddTo<T>(this T disposable, ICollection<IDisposable> container) where T : IDisposable
+        public static T AddTo<T>(this T disposable, CompositeDisposable container) where T : IDisposable
         {
             container.Add(disposable);
             return disposable;
@@ -42,7 +37,7 @@ namespace UniRx
         // Disposed when the component's GameObject is destroyed.
         public static T AddTo<T>(this T disposable, Component gameObjectComponent) where T : IDisposable
         {
-            if (gameObjectComponent == null || gameObjectComponent.gameObject == null) { disposable.Dispose(); return disposable; }
+            if (gameObjectComponent == null) { disposable.Dispose(); return disposable; }
             var go = gameObjectComponent.gameObject;
             var trigger = go.GetComponent<Triggers.ObservableDestroyTrigger>() ?? go.AddComponent<Triggers.ObservableDestroyTrigger>();
             trigger.Add(disposable);
@@ -51,21 +46,15 @@ namespace UniRx
 
         // ---------- factories ----------
 
-        public static IObservable<long> Timer(TimeSpan dueTime) => Timer(dueTime, Scheduler.MainThread);
-
-        public static IObservable<long> Timer(TimeSpan dueTime, IScheduler scheduler)
-            => Create<long>(o => scheduler.Schedule(dueTime, () => { o.OnNext(0); o.OnCompleted(); }));
+        public static IObservable<long> Timer(TimeSpan dueTime)
+            => Create<long>(o => Scheduler.MainThread.Schedule(dueTime, () => { o.OnNext(0); o.OnCompleted(); }));
 
         public static IObservable<long> Interval(TimeSpan period, IScheduler scheduler)
-        {
-            var clock = scheduler as FrameClock.MainThreadScheduler ?? (FrameClock.MainThreadScheduler)Scheduler.MainThread;
-            if (period <= TimeSpan.Zero) period = TimeSpan.FromMilliseconds(1);
-            return Create<long>(o =>
+            => Create<long>(o =>
             {
                 long i = 0;
-                return clock.At(period, period, () => o.OnNext(i++));
+                return ((FrameClock.MainThreadScheduler)scheduler).At(period, period, () => o.OnNext(i++));
             });
-        }
 
         public static IObservable<long> EveryUpdate()
             => Create<long>(o =>
@@ -85,10 +74,10 @@ namespace UniRx
         // ---------- operators ----------
 
         public static IObservable<T> Where<T>(this IObservable<T> source, Func<T, bool> predicate)
-            => Create<T>(o => source.Subscribe(Observer<T>(x => { if (predicate(x)) o.OnNext(x); }, o.OnError, o.OnCompleted)));
+            => Create<T>(o => source.Subscribe(Observer<T>(x => { if (predicate(x)) o.OnNext(x); }, o.OnCompleted)));
 
         public static IObservable<TR> Select<T, TR>(this IObservable<T> source, Func<T, TR> selector)
-            => Create<TR>(o => source.Subscribe(Observer<T>(x => o.OnNext(selector(x)), o.OnError, o.OnCompleted)));
+            => Create<TR>(o => source.Subscribe(Observer<T>(x => o.OnNext(selector(x)), o.OnCompleted)));
 
         public static IObservable<Unit> AsUnitObservable<T>(this IObservable<T> source) => source.Select(_ => Unit.Default);
 
@@ -104,7 +93,7 @@ namespace UniRx
                     left--;
                     o.OnNext(x);
                     if (left == 0) { d.Dispose(); o.OnCompleted(); }
-                }, o.OnError, o.OnCompleted)));
+                }, o.OnCompleted)));
                 return d;
             });
 
@@ -120,7 +109,7 @@ namespace UniRx
                     done = true;
                     d.Dispose();
                     o.OnCompleted();
-                }, o.OnError, o.OnCompleted)));
+                }, o.OnCompleted)));
                 return d;
             });
 
@@ -137,16 +126,16 @@ namespace UniRx
                     main.Dispose();
                     stop.Dispose();
                     o.OnCompleted();
-                }, o.OnError, null)));
+                }, null)));
                 if (!done)
-                    main.Set(source.Subscribe(Observer<T>(x => { if (!done) o.OnNext(x); }, o.OnError, () =>
+                    main.Set(source.Subscribe(Observer<T>(x => { if (!done) o.OnNext(x); }, () =>
                     {
                         if (done) return;
                         done = true;
                         stop.Dispose();
                         o.OnCompleted();
                     })));
-                return new CompositeDisposable(main, stop);
+                return Disposable.Create(() => { main.Dispose(); stop.Dispose(); });
             });
 
         public static IObservable<T> StartWith<T>(this IObservable<T> source, T value)
@@ -165,7 +154,7 @@ namespace UniRx
                 int running = all.Count;
                 var subs = new CompositeDisposable();
                 foreach (var s in all)
-                    subs.Add(s.Subscribe(Observer<T>(o.OnNext, o.OnError, () => { if (--running == 0) o.OnCompleted(); })));
+                    subs.Add(s.Subscribe(Observer<T>(o.OnNext, () => { if (--running == 0) o.OnCompleted(); })));
                 return subs;
             });
 
@@ -191,7 +180,7 @@ namespace UniRx
                     current.Dispose();
                     current = new SingleDisposable();
                     current.Set(schedule(emit));
-                }, e => { current.Dispose(); o.OnError(e); }, () => { current.Dispose(); emit(); o.OnCompleted(); }));
+                }, () => { current.Dispose(); emit(); o.OnCompleted(); }));
                 return Disposable.Create(() => { current.Dispose(); sub.Dispose(); });
             });
     }

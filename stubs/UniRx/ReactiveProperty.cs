@@ -45,24 +45,16 @@ namespace UniRx
     [Serializable] public class IntReactiveProperty : ReactiveProperty<int> { public IntReactiveProperty() { } public IntReactiveProperty(int v) : base(v) { } }
     [Serializable] public class FloatReactiveProperty : ReactiveProperty<float> { public FloatReactiveProperty() { } public FloatReactiveProperty(float v) : base(v) { } }
     [Serializable] public class BoolReactiveProperty : ReactiveProperty<bool> { public BoolReactiveProperty() { } public BoolReactiveProperty(bool v) : base(v) { } }
-    [Serializable] public class StringReactiveProperty : ReactiveProperty<string> { public StringReactiveProperty() { } public StringReactiveProperty(string v) : base(v) { } }
     [Serializable] public class Vector3ReactiveProperty : ReactiveProperty<Vector3> { public Vector3ReactiveProperty() { } public Vector3ReactiveProperty(Vector3 v) : base(v) { } }
 
     // Inspector range of a float/int reactive property.
     public class RangeReactivePropertyAttribute : PropertyAttribute
     {
-        public readonly float Min, Max;
-        public RangeReactivePropertyAttribute(float min, float max) { Min = min; Max = max; }
+        public RangeReactivePropertyAttribute(float min, float max) { }
     }
 
-    public struct CollectionReplaceEvent<T>
-    {
-        public int Index { get; }
-        public T OldValue { get; }
-        public T NewValue { get; }
-        public CollectionReplaceEvent(int index, T oldValue, T newValue) { Index = index; OldValue = oldValue; NewValue = newValue; }
-        public override string ToString() => $"Index:{Index} OldValue:{OldValue} NewValue:{NewValue}";
-    }
+    // src only needs to hear that an item was replaced, not which.
+    public struct CollectionReplaceEvent<T> { }
 
     // A list (IEnumerable, not IObservable, so LINQ stays unambiguous) that reports replaced items.
     [Serializable]
@@ -75,9 +67,8 @@ namespace UniRx
 
         protected override void SetItem(int index, T item)
         {
-            T old = this[index];
             base.SetItem(index, item);
-            replace?.OnNext(new CollectionReplaceEvent<T>(index, old, item));
+            replace?.OnNext(new CollectionReplaceEvent<T>());
         }
 
         public IObservable<CollectionReplaceEvent<T>> ObserveReplace() => replace ?? (replace = new Subject<CollectionReplaceEvent<T>>());

@@ -1,7 +1,6 @@
 // Stand-in for UniRx (reactive extensions for Unity): pointer triggers (components that turn EventSystems pointer
 // events into streams), the Button/Toggle binders, and the destroy trigger behind AddTo(Component).
 using System;
-using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
@@ -12,26 +11,23 @@ namespace UniRx.Triggers
     // The streams complete when the object is destroyed.
     public class ObservablePointerTrigger : MonoBehaviour, IPointerDownHandler, IPointerUpHandler, IPointerEnterHandler, IPointerExitHandler, IPointerClickHandler
     {
-        [NonSerialized] internal Subject<PointerEventData> down, up, enter, exit, click;
+        readonly Subject<PointerEventData>[] streams = new Subject<PointerEventData>[5];
 
-        internal static IObservable<PointerEventData> Stream(Component c, Func<ObservablePointerTrigger, Subject<PointerEventData>> get, Action<ObservablePointerTrigger, Subject<PointerEventData>> set)
+        internal static IObservable<PointerEventData> Stream(Component c, int kind)
         {
-            if (c == null || c.gameObject == null) return Observable.Create<PointerEventData>(o => { o.OnCompleted(); return null; });
             var t = c.GetComponent<ObservablePointerTrigger>() ?? c.gameObject.AddComponent<ObservablePointerTrigger>();
-            var s = get(t);
-            if (s == null) set(t, s = new Subject<PointerEventData>());
-            return s;
+            return t.streams[kind] ?? (t.streams[kind] = new Subject<PointerEventData>());
         }
 
-        public void OnPointerDown(PointerEventData eventData) => down?.OnNext(eventData);
-        public void OnPointerUp(PointerEventData eventData) => up?.OnNext(eventData);
-        public void OnPointerEnter(PointerEventData eventData) => enter?.OnNext(eventData);
-        public void OnPointerExit(PointerEventData eventData) => exit?.OnNext(eventData);
-        public void OnPointerClick(PointerEventData eventData) => click?.OnNext(eventData);
+        public void OnPointerDown(PointerEventData eventData) => streams[0]?.OnNext(eventData);
+        public void OnPointerUp(PointerEventData eventData) => streams[1]?.OnNext(eventData);
+        public void OnPointerEnter(PointerEventData eventData) => streams[2]?.OnNext(eventData);
+        public void OnPointerExit(PointerEventData eventData) => streams[3]?.OnNext(eventData);
+        public void OnPointerClick(PointerEventData eventData) => streams[4]?.OnNext(eventData);
 
         void OnDestroy()
         {
-            foreach (var s in new[] { down, up, enter, exit, click }) s?.OnCompleted();
+            foreach (var s in streams) s?.OnCompleted();
         }
     }
 
@@ -48,19 +44,19 @@ namespace UniRx.Triggers
     public static class ObservableTriggerExtensions
     {
         public static IObservable<PointerEventData> OnPointerDownAsObservable(this UIBehaviour component)
-            => ObservablePointerTrigger.Stream(component, t => t.down, (t, s) => t.down = s);
+            => ObservablePointerTrigger.Stream(component, 0);
 
         public static IObservable<PointerEventData> OnPointerUpAsObservable(this UIBehaviour component)
-            => ObservablePointerTrigger.Stream(component, t => t.up, (t, s) => t.up = s);
+            => ObservablePointerTrigger.Stream(component, 1);
 
         public static IObservable<PointerEventData> OnPointerEnterAsObservable(this UIBehaviour component)
-            => ObservablePointerTrigger.Stream(component, t => t.enter, (t, s) => t.enter = s);
+            => ObservablePointerTrigger.Stream(component, 2);
 
         public static IObservable<PointerEventData> OnPointerExitAsObservable(this UIBehaviour component)
-            => ObservablePointerTrigger.Stream(component, t => t.exit, (t, s) => t.exit = s);
+            => ObservablePointerTrigger.Stream(component, 3);
 
         public static IObservable<PointerEventData> OnPointerClickAsObservable(this UIBehaviour component)
-            => ObservablePointerTrigger.Stream(component, t => t.click, (t, s) => t.click = s);
+            => ObservablePointerTrigger.Stream(component, 4);
     }
 }
 

@@ -5,15 +5,7 @@ using UnityEngine.SocialPlatforms;
 
 namespace UnityEngine
 {
-    public struct jvalue
-    {
-        public bool z; public byte b; public char c; public short s; public int i; public long j; public float f; public double d; public IntPtr l;
-    }
-
-    public sealed class AndroidJavaException : Exception
-    {
-        public AndroidJavaException(string message) : base(message) { }
-    }
+    public struct jvalue { }
 
     // A pretend Java object: a class name and fields. The calls the scripts make answer as a device would,
     // except that the package has no signatures.
@@ -25,7 +17,7 @@ namespace UnityEngine
         internal readonly string className;
         internal readonly Dictionary<string, object> fields = new Dictionary<string, object>();
 
-        public AndroidJavaObject(string className, params object[] args) { this.className = className; }
+        internal AndroidJavaObject(string className) { this.className = className; }
 
         public IntPtr GetRawObject() => Handle(this);
         public void Dispose() { }
@@ -38,10 +30,10 @@ namespace UnityEngine
         }
 
         internal static object FromHandle(IntPtr h)
-            => handles.TryGetValue(h, out var o) ? o : throw new AndroidJavaException("java.lang.NullPointerException");
+            => handles.TryGetValue(h, out var o) ? o : throw new InvalidOperationException("java.lang.NullPointerException");
 
         public T Get<T>(string fieldName) => fields.TryGetValue(fieldName, out var v) ? (T)v
-            : throw new AndroidJavaException("java.lang.NoSuchFieldError: " + fieldName);
+            : throw new InvalidOperationException("java.lang.NoSuchFieldError: " + fieldName);
 
         public T GetStatic<T>(string fieldName)
         {
@@ -49,13 +41,12 @@ namespace UnityEngine
             {
                 ("com.unity3d.player.UnityPlayer", "currentActivity") => new AndroidJavaObject("android.app.Activity"),
                 ("android.content.pm.PackageManager", "GET_SIGNATURES") => 64,
-                _ => throw new AndroidJavaException("java.lang.NoSuchFieldError: " + fieldName),
+                _ => throw new InvalidOperationException("java.lang.NoSuchFieldError: " + fieldName),
             };
             return (T)v;
         }
 
         public T Call<T>(string methodName, params object[] args) => (T)Invoke(methodName);
-        public void Call(string methodName, params object[] args) => Invoke(methodName);
 
         internal object Invoke(string methodName)
         {
@@ -72,7 +63,7 @@ namespace UnityEngine
                     var info = new AndroidJavaObject("android.content.pm.PackageInfo");
                     info.fields["signatures"] = new AndroidJavaObject[0];
                     return info;
-                default: throw new AndroidJavaException("java.lang.NoSuchMethodError: " + methodName);
+                default: throw new InvalidOperationException("java.lang.NoSuchMethodError: " + methodName);
             }
         }
     }
@@ -82,16 +73,10 @@ namespace UnityEngine
         public AndroidJavaClass(string className) : base(className) { }
     }
 
+    // Handles stand for Java objects, classes and method ids; a method runs on the object it is called on.
     public static class AndroidJNI
     {
-        static readonly Dictionary<string, string> classes = new Dictionary<string, string>
-        {
-            { "android/content/ContextWrapper", "android.app.Activity" },
-            { "java/io/File", "java.io.File" },
-        };
-
-        public static IntPtr FindClass(string name)
-            => classes.TryGetValue(name, out var cls) ? AndroidJavaObject.Handle(cls) : throw new AndroidJavaException("java.lang.ClassNotFoundException: " + name);
+        public static IntPtr FindClass(string name) => AndroidJavaObject.Handle(name);
 
         public static IntPtr CallObjectMethod(IntPtr obj, IntPtr methodID, jvalue[] args)
             => AndroidJavaObject.Handle(Call(obj, methodID));
@@ -99,18 +84,13 @@ namespace UnityEngine
         public static string CallStringMethod(IntPtr obj, IntPtr methodID, jvalue[] args) => (string)Call(obj, methodID);
 
         static object Call(IntPtr obj, IntPtr methodID)
-        {
-            var target = (AndroidJavaObject)AndroidJavaObject.FromHandle(obj);
-            var (cls, method) = ((string, string))AndroidJavaObject.FromHandle(methodID);
-            if (target.className != cls) throw new AndroidJavaException("java.lang.IncompatibleClassChangeError: " + method);
-            return target.Invoke(method);
-        }
+            => ((AndroidJavaObject)AndroidJavaObject.FromHandle(obj)).Invoke((string)AndroidJavaObject.FromHandle(methodID));
     }
 
     public static class AndroidJNIHelper
     {
         public static IntPtr GetMethodID(IntPtr javaClass, string methodName, string signature)
-            => AndroidJavaObject.Handle(((string)AndroidJavaObject.FromHandle(javaClass), methodName));
+            => AndroidJavaObject.Handle(methodName);
     }
 
     public static class Social
@@ -121,13 +101,7 @@ namespace UnityEngine
 
 namespace UnityEngine.SocialPlatforms
 {
-    public interface IUserProfile
-    {
-        string userName { get; }
-        string id { get; }
-    }
-
-    public interface ILocalUser : IUserProfile
+    public interface ILocalUser
     {
         bool authenticated { get; }
         void Authenticate(Action<bool> callback);
@@ -136,11 +110,9 @@ namespace UnityEngine.SocialPlatforms
 
 namespace StandIn
 {
-    // Signed out until the host signs in (Engine.SignedIn) or Authenticate is answered (Engine.SignInAnswer).
+    // Signed out until Authenticate is answered (Engine.SignInAnswer).
     internal sealed class LocalUser : UnityEngine.SocialPlatforms.ILocalUser
     {
-        public string userName => "Player";
-        public string id => "0";
         public bool authenticated => Engine.SignedIn;
         public void Authenticate(Action<bool> callback)
         {

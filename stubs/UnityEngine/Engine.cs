@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 
 namespace StandIn
 {
@@ -21,31 +20,29 @@ namespace StandIn
         // Per-frame ticks of the libraries (UniRx clock, DOTween). Cleared by Reset: compare Generation and re-add.
         internal static readonly List<Action> UpdateHooks = new List<Action>();
         internal static readonly List<Action> FixedHooks = new List<Action>();
-        internal static readonly List<Action> LateHooks = new List<Action>();
         internal static int Generation;
 
         // Every error and exception logged (Debug.LogError*, exceptions thrown by game code during messages).
         public static readonly List<string> Errors = new List<string>();
         public static bool QuitRequested { get; internal set; }
-        public static RuntimePlatform Platform = RuntimePlatform.Android;
-        public static int ScreenWidth = 1920, ScreenHeight = 1080;
+        public const int ScreenWidth = 1920, ScreenHeight = 1080;
         public static Vector3 mousePosition { get; set; }
         // Social sign-in: whether the local user is signed in, and what Authenticate answers.
-        public static bool SignedIn;
+        internal static bool SignedIn;
         public static bool SignInAnswer = true;
 
         static readonly List<GameObject> objects = new List<GameObject>();
         static readonly List<Behaviour> pendingStart = new List<Behaviour>();
         static readonly List<Coroutine> coroutines = new List<Coroutine>();
-        static readonly List<UnityEngine.Object> pendingDestroy = new List<UnityEngine.Object>();
+        static readonly List<GameObject> pendingDestroy = new List<GameObject>();
         static readonly List<SceneData> scenes = new List<SceneData>();
         static readonly Dictionary<string, Action> sceneBuilders = new Dictionary<string, Action>();
-        static readonly List<(AsyncOperation op, string name, LoadSceneMode mode, SceneData unload)> sceneOps = new List<(AsyncOperation, string, LoadSceneMode, SceneData)>();
+        static readonly List<(AsyncOperation op, string name, SceneData unload)> sceneOps = new List<(AsyncOperation, string, SceneData)>();
         internal static readonly Dictionary<string, UnityEngine.Object> resources = new Dictionary<string, UnityEngine.Object>();
         internal static readonly HashSet<int> keys = new HashSet<int>(), keysDown = new HashSet<int>(), keysUp = new HashSet<int>();
         static readonly HashSet<int> nextDown = new HashSet<int>(), nextUp = new HashSet<int>();
         static SceneData active, building, ddol;
-        static int nextOrder, nextHandle;
+        static int nextHandle;
         static bool inEndOfFrame;
 
         static Engine() { Reset(); }
@@ -55,14 +52,12 @@ namespace StandIn
             objects.Clear(); pendingStart.Clear(); coroutines.Clear(); pendingDestroy.Clear();
             scenes.Clear(); sceneBuilders.Clear(); sceneOps.Clear(); resources.Clear();
             keys.Clear(); keysDown.Clear(); keysUp.Clear(); nextDown.Clear(); nextUp.Clear();
-            UpdateHooks.Clear(); FixedHooks.Clear(); LateHooks.Clear();
+            UpdateHooks.Clear(); FixedHooks.Clear();
             Errors.Clear();
             Generation++;
             QuitRequested = false; SignedIn = false; SignInAnswer = true;
-            Platform = RuntimePlatform.Android; ScreenWidth = 1920; ScreenHeight = 1080;
             mousePosition = Vector3.zero;
             Time.Reset();
-            Cursor.visible = true;
             PlayerPrefs.DeleteAll();
             building = null;
             ddol = new SceneData { name = "DontDestroyOnLoad", loaded = true, handle = -1 };
@@ -95,7 +90,6 @@ namespace StandIn
             Run(UpdateHooks);
             RunCoroutines(false);
             Broadcast("LateUpdate");
-            Run(LateHooks);
             foreach (var o in pendingDestroy.ToArray()) DestroyNow(o);
             pendingDestroy.Clear();
             inEndOfFrame = true;
@@ -127,7 +121,7 @@ namespace StandIn
             foreach (var go in objects.ToArray())
                 if (go.lifeActive)
                     foreach (var c in go.components.ToArray())
-                        if (c is MonoBehaviour mb && mb.isActiveAndEnabled) Message(mb, "OnApplicationPause", paused, false);
+                        if (c is MonoBehaviour mb && mb.isActiveAndEnabled) Message(mb, "OnApplicationPause", paused);
         }
 
         // ---------- input ----------
@@ -145,7 +139,6 @@ namespace StandIn
 
         internal static void Register(GameObject go)
         {
-            go.order = nextOrder++;
             go.sceneData = building ?? active;
             go.lifeActive = building == null;
             objects.Add(go);
@@ -192,7 +185,7 @@ namespace StandIn
                 go.lifeActive = now;
                 foreach (var c in go.components.ToArray())
                 {
-                    if (!now && c is MonoBehaviour mb) StopCoroutines(mb, null);
+                    if (!now && c is MonoBehaviour mb) StopCoroutines(mb);
                     SyncComponent(c, now);
                 }
             }
@@ -202,7 +195,6 @@ namespace StandIn
         internal static void SyncComponent(Component c, bool active)
         {
             if (c.destroyed || Deferred(c.go)) return;
-            active &= !c.dying;
             if (active && !c.awoken)
             {
                 c.awoken = true;
@@ -234,54 +226,28 @@ namespace StandIn
             foreach (var ch in go.tf.children) SetScene(ch.go, s);
         }
 
-        internal static int RootIndex(GameObject go)
+        internal static void DontDestroyOnLoad(GameObject go)
         {
-            int i = 0;
-            foreach (var o in objects)
-            {
-                if (o == go) return i;
-                if (o.tf.parentTf == null && o.sceneData == go.sceneData) i++;
-            }
-            return 0;
+            if (go.sceneData != null) SetScene(go.tf.root.go, ddol);
         }
 
-        internal static void DontDestroyOnLoad(UnityEngine.Object target)
+        // The scripts destroy whole objects only.
+        internal static void Destroy(GameObject go, bool immediate)
         {
-            var go = target as GameObject ?? (target as Component)?.gameObject;
-            if (go == null || go.sceneData == null) return;
-            SetScene(go.tf.root.go, ddol);
+            if (ReferenceEquals(go, null) || go.destroyed) return;
+            if (immediate) DestroyNow(go);
+            else if (!pendingDestroy.Contains(go)) pendingDestroy.Add(go);
         }
 
-        internal static void Destroy(UnityEngine.Object obj, bool immediate)
+        static void DestroyNow(GameObject go)
         {
-            if (ReferenceEquals(obj, null) || obj.destroyed) return;
-            if (immediate) DestroyNow(obj);
-            else if (!pendingDestroy.Contains(obj)) pendingDestroy.Add(obj);
-        }
-
-        static void DestroyNow(UnityEngine.Object obj)
-        {
-            if (obj.destroyed) return;
-            if (obj is GameObject go)
-            {
-                MarkDying(go);
-                Sync(go);
-                CallDestroy(go);
-                go.tf.parentTf?.children.Remove(go.tf);
-                go.tf.parentTf = null;
-                MarkDestroyed(go);
-            }
-            else if (obj is Component c)
-            {
-                if (c is Transform) { Debug.LogError("Destroying the transform component is not permitted."); return; }
-                c.dying = true;
-                if (c is MonoBehaviour mb) StopCoroutines(mb, null);
-                SyncComponent(c, false);
-                if (c.awoken && c is MonoBehaviour) Call(c, "OnDestroy");
-                c.go.components.Remove(c);
-                c.destroyed = true;
-            }
-            else obj.destroyed = true;
+            if (go.destroyed) return;
+            MarkDying(go);
+            Sync(go);
+            CallDestroy(go);
+            go.tf.parentTf?.children.Remove(go.tf);
+            go.tf.parentTf = null;
+            MarkDestroyed(go);
         }
 
         static void MarkDying(GameObject go)
@@ -326,7 +292,7 @@ namespace StandIn
         }
 
         // Calls the named method with the argument (or with none); true if a method was found.
-        internal static bool Message(MonoBehaviour mb, string name, object arg, bool allowNoArg)
+        internal static bool Message(MonoBehaviour mb, string name, object arg)
         {
             var m = Find(mb.GetType(), name, 1);
             if (m != null && (arg == null ? !m.GetParameters()[0].ParameterType.IsValueType : m.GetParameters()[0].ParameterType.IsInstanceOfType(arg)))
@@ -335,17 +301,14 @@ namespace StandIn
                 return true;
             }
             m = Find(mb.GetType(), name, 0);
-            if (m == null || !allowNoArg) return false;
+            if (m == null) return false;
             Invoke(mb, m, null);
             return true;
         }
 
         static void Invoke(Component c, MethodInfo m, object[] args)
         {
-            try
-            {
-                if (m.Invoke(c, args) is IEnumerator routine && c is MonoBehaviour mb) StartCoroutine(mb, routine);
-            }
+            try { m.Invoke(c, args); }
             catch (TargetInvocationException e) { Debug.LogException(e.InnerException ?? e); }
         }
 
@@ -365,10 +328,9 @@ namespace StandIn
             return co;
         }
 
-        internal static void StopCoroutines(MonoBehaviour owner, IEnumerator routine)
+        internal static void StopCoroutines(MonoBehaviour owner)
         {
-            foreach (var co in coroutines)
-                if (co.owner == owner && (routine == null || co.stack.Contains(routine))) co.stopped = true;
+            foreach (var co in coroutines) if (co.owner == owner) co.stopped = true;
         }
 
         static void RunCoroutines(bool endOfFrame)
@@ -390,7 +352,7 @@ namespace StandIn
             switch (co.waitFor)
             {
                 case WaitForSeconds _: return Time.time >= co.waitUntil;
-                case CustomYieldInstruction y: return !y.keepWaiting;
+                case WaitUntil u: return u.predicate();
                 case Coroutine other: return other.done || other.stopped;
                 case AsyncOperation op: return op.isDone;
                 default: return true;
@@ -400,32 +362,21 @@ namespace StandIn
         static void Advance(Coroutine co)
         {
             co.waitFor = null;
-            while (!co.stopped)
+            bool more;
+            try { more = co.routine.MoveNext(); }
+            catch (Exception e) { Debug.LogException(e); co.done = true; return; }
+            if (!more)
             {
-                var top = co.stack.Peek();
-                bool more;
-                try { more = top.MoveNext(); }
-                catch (Exception e) { Debug.LogException(e); co.done = true; return; }
-                if (!more)
-                {
-                    co.stack.Pop();
-                    if (co.stack.Count == 0)
-                    {
-                        co.done = true;
-                        // Whoever waits on this coroutine goes on in the same frame.
-                        foreach (var waiter in coroutines.ToArray())
-                            if (waiter.waitFor == co && !waiter.stopped && !waiter.done && waiter.owner.go.lifeActive) Advance(waiter);
-                        return;
-                    }
-                    continue;
-                }
-                object y = top.Current;
-                if (y is IEnumerator nested && !(y is CustomYieldInstruction)) { co.stack.Push(nested); continue; }
-                co.waitFor = y;
-                co.readyFrame = Time.frameCount + (y is WaitForEndOfFrame && !inEndOfFrame ? 0 : 1);
-                if (y is WaitForSeconds w) co.waitUntil = Time.time + w.seconds;
+                co.done = true;
+                // Whoever waits on this coroutine goes on in the same frame.
+                foreach (var waiter in coroutines.ToArray())
+                    if (waiter.waitFor == co && !waiter.stopped && !waiter.done && waiter.owner.go.lifeActive) Advance(waiter);
                 return;
             }
+            object y = co.routine.Current;
+            co.waitFor = y;
+            co.readyFrame = Time.frameCount + (y is WaitForEndOfFrame && !inEndOfFrame ? 0 : 1);
+            if (y is WaitForSeconds w) co.waitUntil = Time.time + w.seconds;
         }
 
         // ---------- scenes ----------
@@ -473,10 +424,11 @@ namespace StandIn
             if (active == null) { active = NewScene("Untitled"); active.loaded = true; }
         }
 
-        internal static AsyncOperation LoadSceneAsync(string name, LoadSceneMode mode)
+        // Every load is additive (the only mode the scripts use).
+        internal static AsyncOperation LoadSceneAsync(string name)
         {
             var op = new AsyncOperation();
-            sceneOps.Add((op, name, mode, null));
+            sceneOps.Add((op, name, null));
             return op;
         }
 
@@ -484,7 +436,7 @@ namespace StandIn
         {
             var op = new AsyncOperation();
             if (s == null || !s.loaded) { op.Finish(); return op; }
-            sceneOps.Add((op, null, LoadSceneMode.Additive, s));
+            sceneOps.Add((op, null, s));
             return op;
         }
 
@@ -504,24 +456,16 @@ namespace StandIn
                     continue;
                 }
                 else if (!op.allowSceneActivation) continue;
-                else
-                {
-                    if (entry.mode == LoadSceneMode.Single) foreach (var s in scenes.ToArray()) UnloadNow(s);
-                    var scene = NewScene(entry.name);
-                    if (entry.mode == LoadSceneMode.Single) active = scene;
-                    Build(scene);
-                }
+                else Build(NewScene(entry.name));
                 sceneOps.Remove(entry);
                 op.Finish();
             }
         }
 
         internal static SceneData ActiveScene => active;
-        internal static bool SetActiveScene(SceneData s)
+        internal static void SetActiveScene(SceneData s)
         {
-            if (s == null || !s.loaded || !scenes.Contains(s)) return false;
-            active = s;
-            return true;
+            if (s != null && s.loaded && scenes.Contains(s)) active = s;
         }
         internal static SceneData SceneByName(string name) => scenes.Find(s => s.name == name);
         internal static int SceneCount => scenes.Count;

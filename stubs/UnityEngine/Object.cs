@@ -2,7 +2,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.Reflection;
 using UnityEngine.SceneManagement;
 
 namespace UnityEngine
@@ -20,7 +19,6 @@ namespace UnityEngine
         public static bool operator !=(Object a, Object b) => !(a == b);
         public override bool Equals(object o) => ReferenceEquals(this, o) || (o == null && destroyed);
         public override int GetHashCode() => base.GetHashCode();
-        public int GetInstanceID() => System.Runtime.CompilerServices.RuntimeHelpers.GetHashCode(this);
         public override string ToString() => name + " (" + GetType().FullName + ")";
 
         public static T Instantiate<T>(T original) where T : Object => (T)StandIn.Cloner.Clone(original, null, false);
@@ -28,16 +26,15 @@ namespace UnityEngine
         public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object
             => (T)StandIn.Cloner.Clone(original, parent, worldPositionStays);
 
-        public static void Destroy(Object obj) => StandIn.Engine.Destroy(obj, false);
-        public static void DestroyImmediate(Object obj) => StandIn.Engine.Destroy(obj, true);
-        public static void DontDestroyOnLoad(Object target) => StandIn.Engine.DontDestroyOnLoad(target);
+        public static void Destroy(GameObject obj) => StandIn.Engine.Destroy(obj, false);
+        public static void DestroyImmediate(GameObject obj) => StandIn.Engine.Destroy(obj, true);
+        public static void DontDestroyOnLoad(GameObject target) => StandIn.Engine.DontDestroyOnLoad(target);
 
         public static T FindObjectOfType<T>() where T : Object
         {
             foreach (var go in StandIn.Engine.AllObjects())
             {
                 if (!go.activeInHierarchy) continue;
-                if (go is T g) return g;
                 foreach (var c in go.components) if (c is T t) return t;
             }
             return null;
@@ -53,24 +50,19 @@ namespace UnityEngine
         [NonSerialized] internal bool selfActive = true;
         [NonSerialized] internal bool lifeActive;      // whether the lifecycle sees it as active
         [NonSerialized] internal StandIn.SceneData sceneData;   // null: an asset (prefab), outside every scene
-        [NonSerialized] internal int order;
         [NonSerialized] internal bool dying;
 
         public int layer;
         public string tag = "Untagged";
 
-        public GameObject() : this("New Game Object") { }
-        public GameObject(string name) : this(name, null) { }
+        // The only component the scripts and the host name here is RectTransform.
         public GameObject(string name, params Type[] components)
         {
             this.name = name;
-            bool rect = components != null && Array.IndexOf(components, typeof(RectTransform)) >= 0;
-            tf = rect ? new RectTransform() : new Transform();
+            tf = Array.IndexOf(components, typeof(RectTransform)) >= 0 ? new RectTransform() : new Transform();
             tf.go = this;
             this.components.Add(tf);
             StandIn.Engine.Register(this);
-            if (components != null)
-                foreach (var t in components) if (t != typeof(RectTransform) && t != typeof(Transform)) AddComponent(t);
         }
 
         public Transform transform => tf;
@@ -91,8 +83,7 @@ namespace UnityEngine
         public Component AddComponent(Type type)
         {
             foreach (RequireComponent rc in type.GetCustomAttributes(typeof(RequireComponent), true))
-                foreach (var req in new[] { rc.m_Type0, rc.m_Type1 })
-                    if (req != null && !req.IsAbstract && GetComponent(req) == null) AddComponent(req);
+                if (!rc.m_Type0.IsAbstract && GetComponent(rc.m_Type0) == null) AddComponent(rc.m_Type0);
             if (typeof(Transform).IsAssignableFrom(type))
             {
                 if (type == typeof(RectTransform) && !(tf is RectTransform)) { tf.ReplaceWith(new RectTransform()); return tf; }
@@ -138,16 +129,14 @@ namespace UnityEngine
             return default;
         }
 
-        public void SendMessage(string methodName) => SendMessage(methodName, null, SendMessageOptions.RequireReceiver);
         public void SendMessage(string methodName, object value) => SendMessage(methodName, value, SendMessageOptions.RequireReceiver);
-        public void SendMessage(string methodName, SendMessageOptions options) => SendMessage(methodName, null, options);
         // Reaches every MonoBehaviour of an active object, enabled or not.
         public void SendMessage(string methodName, object value, SendMessageOptions options)
         {
             if (!activeInHierarchy) return;
             bool any = false;
             foreach (var c in components.ToArray())
-                if (c is MonoBehaviour mb && !mb.destroyed && StandIn.Engine.Message(mb, methodName, value, true)) any = true;
+                if (c is MonoBehaviour mb && !mb.destroyed && StandIn.Engine.Message(mb, methodName, value)) any = true;
             if (!any && options == SendMessageOptions.RequireReceiver)
                 Debug.LogError("SendMessage " + methodName + " has no receiver!");
         }
@@ -158,16 +147,10 @@ namespace UnityEngine
             return null;
         }
 
-        // An active object by name, or by path from a root object ("Root/Child/Leaf").
+        // An active object by name.
         public static GameObject Find(string name)
         {
-            string first = name.Split('/')[0], rest = name.Length > first.Length ? name.Substring(first.Length + 1) : null;
-            foreach (var go in StandIn.Engine.AllObjects())
-            {
-                if (go.name != first || !go.activeInHierarchy || (rest != null && go.tf.parentTf != null)) continue;
-                var t = rest == null ? go.tf : go.tf.Find(rest);
-                if (t != null && t.go.activeInHierarchy) return t.go;
-            }
+            foreach (var go in StandIn.Engine.AllObjects()) if (go.name == name && go.activeInHierarchy) return go;
             return null;
         }
     }
@@ -175,23 +158,19 @@ namespace UnityEngine
     public class Component : Object
     {
         [NonSerialized] internal GameObject go;
-        [NonSerialized] internal bool awoken, dying;
+        [NonSerialized] internal bool awoken;
 
         public GameObject gameObject => go;
         public Transform transform => go?.tf;
         public override string name { get => go?.name; set { if (go != null) go.name = value; } }
-        public string tag { get => go.tag; set => go.tag = value; }
 
         public T GetComponent<T>() => go.GetComponent<T>();
-        public Component GetComponent(Type type) => go.GetComponent(type);
-        public T[] GetComponents<T>() => go.GetComponents<T>();
         public T GetComponentInChildren<T>() => go.GetComponentInChildren<T>(false);
         public T GetComponentInChildren<T>(bool includeInactive) => go.GetComponentInChildren<T>(includeInactive);
         public T[] GetComponentsInChildren<T>() => go.GetComponentsInChildren<T>(false);
         public T[] GetComponentsInChildren<T>(bool includeInactive) => go.GetComponentsInChildren<T>(includeInactive);
         public T GetComponentInParent<T>() => go.GetComponentInParent<T>();
-        public void SendMessage(string methodName) => go.SendMessage(methodName);
-        public void SendMessage(string methodName, object value) => go.SendMessage(methodName, value);
+        public void SendMessage(string methodName, object value = null) => go.SendMessage(methodName, value);
         public void SendMessage(string methodName, object value, SendMessageOptions options) => go.SendMessage(methodName, value, options);
     }
 
@@ -219,19 +198,10 @@ namespace UnityEngine
     {
         public Coroutine StartCoroutine(IEnumerator routine) => StandIn.Engine.StartCoroutine(this, routine);
         public void StopCoroutine(Coroutine routine) { if (routine != null) routine.stopped = true; }
-        public void StopCoroutine(IEnumerator routine) => StandIn.Engine.StopCoroutines(this, routine);
-        public void StopAllCoroutines() => StandIn.Engine.StopCoroutines(this, null);
+        public void StopAllCoroutines() => StandIn.Engine.StopCoroutines(this);
     }
 
     public class YieldInstruction { }
-
-    public abstract class CustomYieldInstruction : IEnumerator
-    {
-        public abstract bool keepWaiting { get; }
-        public object Current => null;
-        public bool MoveNext() => keepWaiting;
-        public void Reset() { }
-    }
 
     public sealed class WaitForSeconds : YieldInstruction
     {
@@ -241,22 +211,21 @@ namespace UnityEngine
 
     public sealed class WaitForEndOfFrame : YieldInstruction { }
 
-    public sealed class WaitUntil : CustomYieldInstruction
+    public sealed class WaitUntil : YieldInstruction
     {
-        readonly Func<bool> predicate;
+        internal readonly Func<bool> predicate;
         public WaitUntil(Func<bool> predicate) { this.predicate = predicate; }
-        public override bool keepWaiting => !predicate();
     }
 
     public sealed class Coroutine : YieldInstruction
     {
         internal readonly MonoBehaviour owner;
-        internal readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
+        internal readonly IEnumerator routine;
         internal bool stopped, done;
         internal object waitFor;
         internal float waitUntil;
         internal int readyFrame;
-        internal Coroutine(MonoBehaviour owner, IEnumerator routine) { this.owner = owner; stack.Push(routine); }
+        internal Coroutine(MonoBehaviour owner, IEnumerator routine) { this.owner = owner; this.routine = routine; }
     }
 
     public class AsyncOperation : YieldInstruction

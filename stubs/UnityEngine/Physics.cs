@@ -6,44 +6,25 @@ namespace UnityEngine
     public abstract class Collider2D : Behaviour
     {
         public bool isTrigger;
-        public Vector2 offset;
-        public abstract Bounds bounds { get; }
         public abstract bool OverlapPoint(Vector2 point);
-
-        // Local point of the collider's shape (offset removed) for a world point.
-        internal Vector2 Local(Vector2 world) => (Vector2)transform.InverseTransformPoint(world) - offset;
-
-        internal Bounds BoundsOf(Vector2[] pts)
-        {
-            if (pts == null || pts.Length == 0) return new Bounds(transform.TransformPoint(offset), Vector3.zero);
-            Vector3 min = new Vector3(float.MaxValue, float.MaxValue), max = new Vector3(float.MinValue, float.MinValue);
-            foreach (var p in pts)
-            {
-                Vector3 w = transform.TransformPoint(p + offset);
-                min = new Vector3(Math.Min(min.x, w.x), Math.Min(min.y, w.y), w.z);
-                max = new Vector3(Math.Max(max.x, w.x), Math.Max(max.y, w.y), w.z);
-            }
-            return new Bounds((min + max) * 0.5f, max - min);
-        }
     }
 
     public sealed class CircleCollider2D : Collider2D
     {
         public float radius = 0.5f;
-        float WorldRadius { get { var s = transform.lossyScale; return radius * Math.Max(Math.Abs(s.x), Math.Abs(s.y)); } }
-        public override Bounds bounds => new Bounds(transform.TransformPoint(offset), new Vector3(2 * WorldRadius, 2 * WorldRadius, 0));
         public override bool OverlapPoint(Vector2 point)
-            => ((Vector2)transform.TransformPoint(offset) - point).magnitude <= WorldRadius;
+        {
+            var s = transform.lossyScale;
+            return ((Vector2)transform.position - point).magnitude <= radius * Math.Max(Math.Abs(s.x), Math.Abs(s.y));
+        }
     }
 
     public sealed class BoxCollider2D : Collider2D
     {
         public Vector2 size = Vector2.one;
-        public override Bounds bounds
-            => BoundsOf(new[] { new Vector2(-size.x, -size.y) * 0.5f, new Vector2(size.x, size.y) * 0.5f, new Vector2(-size.x, size.y) * 0.5f, new Vector2(size.x, -size.y) * 0.5f });
         public override bool OverlapPoint(Vector2 point)
         {
-            Vector2 l = Local(point);
+            Vector2 l = transform.InverseTransformPoint(point);
             return Math.Abs(l.x) <= size.x / 2 && Math.Abs(l.y) <= size.y / 2;
         }
     }
@@ -51,10 +32,25 @@ namespace UnityEngine
     public sealed class PolygonCollider2D : Collider2D
     {
         public Vector2[] points = { new Vector2(-0.5f, -0.5f), new Vector2(0.5f, -0.5f), new Vector2(0.5f, 0.5f), new Vector2(-0.5f, 0.5f) };
-        public override Bounds bounds => BoundsOf(points);
+
+        public Bounds bounds
+        {
+            get
+            {
+                Vector3 min = new Vector3(float.MaxValue, float.MaxValue), max = new Vector3(float.MinValue, float.MinValue);
+                foreach (var p in points)
+                {
+                    Vector3 w = transform.TransformPoint(p);
+                    min = new Vector3(Math.Min(min.x, w.x), Math.Min(min.y, w.y), w.z);
+                    max = new Vector3(Math.Max(max.x, w.x), Math.Max(max.y, w.y), w.z);
+                }
+                return new Bounds { min = min, max = max };
+            }
+        }
+
         public override bool OverlapPoint(Vector2 point)
         {
-            Vector2 p = Local(point);
+            Vector2 p = transform.InverseTransformPoint(point);
             bool inside = false;
             for (int i = 0, j = points.Length - 1; i < points.Length; j = i++)
             {
@@ -67,16 +63,10 @@ namespace UnityEngine
 
     public sealed class EdgeCollider2D : Collider2D
     {
-        public Vector2[] points = { new Vector2(-0.5f, 0), new Vector2(0.5f, 0) };
-        public override Bounds bounds => BoundsOf(points);
         public override bool OverlapPoint(Vector2 point) => false;
     }
 
-    public class Collider : Component
-    {
-        public bool enabled = true;
-        public bool isTrigger;
-    }
+    public class Collider : Component { }
 
     public static class Physics2D
     {
@@ -92,17 +82,16 @@ namespace UnityEngine
         }
     }
 
-    [Flags]
-    public enum RigidbodyConstraints2D { None = 0, FreezePositionX = 1, FreezePositionY = 2, FreezeRotation = 4, FreezePosition = 3, FreezeAll = 7 }
-    public enum RigidbodySleepMode2D { NeverSleep, StartAwake, StartAsleep }
-    public enum CollisionDetectionMode2D { Discrete, Continuous }
+    public enum RigidbodyConstraints2D { FreezeRotation = 4, FreezeAll = 7 }
+    public enum RigidbodySleepMode2D { NeverSleep }
+    public enum CollisionDetectionMode2D { Continuous = 1 }
 
+    // No simulation: the settings are kept and nothing reads them.
     public sealed class Rigidbody2D : Component
     {
-        bool awake = true;
         public bool simulated = true;
         public RigidbodyConstraints2D constraints;
-        public RigidbodySleepMode2D sleepMode = RigidbodySleepMode2D.StartAwake;
+        public RigidbodySleepMode2D sleepMode;
         public CollisionDetectionMode2D collisionDetectionMode;
 
         // The body and its transform are one: moving one moves the other.
@@ -112,8 +101,7 @@ namespace UnityEngine
             set => transform.position = new Vector3(value.x, value.y, transform.position.z);
         }
 
-        public void MovePosition(Vector2 p) { position = p; awake = true; }
-        public void WakeUp() => awake = true;
-        public bool IsAwake() => awake;
+        public void MovePosition(Vector2 p) => position = p;
+        public void WakeUp() { }
     }
 }

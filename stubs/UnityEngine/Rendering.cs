@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: assets (Material, Sprite, Texture, TextAsset), renderers, Camera, Animator, Canvas, CanvasGroup
+// Stand-in for the Unity engine: assets (Material, Sprite, RenderTexture, TextAsset), renderers, Camera, Animator, Canvas, CanvasGroup
 using System;
 using System.Collections.Generic;
 
@@ -22,23 +22,17 @@ namespace UnityEngine
         public Rect rect = new Rect(0, 0, 100, 100);
     }
 
-    public class Texture : Object
+    public class RenderTexture : Object
     {
-        public int width = 256, height = 256;
-        public Vector2 texelSize => new Vector2(1f / width, 1f / height);
-    }
-
-    public class RenderTexture : Texture
-    {
+        public int width, height;
         public RenderTexture(int width, int height, int depth) { this.width = width; this.height = height; }
+        public Vector2 texelSize => new Vector2(1f / width, 1f / height);
     }
 
     public class TextAsset : Object
     {
-        readonly string content;
-        public TextAsset() : this("") { }
-        public TextAsset(string text) { content = text; }
-        public string text => content;
+        public TextAsset(string text) { this.text = text; }
+        public string text { get; }
     }
 
     public class Renderer : Component
@@ -60,9 +54,7 @@ namespace UnityEngine
 
     public sealed class Camera : Behaviour
     {
-        public bool orthographic = true;
         public float orthographicSize = 5f;
-        public float nearClipPlane = 0.3f;
         public RenderTexture targetTexture;
         float? aspectSet;
 
@@ -83,33 +75,28 @@ namespace UnityEngine
             return new Vector3(v.x * pixelWidth, v.y * pixelHeight, v.z);
         }
 
-        public Vector3 ViewportToWorldPoint(Vector3 v)
+        public Vector3 ScreenToWorldPoint(Vector3 s)
         {
-            var l = new Vector3((v.x - 0.5f) * 2f * orthographicSize * aspect, (v.y - 0.5f) * 2f * orthographicSize, v.z);
+            var l = new Vector3((s.x / pixelWidth - 0.5f) * 2f * orthographicSize * aspect, (s.y / pixelHeight - 0.5f) * 2f * orthographicSize, s.z);
             return transform.position + transform.rotation * l;
         }
 
-        public Vector3 ScreenToWorldPoint(Vector3 s) => ViewportToWorldPoint(new Vector3(s.x / pixelWidth, s.y / pixelHeight, s.z));
-
-        public Ray ScreenPointToRay(Vector3 s)
-            => new Ray(ScreenToWorldPoint(new Vector3(s.x, s.y, nearClipPlane)), transform.rotation * Vector3.forward);
+        public Ray ScreenPointToRay(Vector3 s) => new Ray(ScreenToWorldPoint(s), transform.rotation * Vector3.forward);
     }
 
-    public enum AnimatorCullingMode { AlwaysAnimate, CullUpdateTransforms, CullCompletely }
+    public enum AnimatorCullingMode { AlwaysAnimate }
 
     public struct AnimatorStateInfo
     {
         public int shortNameHash;
-        public int fullPathHash;
-        public float normalizedTime;
-        public float length;
     }
 
-    // No clips: parameters are kept, Play sets the current state; the host moves on by Play or SendMessage.
+    // No clips: triggers are kept, bools and floats drive nothing, Play sets the current state (one layer);
+    // the host moves on by Play or SendMessage.
     public sealed class Animator : Behaviour
     {
-        readonly Dictionary<int, object> parameters = new Dictionary<int, object>();
-        readonly Dictionary<int, AnimatorStateInfo> states = new Dictionary<int, AnimatorStateInfo>();
+        readonly HashSet<int> triggers = new HashSet<int>();
+        int state;
         public float speed = 1f;
         public AnimatorCullingMode cullingMode;
 
@@ -126,44 +113,24 @@ namespace UnityEngine
             }
         }
 
-        public void SetTrigger(int id) => parameters[id] = true;
-        public void SetTrigger(string name) => SetTrigger(StringToHash(name));
-        public void ResetTrigger(int id) => parameters[id] = false;
+        public void SetTrigger(int id) => triggers.Add(id);
+        public void ResetTrigger(int id) => triggers.Remove(id);
         public void ResetTrigger(string name) => ResetTrigger(StringToHash(name));
-        public void SetBool(int id, bool value) => parameters[id] = value;
-        public void SetBool(string name, bool value) => SetBool(StringToHash(name), value);
-        public void SetFloat(int id, float value) => parameters[id] = value;
-        public void SetFloat(string name, float value) => SetFloat(StringToHash(name), value);
-        public void SetInteger(int id, int value) => parameters[id] = value;
-        public void SetInteger(string name, int value) => SetInteger(StringToHash(name), value);
-        public bool GetBool(int id) => parameters.TryGetValue(id, out var v) && v is bool b && b;
-        public bool GetBool(string name) => GetBool(StringToHash(name));
-        public float GetFloat(int id) => parameters.TryGetValue(id, out var v) && v is float f ? f : 0f;
-        public float GetFloat(string name) => GetFloat(StringToHash(name));
-        public int GetInteger(int id) => parameters.TryGetValue(id, out var v) && v is int i ? i : 0;
-        public int GetInteger(string name) => GetInteger(StringToHash(name));
-        // Whether a trigger is set and not yet consumed (for the host: it consumes it by calling ResetTrigger or Play).
-        public bool GetTrigger(int id) => GetBool(id);
-        public bool GetTrigger(string name) => GetBool(name);
+        // No clips and no state machine: bool and float parameters drive nothing here.
+        public void SetBool(int id, bool value) { }
+        public void SetFloat(int id, float value) { }
+        // Whether a trigger is set and not yet consumed (for the host: ResetTrigger consumes it).
+        public bool GetTrigger(int id) => triggers.Contains(id);
+        public bool GetTrigger(string name) => GetTrigger(StringToHash(name));
 
-        public void Play(int stateNameHash, int layer = -1, float normalizedTime = 0f)
-        {
-            int l = layer < 0 ? 0 : layer;
-            states[l] = new AnimatorStateInfo { shortNameHash = stateNameHash, fullPathHash = stateNameHash, normalizedTime = normalizedTime, length = 1f };
-        }
+        public void Play(int stateNameHash, int layer = -1, float normalizedTime = 0f) => state = stateNameHash;
+        public void Play(string stateName, int layer = -1, float normalizedTime = 0f) => state = StringToHash(stateName);
 
-        public void Play(string stateName, int layer = -1, float normalizedTime = 0f) => Play(StringToHash(stateName), layer, normalizedTime);
-
-        public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
-            => states.TryGetValue(layerIndex, out var s) ? s : default;
+        public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) => new AnimatorStateInfo { shortNameHash = state };
     }
-
-    public enum RenderMode { ScreenSpaceOverlay, ScreenSpaceCamera, WorldSpace }
 
     public sealed class Canvas : Behaviour
     {
-        public RenderMode renderMode;
-        public Camera worldCamera;
         public static void ForceUpdateCanvases() { }
     }
 

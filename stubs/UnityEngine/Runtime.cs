@@ -4,42 +4,33 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
+    // Nothing changes the time scale: scaled and unscaled time run alike.
     public static class Time
     {
         public static float deltaTime { get; private set; }
-        public static float unscaledDeltaTime { get; private set; }
+        public static float unscaledDeltaTime => deltaTime;
         public static float time { get; private set; }
-        public static float unscaledTime { get; private set; }
-        public static float realtimeSinceStartup { get; private set; }
-        public static float timeScale { get; set; } = 1f;
+        public static float realtimeSinceStartup => time;
         public static int frameCount { get; private set; }
-        public static float fixedDeltaTime { get; set; } = 0.02f;
 
         internal static void Reset()
         {
-            deltaTime = unscaledDeltaTime = time = unscaledTime = realtimeSinceStartup = 0f;
-            timeScale = 1f; frameCount = 0; fixedDeltaTime = 0.02f;
+            deltaTime = time = 0f;
+            frameCount = 0;
         }
 
         internal static void Advance(float dt)
         {
-            unscaledDeltaTime = dt;
-            deltaTime = dt * timeScale;
-            fixedDeltaTime = dt;
-            time += deltaTime;
-            unscaledTime += dt;
-            realtimeSinceStartup += dt;
+            deltaTime = dt;
+            time += dt;
             frameCount++;
         }
     }
 
     public enum KeyCode
     {
-        None = 0, Backspace = 8, Tab = 9, Return = 13, Escape = 27, Space = 32,
-        Alpha0 = 48, Alpha1, Alpha2, Alpha3, Alpha4, Alpha5, Alpha6, Alpha7, Alpha8, Alpha9,
-        A = 97, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z,
-        UpArrow = 273, DownArrow, RightArrow, LeftArrow,
-        Mouse0 = 323, Mouse1, Mouse2,
+        Backspace = 8, Return = 13, Escape = 27, Space = 32, Alpha1 = 49,
+        E = 101, M = 109, P = 112, Q = 113, RightArrow = 275, LeftArrow = 276,
     }
 
     public static class Input
@@ -48,7 +39,6 @@ namespace UnityEngine
         public static bool GetMouseButton(int button) => StandIn.Engine.keys.Contains(-1 - button);
         public static bool GetMouseButtonDown(int button) => StandIn.Engine.keysDown.Contains(-1 - button);
         public static bool GetMouseButtonUp(int button) => StandIn.Engine.keysUp.Contains(-1 - button);
-        public static bool GetKey(KeyCode key) => StandIn.Engine.keys.Contains((int)key);
         public static bool GetKeyDown(KeyCode key) => StandIn.Engine.keysDown.Contains((int)key);
     }
 
@@ -60,10 +50,8 @@ namespace UnityEngine
 
     public static class Cursor
     {
-        public static bool visible { get; set; } = true;
+        public static bool visible => true;
     }
-
-    public enum LogType { Error, Assert, Warning, Log, Exception }
 
     public static class Debug
     {
@@ -82,15 +70,14 @@ namespace UnityEngine
 
     public enum RuntimePlatform
     {
-        OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, WindowsEditor = 7, IPhonePlayer = 8, Android = 11,
-        LinuxPlayer = 13, LinuxEditor = 16, PS4 = 25, XboxOne = 27, Switch = 32,
+        OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, WindowsEditor = 7, Android = 11,
+        LinuxPlayer = 13, PS4 = 25, XboxOne = 27, Switch = 32,
     }
 
     public static class Application
     {
-        public static RuntimePlatform platform => StandIn.Engine.Platform;
+        public static RuntimePlatform platform => RuntimePlatform.Android;
         public static string identifier => "com.example.game";
-        public static string persistentDataPath => StandIn.Engine.DataPath;
 
         // Asks the host to stop; the process keeps running.
         public static void Quit()
@@ -103,24 +90,19 @@ namespace UnityEngine
     public static class PlayerPrefs
     {
         static readonly Dictionary<string, string> prefs = new Dictionary<string, string>();
-        public static string GetString(string key) => GetString(key, "");
-        public static string GetString(string key, string defaultValue) => prefs.TryGetValue(key, out var v) ? v : defaultValue;
+        public static string GetString(string key) => prefs.TryGetValue(key, out var v) ? v : "";
         public static void SetString(string key, string value) => prefs[key] = value;
         public static void DeleteAll() => prefs.Clear();
     }
 
-    public struct LayerMask
+    public static class LayerMask
     {
         // The project's layer table: Unity's built-in layers and the names the scripts ask for.
         static readonly string[] names =
         {
             "Default", "TransparentFX", "Ignore Raycast", null, "Water", "UI", null, null,
-            "Player", "Enemy", "GameTrigger", "ObjectiveTrigger", "PlayerMover", "PlayerMoverFlying",
+            "GameTrigger", "ObjectiveTrigger", "PlayerMover", "PlayerMoverFlying",
         };
-
-        public int value;
-        public static implicit operator int(LayerMask m) => m.value;
-        public static implicit operator LayerMask(int v) => new LayerMask { value = v };
 
         public static int NameToLayer(string layerName) => Array.IndexOf(names, layerName);
 

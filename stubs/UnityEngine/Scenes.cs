@@ -1,11 +1,10 @@
 // Stand-in for the Unity engine: SceneManager and Scene over the scene builders the host registers; Resources
 using System;
 using System.IO;
-using UnityEngine.SceneManagement;
 
 namespace UnityEngine.SceneManagement
 {
-    public enum LoadSceneMode { Single, Additive }
+    public enum LoadSceneMode { Additive = 1 }
 
     public struct Scene
     {
@@ -15,7 +14,6 @@ namespace UnityEngine.SceneManagement
         public bool isLoaded => data != null && data.loaded;
         public int handle => data?.handle ?? 0;
         public int rootCount => GetRootGameObjects().Length;
-        public bool IsValid() => data != null;
         public GameObject[] GetRootGameObjects() => data == null ? new GameObject[0] : StandIn.Engine.Roots(data);
         public static bool operator ==(Scene a, Scene b) => a.data == b.data;
         public static bool operator !=(Scene a, Scene b) => a.data != b.data;
@@ -28,12 +26,10 @@ namespace UnityEngine.SceneManagement
         public static int sceneCount => StandIn.Engine.SceneCount;
         public static Scene GetSceneAt(int index) => new Scene(StandIn.Engine.SceneAt(index));
         public static Scene GetActiveScene() => new Scene(StandIn.Engine.ActiveScene);
-        public static bool SetActiveScene(Scene scene) => StandIn.Engine.SetActiveScene(scene.data);
+        public static void SetActiveScene(Scene scene) => StandIn.Engine.SetActiveScene(scene.data);
         public static Scene GetSceneByName(string name) => new Scene(StandIn.Engine.SceneByName(name));
-        public static AsyncOperation LoadSceneAsync(string sceneName) => LoadSceneAsync(sceneName, LoadSceneMode.Single);
-        public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode) => StandIn.Engine.LoadSceneAsync(sceneName, mode);
+        public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode) => StandIn.Engine.LoadSceneAsync(sceneName);
         public static AsyncOperation UnloadSceneAsync(Scene scene) => StandIn.Engine.UnloadSceneAsync(scene.data);
-        public static AsyncOperation UnloadSceneAsync(string sceneName) => StandIn.Engine.UnloadSceneAsync(StandIn.Engine.SceneByName(sceneName));
     }
 }
 
@@ -48,24 +44,15 @@ namespace UnityEngine
     // Host-registered objects first, then text files under <output>/Resources/<path>.<ext> as TextAssets.
     public static class Resources
     {
-        public static T Load<T>(string path) where T : Object => Load(path, typeof(T)) as T;
-
-        public static Object Load(string path) => Load(path, typeof(Object));
-
-        public static Object Load(string path, Type type)
+        public static T Load<T>(string path) where T : Object
         {
-            if (StandIn.Engine.resources.TryGetValue(path, out var obj))
-            {
-                if (type.IsInstanceOfType(obj)) return obj;
-                if (obj is GameObject go && typeof(Component).IsAssignableFrom(type)) return go.GetComponent(type);
-                return null;
-            }
-            if (!type.IsAssignableFrom(typeof(TextAsset))) return null;
+            if (StandIn.Engine.resources.TryGetValue(path, out var obj)) return obj as T ?? (obj as GameObject)?.GetComponent<T>();
+            if (typeof(T) != typeof(TextAsset)) return null;
             string file = FindFile(path);
             if (file == null) return null;
             var asset = new TextAsset(File.ReadAllText(file)) { name = Path.GetFileNameWithoutExtension(file) };
             StandIn.Engine.resources[path] = asset;
-            return asset;
+            return asset as T;
         }
 
         static string FindFile(string path)
@@ -84,7 +71,5 @@ namespace UnityEngine
             request.Finish();
             return request;
         }
-
-        public static ResourceRequest LoadAsync(string path) => LoadAsync<Object>(path);
     }
 }

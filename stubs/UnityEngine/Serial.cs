@@ -57,14 +57,12 @@ namespace StandIn
         internal static UnityEngine.Object Clone(UnityEngine.Object original, Transform parent, bool worldPositionStays)
         {
             if (original == null) throw new ArgumentException("The Object you want to instantiate is null.");
-            var go = original as GameObject ?? (original as Component)?.gameObject;
-            if (go == null) return CloneAsset(original);
+            var go = original as GameObject ?? ((Component)original).gameObject;
 
             var map = new Dictionary<object, object>(ReferenceEqualityComparer.Instance);
             var root = Structure(go, map);
             foreach (var pair in map)
-                if (pair.Key is Component c && !(c is Transform) || pair.Key is Transform)
-                    CopyFields(pair.Key, pair.Value, map);
+                if (pair.Key is Component) CopyFields(pair.Key, pair.Value, map);
             foreach (var pair in map)
                 if (pair.Key is Behaviour b) ((Behaviour)pair.Value).enabled = b.enabled;
             root.name = go.name + "(Clone)";
@@ -98,14 +96,6 @@ namespace StandIn
             return dst;
         }
 
-        static UnityEngine.Object CloneAsset(UnityEngine.Object original)
-        {
-            var copy = (UnityEngine.Object)Serial.New(original.GetType());
-            CopyFields(original, copy, null);
-            copy.name = original.name + "(Clone)";
-            return copy;
-        }
-
         static void CopyFields(object src, object dst, Dictionary<object, object> map)
         {
             foreach (var f in Serial.Fields(src.GetType()))
@@ -117,7 +107,7 @@ namespace StandIn
         static object Copy(object v, Type t, Dictionary<object, object> map, int depth)
         {
             if (typeof(UnityEngine.Object).IsAssignableFrom(t))
-                return v != null && map != null && map.TryGetValue(v, out var m) ? m : v;
+                return v != null && map.TryGetValue(v, out var m) ? m : v;
             if (Serial.IsPlain(t)) return t == typeof(string) ? v ?? "" : v;
             if (t.IsArray)
             {
@@ -158,19 +148,12 @@ namespace UnityEngine
             return sb.ToString();
         }
 
-        public static T FromJson<T>(string json) => (T)FromJson(json, typeof(T));
-
-        public static object FromJson(string json, Type type)
+        public static T FromJson<T>(string json)
         {
-            if (string.IsNullOrEmpty(json)) return null;
-            var o = StandIn.Serial.New(type);
+            if (string.IsNullOrEmpty(json)) return default;
+            var o = StandIn.Serial.New(typeof(T));
             Fill(o, new Reader(json).Document());
-            return o;
-        }
-
-        public static void FromJsonOverwrite(string json, object objectToOverwrite)
-        {
-            if (!string.IsNullOrEmpty(json)) Fill(objectToOverwrite, new Reader(json).Document());
+            return (T)o;
         }
 
         // ---------- writing ----------
@@ -183,7 +166,7 @@ namespace UnityEngine
         static void WriteObject(StringBuilder sb, object o, Type t, bool pretty, int level)
         {
             var fields = StandIn.Serial.Fields(t);
-            if (fields.Length == 0 || (o == null && level >= 10)) { sb.Append("{}"); return; }
+            if (fields.Length == 0) { sb.Append("{}"); return; }
             o = o ?? StandIn.Serial.New(t);
             sb.Append('{');
             for (int i = 0; i < fields.Length; i++)
@@ -203,16 +186,8 @@ namespace UnityEngine
             if (t == typeof(string)) WriteString(sb, (string)v ?? "");
             else if (t == typeof(bool)) sb.Append((bool)v ? "true" : "false");
             else if (t == typeof(float)) sb.Append(Number(((float)v).ToString("R", CultureInfo.InvariantCulture)));
-            else if (t == typeof(double)) sb.Append(Number(((double)v).ToString("R", CultureInfo.InvariantCulture)));
             else if (t.IsEnum) sb.Append(System.Convert.ToInt64(v).ToString(CultureInfo.InvariantCulture));
-            else if (t == typeof(char)) sb.Append(((int)(char)v).ToString(CultureInfo.InvariantCulture));
             else if (t.IsPrimitive) sb.Append(System.Convert.ToString(v, CultureInfo.InvariantCulture));
-            else if (typeof(Object).IsAssignableFrom(t))
-            {
-                sb.Append('{'); Indent(sb, pretty, level + 1);
-                sb.Append(pretty ? "\"instanceID\": " : "\"instanceID\":").Append(v is Object uo && uo ? uo.GetInstanceID() : 0);
-                Indent(sb, pretty, level); sb.Append('}');
-            }
             else if (t.IsArray || StandIn.Serial.IsList(t))
             {
                 var e = t.IsArray ? t.GetElementType() : t.GetGenericArguments()[0];
@@ -246,8 +221,6 @@ namespace UnityEngine
                     case '\n': sb.Append("\\n"); break;
                     case '\r': sb.Append("\\r"); break;
                     case '\t': sb.Append("\\t"); break;
-                    case '\b': sb.Append("\\b"); break;
-                    case '\f': sb.Append("\\f"); break;
                     default:
                         if (c < 0x20) sb.Append("\\u").Append(((int)c).ToString("X4"));
                         else sb.Append(c);
@@ -268,22 +241,16 @@ namespace UnityEngine
 
         static object ReadValue(object v, Type t, object current)
         {
-            if (t == typeof(string)) return v as string ?? (v as Num)?.text ?? "";
+            if (t == typeof(string)) return v as string ?? "";
             if (t == typeof(bool)) return v is bool b && b;
             if (t.IsPrimitive || t.IsEnum)
             {
-                string n = (v as Num)?.text ?? v as string;
-                if (n == null) return v is bool bb ? System.Convert.ChangeType(bb ? 1 : 0, t) : current;
+                if (!(v is Num n)) return current;
                 var inv = CultureInfo.InvariantCulture;
-                if (t == typeof(float)) return float.Parse(n, NumberStyles.Float, inv);
-                if (t == typeof(double)) return double.Parse(n, NumberStyles.Float, inv);
-                bool whole = n.IndexOfAny(new[] { '.', 'e', 'E' }) < 0;
-                if (t.IsEnum) return Enum.ToObject(t, whole ? long.Parse(n, inv) : (long)double.Parse(n, NumberStyles.Float, inv));
-                if (t == typeof(char)) return (char)long.Parse(n, inv);
-                if (t == typeof(ulong)) return ulong.Parse(n, inv);
-                return whole ? System.Convert.ChangeType(long.Parse(n, inv), t, inv) : System.Convert.ChangeType(double.Parse(n, NumberStyles.Float, inv), t, inv);
+                if (t == typeof(float)) return float.Parse(n.text, NumberStyles.Float, inv);
+                if (t.IsEnum) return Enum.ToObject(t, long.Parse(n.text, inv));
+                return System.Convert.ChangeType(long.Parse(n.text, inv), t, inv);
             }
-            if (typeof(Object).IsAssignableFrom(t)) return null;
             if (t.IsArray || StandIn.Serial.IsList(t))
             {
                 var e = t.IsArray ? t.GetElementType() : t.GetGenericArguments()[0];
@@ -390,8 +357,6 @@ namespace UnityEngine
                         case 'n': sb.Append('\n'); break;
                         case 'r': sb.Append('\r'); break;
                         case 't': sb.Append('\t'); break;
-                        case 'b': sb.Append('\b'); break;
-                        case 'f': sb.Append('\f'); break;
                         case 'u': sb.Append((char)int.Parse(s.Substring(p, 4), NumberStyles.HexNumber)); p += 4; break;
                         default: sb.Append(e); break;
                     }

@@ -72,7 +72,7 @@ namespace UnityEngine
             StandIn.Engine.Reparented(go);
         }
 
-        public int GetSiblingIndex() => parentTf == null ? StandIn.Engine.RootIndex(go) : parentTf.children.IndexOf(this);
+        public int GetSiblingIndex() => parentTf == null ? 0 : parentTf.children.IndexOf(this);
 
         public void SetSiblingIndex(int index)
         {

@@ -1,16 +1,11 @@
 // Stand-in for the Unity engine: uGUI (Graphic, Image, Text, Selectable, Button, Toggle, ScrollRect, masks, layout, scaler) and EventSystems
 using System;
-using System.Collections.Generic;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
 
 namespace UnityEngine.EventSystems
 {
-    public abstract class UIBehaviour : MonoBehaviour
-    {
-        public virtual bool IsActive() => isActiveAndEnabled;
-    }
-
+    public abstract class UIBehaviour : MonoBehaviour { }
 
     public class EventSystem : UIBehaviour { }
 
@@ -19,13 +14,12 @@ namespace UnityEngine.EventSystems
         public BaseEventData(EventSystem eventSystem) { }
     }
 
+    // Every press is the left button.
     public class PointerEventData : BaseEventData
     {
-        public enum InputButton { Left, Right, Middle }
+        public enum InputButton { Left }
         public PointerEventData(EventSystem eventSystem) : base(eventSystem) { }
-        public Vector2 position;
         public InputButton button;
-        public int pointerId;
     }
 
     public interface IEventSystemHandler { }
@@ -66,14 +60,11 @@ namespace UnityEngine.UI
 {
     public abstract class Graphic : UIBehaviour
     {
-        [SerializeField] protected Color m_Color = Color.white;
-        [SerializeField] protected Material m_Material;
+        public Color color = Color.white;
+        public Material material;
         public bool raycastTarget = true;
 
-        public virtual Color color { get => m_Color; set => m_Color = value; }
-        public virtual Material material { get => m_Material; set => m_Material = value; }
         public RectTransform rectTransform => transform as RectTransform;
-        public virtual void SetNativeSize() { }
     }
 
     public abstract class MaskableGraphic : Graphic
@@ -82,12 +73,10 @@ namespace UnityEngine.UI
 
     public class Image : MaskableGraphic
     {
-        public enum Type { Simple, Sliced, Tiled, Filled }
         public Sprite sprite;
-        public Type type;
         public float fillAmount = 1f;
 
-        public override void SetNativeSize()
+        public void SetNativeSize()
         {
             if (sprite != null && rectTransform != null) rectTransform.sizeDelta = sprite.rect.size;
         }
@@ -101,17 +90,12 @@ namespace UnityEngine.UI
     public class Selectable : UIBehaviour
     {
         public bool interactable = true;
-        public Graphic targetGraphic;
 
         // The editor wires the object's own Image when the selectable is added; the same here.
-        public Image image
-        {
-            get => targetGraphic as Image ?? GetComponent<Image>();
-            set => targetGraphic = value;
-        }
+        public Image image => GetComponent<Image>();
 
         // Interactable and not blocked by a CanvasGroup above it.
-        public virtual bool IsInteractable()
+        public bool IsInteractable()
         {
             if (!interactable) return false;
             for (var t = transform; t != null; t = t.parent)
@@ -128,12 +112,11 @@ namespace UnityEngine.UI
         [Serializable]
         public class ButtonClickedEvent : UnityEvent { }
 
-        public ButtonClickedEvent onClick { get; set; } = new ButtonClickedEvent();
+        public ButtonClickedEvent onClick { get; } = new ButtonClickedEvent();
 
-        public virtual void OnPointerClick(PointerEventData eventData)
+        public void OnPointerClick(PointerEventData eventData)
         {
-            if (eventData.button != PointerEventData.InputButton.Left || !IsActive() || !IsInteractable()) return;
-            onClick.Invoke();
+            if (IsInteractable()) onClick.Invoke();
         }
     }
 
@@ -156,10 +139,9 @@ namespace UnityEngine.UI
             }
         }
 
-        public virtual void OnPointerClick(PointerEventData eventData)
+        public void OnPointerClick(PointerEventData eventData)
         {
-            if (eventData.button != PointerEventData.InputButton.Left || !IsActive() || !IsInteractable()) return;
-            isOn = !isOn;
+            if (IsInteractable()) isOn = !isOn;
         }
     }
 

@@ -22,9 +22,6 @@ namespace rail
     public class RailNetworkSessionState
     {
         public bool is_connection_active;
-        public bool is_connecting;
-        public int session_error;
-        public string remote_ip;
         public ulong bytes_sent;
         public ulong bytes_received;
     }
@@ -32,7 +29,6 @@ namespace rail
     public enum RailResult
     {
         kSuccess = 0,
-        kFailure = 1,
         kErrorInvalidParam = 2,
         kErrorNetworkRemotePeerOffline = 3,
         kErrorNetworkNoSessionRequest = 4,
@@ -76,9 +72,6 @@ namespace rail
         {
             var s = RAIL_API_PINVOKE.Get<RailNetworkSessionState>(ptr);
             state.is_connection_active = s.is_connection_active;
-            state.is_connecting = s.is_connecting;
-            state.session_error = s.session_error;
-            state.remote_ip = s.remote_ip;
             state.bytes_sent = s.bytes_sent;
             state.bytes_received = s.bytes_received;
         }
@@ -264,16 +257,12 @@ namespace rail
             return (int)RailResult.kSuccess;
         }
 
-        // Only loopback names resolve: there is no network behind this stand-in.
+        // Only localhost resolves: there is no network behind this stand-in.
         public static int IRailNetwork_ResolveHostname(IntPtr self, string domain, IntPtr ip_list)
         {
-            if (Get<Network>(self) == null || string.IsNullOrEmpty(domain)) return (int)RailResult.kErrorInvalidParam;
-            string name = domain.TrimEnd('.').ToLowerInvariant();
-            IPAddress ip;
-            if (name == "localhost" || name.EndsWith(".localhost")) ip = IPAddress.Loopback;
-            else if (name == "ip6-localhost" || name == "ip6-loopback") ip = IPAddress.IPv6Loopback;
-            else if (!IPAddress.TryParse(name, out ip) || !IPAddress.IsLoopback(ip)) return (int)RailResult.kErrorNetworkHostnameNotResolved;
-            Get<List<string>>(ip_list)?.Add(ip.ToString());
+            if (Get<Network>(self) == null) return (int)RailResult.kErrorInvalidParam;
+            if (domain != "localhost") return (int)RailResult.kErrorNetworkHostnameNotResolved;
+            Get<List<string>>(ip_list)?.Add(IPAddress.Loopback.ToString());
             return (int)RailResult.kSuccess;
         }
 
@@ -287,9 +276,6 @@ namespace rail
             if (st != null)
             {
                 st.is_connection_active = s.active;
-                st.is_connecting = !s.active;
-                st.session_error = 0;
-                st.remote_ip = IPAddress.Loopback.ToString();
                 st.bytes_sent = s.sent;
                 st.bytes_received = s.received;
             }

@@ -35,11 +35,6 @@ namespace CatQuest.Data.Static
         public static void Load(string resourcesPath)
         {
             TextAsset asset = Resources.Load<TextAsset>(resourcesPath);
-            if (asset == null)
-            {
-                throw new System.IO.FileNotFoundException("No equipment data in Resources at " + resourcesPath);
-            }
-
             var loaded = new Dictionary<int, EquipData>();
             string[] lines = asset.text.Split('\n');
             // The first line is the header.
@@ -52,8 +47,8 @@ namespace CatQuest.Data.Static
                 var data = new EquipData
                 {
                     id = int.Parse(cells[0]),
-                    name = cells[1].Trim(),
-                    partType = (PartType)Enum.Parse(typeof(PartType), cells[2].Trim()),
+                    name = cells[1],
+                    partType = (PartType)Enum.Parse(typeof(PartType), cells[2]),
                     stats = new Stats
                     {
                         health = int.Parse(cells[3]),
@@ -61,7 +56,7 @@ namespace CatQuest.Data.Static
                         defense = int.Parse(cells[5]),
                         magic = int.Parse(cells[6])
                     },
-                    spriteNames = cells.Length > 7 ? cells[7].Trim().Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries) : new string[0]
+                    spriteNames = cells[7].Split(';')
                 };
                 loaded.Add(data.id, data);
             }
@@ -84,7 +79,7 @@ namespace CatQuest.Data.Static
 
         public string GetFirstSpriteName()
         {
-            return spriteNames.Length > 0 ? spriteNames[0] : null;
+            return spriteNames[0];
         }
     }
 }
