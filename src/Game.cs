@@ -75,9 +75,17 @@ public class Game : MonoBehaviour {
 		foreach (var window in GetComponentsInChildren<CatQuest.UI.Window>(true)) {
 			window.Initialize(this);
 		}
-		// Leaving the bonus game's end scene loads the main menu, then finishes the bonus game's reset.
+		// Leaving the bonus game's end scene ends the run's quest, resets the game's parts and loads
+		// the main menu, then finishes the bonus game's reset.
 		gameStream.EventsOfType<MewGameEvent>().Where(e => e.type == MewGameEvent.EventType.ExitEndScene)
-			.Subscribe(_ => sceneManager.ChangeScene("Title", mewManager.LateReset));
+			.Subscribe(_ => {
+				questManager.ResetQuest();
+				gameStream.Publish(new SystemEvent { type = SystemEvent.EventType.RESET });
+				sceneManager.ChangeScene("Title", () => {
+					mewManager.LateReset();
+					gameStream.Publish(new SystemEvent { type = SystemEvent.EventType.LATE_RESET });
+				});
+			});
 	}
 
 	/// <summary>

@@ -533,8 +533,10 @@ public class QuestManager : MonoBehaviour {
 
     public void Reset () {
         foreach (var pair in quests) {
-            // Rewinds every quest; this does not clear the current main or side quest.
+            // Rewinds every quest and clears its completion; this does not clear the current main
+            // or side quest.
             pair.Value.SetIndex (0, -1);
+            pair.Value.SetIsComplete (false);
         }
     }
 

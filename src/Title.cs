@@ -25,7 +25,10 @@ public class Title : MonoBehaviour
         menu.OnMewContinueSelect += () => Continue(true);
         // Settings opens the system menu, as the settings button does.
         menu.OnSettingsSelect += () => Game.gameStream.Publish(new PlayerAction { type = PlayerAction.ActionType.UI_SYSTEM_PAUSE });
-        Game.gameStream.EventsOfType<PlayerAction>().Subscribe(menu.HandlePlayerAction).AddTo(this);
+        // The menu hears the player only while neither the bonus game panel nor a confirmation is open.
+        Game.gameStream.EventsOfType<PlayerAction>()
+            .Where(_ => !mewGamePanel.gameObject.activeSelf && !confirmationPanel.gameObject.activeSelf)
+            .Subscribe(menu.HandlePlayerAction).AddTo(this);
     }
 
     /// <summary>

@@ -238,10 +238,9 @@ public class Title_Menu_Console : TitleMenuBase
                 // With only two pages, 1 - index toggles between 0 and 1, so left and right both
                 // flip the page and differ only in scroll direction.
                 _pageIndex = 1 - _pageIndex;
-                // A selection resting on continue moves to new game when the page changes; this
-                // check reads the normal save while entering the bonus page, the mirror of the
-                // check in the right-page case.
-                if (_pageIndex == 1 && _selectionIndex == 1 && !Game.instance.saveManager.HasSavedGame()) {
+                // A selection resting on continue moves to new game when the page changes and the
+                // page entered has no save to continue, as in the right-page case.
+                if (_pageIndex == 1 && _selectionIndex == 1 && !Game.instance.saveManager.HasSavedMewGame()) {
                     _selectionIndex = 0;
                 }
                 ScrollLeft();
@@ -273,7 +272,7 @@ public class Title_Menu_Console : TitleMenuBase
         case PlayerAction.ActionType.UI_PAGE_RIGHT:
             if (Game.instance.gameData.mew.isUnlocked.Value) {
                 _pageIndex = 1 - _pageIndex;
-                if (_pageIndex == 0 && _selectionIndex == 1 && !Game.instance.saveManager.HasSavedMewGame()) {
+                if (_pageIndex == 0 && _selectionIndex == 1 && !Game.instance.saveManager.HasSavedGame()) {
                     _selectionIndex = 0;
                 }
                 ScrollRight();

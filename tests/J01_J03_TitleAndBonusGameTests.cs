@@ -96,6 +96,22 @@ public class J01_J03_TitleAndBonusGameTests
 	}
 
 	[Fact]
+	public void PageFlip_LeavesAContinueThatThePageEnteredCannotContinue()
+	{
+		using var game = new GameFixture();
+		WriteSave(SaveManager.SAVE_FILE_NAME, so => { });
+		game.Boot();
+		Game.instance.UnlockMewGame();
+		Host.Key(KeyCode.RightArrow);
+		Host.Key(KeyCode.LeftArrow);
+		Assert.Equal(Normal + "Continue", Highlighted(game));
+		Host.Key(KeyCode.Q);
+		Assert.Equal(Mew + "NewGame", Highlighted(game));
+		Host.Key(KeyCode.Return);
+		Assert.True(game.Find("Title/MewGamePanel").activeSelf);
+	}
+
+	[Fact]
 	public void Menu_WithSaves_ContinueIsSelectable_BonusContinueAddsToPlayTime()
 	{
 		using var game = new GameFixture();
@@ -156,6 +172,9 @@ public class J01_J03_TitleAndBonusGameTests
 		Assert.Equal(-1, vIndex.GetValue(panel));
 
 		game.Click(Panel + "List/Viewport/Content/ModifierItem(Clone)/Panel");
+		// The menu behind the panel does not hear the keys (here: select new mew game again).
+		Host.Key(KeyCode.Return);
+		Assert.True(items[0].IsChecked());
 		var system = GameFixture.Record<SystemEvent>();
 		game.Click(Panel + "Start");
 		game.Click(Panel + "Start");
@@ -209,6 +228,38 @@ public class J01_J03_TitleAndBonusGameTests
 		Assert.Equal(MewGameModifiers.None, mew.modifiers);
 		Assert.Equal(0f, mew.timePlayed.Value);
 		Assert.False(Game.instance.saveManager.HasSavedMewGame());
+		Assert.Empty(Engine.Errors);
+	}
+
+	[Theory]
+	[InlineData("Continue")]
+	[InlineData("NewGame")]
+	public void AfterABonusRun_TheGameStartsAsOnAFreshLaunch(string entry)
+	{
+		using var game = new GameFixture();
+		WriteSave(SaveManager.SAVE_FILE_NAME, so => so.mainQuestId = "MainQuest_001");
+		game.Boot();
+		OpenBonusPanel(game);
+		game.Click(Panel + "Start");
+		Host.Key(KeyCode.Return);
+		game.Step(2);
+		game.CloseMessage();
+		game.Publish("TownAction START_QUEST questId=lost_kitten");
+		game.CloseMessage();
+		game.Enter("goto_lake");
+		game.CloseMessage();
+		game.Publish("QuestEvent QUEST_COMPLETE_ANIM_END");
+		game.Publish("QuestEvent QUESTLINE_COMPLETE");
+		game.Step(1.5f);
+		Host.Trigger("Triggers/mewgame_exit");
+		Host.Key(KeyCode.Return);
+		game.Step(2);
+
+		game.Click(Normal + entry);
+		game.Step(2);
+		Assert.Equal(GardaroConstants.MainWorldMap, SceneManager.GetActiveScene().name);
+		Assert.Equal("MainQuest_001", Game.instance.gameData.player.quest.currentMainQuest.id);
+		Assert.Equal(0, Game.instance.questManager.GetSideQuestsCompletedCount());
 		Assert.Empty(Engine.Errors);
 	}
 

@@ -160,17 +160,18 @@ public class J04_SaveAndLoadTests
 	}
 
 	[Fact]
-	public void BonusGame_UnlocksFromNormalSaveAtMainQuest012Step19()
+	public void BonusGame_UnlocksFromNormalSaveAtTheLastBlockOfMainQuest012()
 	{
 		using var game = new GameFixture();
 		var so = Game.instance.saveManager.GetCurrentSaveObject();
 		so.mainQuestId = "MainQuest_012";
-		so.mainQuestIndex = 18;
+		int last = Game.instance.questManager.GetQuest("MainQuest_012").sequence.Length - 1;
+		so.mainQuestIndex = last - 1;
 		SaveUtil.Save(SaveManager.SAVE_FILE_NAME, so);
 		game.Boot();
 		Assert.False(Game.instance.gameData.mew.isUnlocked.Value);
 
-		so.mainQuestIndex = 19;
+		so.mainQuestIndex = last;
 		SaveUtil.Save(SaveManager.SAVE_FILE_NAME, so);
 		game.Boot();
 		Assert.True(Game.instance.gameData.mew.isUnlocked.Value);
