@@ -89,6 +89,12 @@ public static class Program
 					w.Length > 3 ? new Vector2(float.Parse(w[2], inv), float.Parse(w[3], inv)) : new Vector2(Screen.width / 2f, 50));
 				Host.Step(Host.Frame);
 				break;
+			case "rage":
+				// Combat's part: the skill's rage becomes the value, and combat tells the orbs.
+				Game.instance.skillManager.GetSkill(w[1]).rage = int.Parse(w[2], inv);
+				Host.Publish("SkillEvent RAGE_GENERATED skill=" + w[1]);
+				Host.Step(Host.Frame);
+				break;
 			case "show":
 				Console.Write(w.Length > 1 ? Host.Show(w[1]) : "screen: " + Host.ScreenTexts() + "\n");
 				break;
@@ -98,7 +104,7 @@ public static class Program
 				Console.Write(sb);
 				break;
 			default:
-				Console.WriteLine("? commands: click key mouse wait publish send trigger pause call swipe show tree quit");
+				Console.WriteLine("? commands: click key mouse wait publish send trigger pause call swipe rage show tree quit");
 				break;
 		}
 	}

@@ -3,8 +3,8 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 
-// The boot scene: Game with its managers, the player, the GUI canvas (HUD, scene transition), and
-// the title screen.
+// The boot scene: Game with its managers, the player, the GUI canvas (FPS text, HUD, scene
+// transition), the loading animation and the title screen.
 public static partial class Scenes
 {
 	static void BuildBoot()
@@ -32,6 +32,7 @@ public static partial class Scenes
 		((RectTransform)gui.transform).sizeDelta = new Vector2(StandIn.Engine.ScreenWidth, StandIn.Engine.ScreenHeight);
 		gui.AddComponent<CanvasScaler>();
 		gui.AddComponent<GUISystem>();
+		Text("FPS", gui, "").gameObject.AddComponent<FPSText>();
 		BuildHud(gui);
 		BuildPanels(gui);
 		BuildEnemies(game, gui);
@@ -43,6 +44,12 @@ public static partial class Scenes
 		for (int i = 0; i < 4; i++) Text("Dots" + i, transition, "Loading" + new string('.', i));
 		Add<SceneStackManager>(Obj("SceneStackManager", game), "effect", Add<SceneTransition>(transition, "loadingIcon", Image("Icon", transition)));
 
+		// The boot scene's loading animation, its art three blank placeholders.
+		var loading = Obj("Loading", null, true);
+		var dots = Obj("Dots", loading, true);
+		dots.SetActive(false);
+		Add<Loading>(loading, "list", new List<Sprite> { new Sprite { name = "loading_0" }, new Sprite { name = "loading_1" }, new Sprite { name = "loading_2" } },
+			"loading", dots, "loadingT", Image("Image", loading));
 		BuildTitle();
 	}
 
@@ -79,7 +86,7 @@ public static partial class Scenes
 		var item = Prefab("ModifierItem");
 		Add<ModifierScrollListItem>(item, "panel", Image("Panel", item), "icon", Image("Icon", item),
 			"nameText", Text("Name", item, ""), "descriptionText", Text("Description", item, ""),
-			"checkbox", Obj("Checkbox", item, true).AddComponent<Toggle>(), "hint", Add<GamepadButton>(Image("Hint", item).gameObject));
+			"checkbox", Add<Toggle>(Obj("Checkbox", item, true), "interactable", false), "hint", Add<GamepadButton>(Image("Hint", item).gameObject));
 		Set(title, "mewGamePanel", Add<MewGamePanel>(panel, "cg", panel.AddComponent<CanvasGroup>(),
 			"scaleTransform", scale.transform, "scrollRect", list.GetComponent<ScrollRect>(), "contentTransform", items.transform,
 			"modifierListItemPrefab", item, "startButton", Button("Start", scale), "closeButton", Button("Close", scale),

@@ -27,7 +27,7 @@ public static partial class Scenes
 			"layoutElement", label.AddComponent<LayoutElement>(), "cg", worldButton.AddComponent<CanvasGroup>());
 
 		Add<CatQuest.UI.WorldMapHUD>(hud, "m_LevelText", Text("Level", emblem.gameObject, "1"),
-			"m_CombatStatsGroup", Group("CombatStats", hud), "m_CombatGroupTransform", combatGroup.transform,
+			"m_CombatStatsGroup", combatGroup, "m_CombatGroupTransform", combatGroup.transform,
 			"m_InventoryButton", Button("Inventory", bottomRight.gameObject), "m_MinimapButton", Button("Minimap", topRight.gameObject),
 			"m_FlyingButton", Button("Flying", bottomLeft.gameObject),
 			"m_LevelUpCanvasGroup", levelUp, "m_LevelUpEmblem", Button("LevelUpEmblem", emblem.gameObject),

@@ -62,6 +62,13 @@ public static partial class Scenes
 			var button = Button("Button", root);
 			UText("Text", button.gameObject, "Hit");
 			Add<CombatTextTest>(root, "button", button);
+			// An xp text (number and "xp" side by side) and a button filled through its mask.
+			var exp = Obj("ExpText", root, true);
+			TMPro.TextMeshPro Tmp(string name, string text) { var t = Obj(name, exp, true).AddComponent<TMPro.TextMeshPro>(); t.text = text; return t; }
+			Add<ExpText>(exp, "text", Tmp("Text", ""), "xp", Tmp("Xp", "xp"));
+			var masked = Image("MaskedButton", root);
+			var mask = Obj("Mask", masked.gameObject, true).AddComponent<RectMask2D>();
+			Add<MaskedButton>(masked.gameObject, "baseImage", masked, "mask", mask, "button", Button("Button", mask.gameObject));
 			SceneSettings();
 		});
 		Engine.RegisterScene("PanelSystemTest", () => {

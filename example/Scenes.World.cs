@@ -22,6 +22,10 @@ public static partial class Scenes
 			new[] { Spawner("spawner_wolves", "wolf", spawners, new Vector3(10, -10)),
 				Spawner("spawner_dragons", "dragon", spawners, new Vector3(48, -46)) });
 		BuildWorldEnemies();
+		// The minimap's camera renders to a texture.
+		var minimap = Obj("MinimapCamera").AddComponent<Camera>();
+		minimap.targetTexture = new RenderTexture(512, 256, 0);
+		minimap.gameObject.AddComponent<RTCameraFix>();
 	}
 
 	static void BuildCave()

@@ -41,6 +41,7 @@ public class J13_WorldMapHudTests
 		w.Publish("PlayerAction CLOSE_MINIMAP");
 		w.Step(0.6f);
 		Assert.Equal(1f, w.Find(Hud + "TopRight").GetComponent<CanvasGroup>().alpha);
+		Assert.Equal(1f, w.Find(Hud + "CombatGroup").GetComponent<CanvasGroup>().alpha);
 		Assert.True(w.Find(WorldMap.Buttons).activeSelf);
 		Assert.Empty(Engine.Errors);
 	}

@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using System.Linq;
 using StandIn;
 using TMPro;
@@ -98,8 +97,7 @@ public class J24_SmallHelpersTests
 	public void FPSText_ShowsTheAverageOfEachHalfSecond()
 	{
 		using var game = new GameFixture();
-		var text = Scenes.Text("FPS", null, "");
-		text.gameObject.AddComponent<FPSText>();
+		var text = game.Text("Game/GUI/FPS");
 		string Next(float dt)
 		{
 			string before = text.text;
@@ -115,22 +113,17 @@ public class J24_SmallHelpersTests
 	[Fact]
 	public void Loading_ShowsEachSpriteInItsWindow_AndCycles()
 	{
-		using var game = new GameFixture();
-		var go = Scenes.Obj("Loading", null, true);
-		var dots = Scenes.Obj("Dots", go, true);
-		dots.SetActive(false);
-		var image = Scenes.Image("Image", go);
-		Scenes.Add<Loading>(go, "list", new List<Sprite> { new Sprite { name = "a" }, new Sprite { name = "b" }, new Sprite { name = "c" } },
-			"loading", dots, "loadingT", image);
+		using var game = new GameFixture(); // the boot scene has run for a second
+		var image = game.Find("Loading/Image").GetComponent<Image>();
 		string seen = "";
-		for (int frame = 0; frame < 26; frame++)
+		for (int frame = 0; frame < 13; frame++)
 		{
-			Engine.Step(0.25f);
-			seen += image.sprite == null ? "-" : image.sprite.name;
+			Engine.Step(0.4f);
+			seen += image.sprite == null ? "-" : image.sprite.name[^1..];
 		}
-		Assert.True(dots.activeSelf);
-		// 0.25 s frames: a at 1.75 s, b at 2.75 s, c at 3.75 s; past 4.5 s the time starts over.
-		Assert.Equal("------aaaabbbbccccccccccca", seen);
+		Assert.True(game.Find("Loading/Dots").activeSelf);
+		// 0.4 s frames from 1 s: 0 at 1.8 s, 1 at 2.6 s, 2 at 3.8 s; past 4.5 s the time starts over.
+		Assert.Equal("-001112222220", seen);
 	}
 
 	[Fact]
@@ -151,11 +144,8 @@ public class J24_SmallHelpersTests
 	[Fact]
 	public void RTCameraFix_TakesTheAspectOfItsTargetTexture()
 	{
-		using var game = new GameFixture();
-		var cam = new GameObject("MinimapCamera").AddComponent<Camera>();
-		cam.targetTexture = new RenderTexture(512, 256, 0);
-		cam.gameObject.AddComponent<RTCameraFix>();
-		game.Step(Host.Frame);
+		using var game = new GameFixture().NewGame();
+		var cam = game.Find("MinimapCamera").GetComponent<Camera>();
 		Assert.Equal(2f, cam.aspect);
 		// The right edge of the view lands on the right edge of the texture.
 		Assert.Equal(512f, cam.WorldToScreenPoint(new Vector3(cam.orthographicSize * 2, 0)).x, 3);
@@ -164,22 +154,18 @@ public class J24_SmallHelpersTests
 	[Fact]
 	public void MaskedButton_And_ExpText_Layout()
 	{
-		using var game = new GameFixture();
-		var root = Scenes.Obj("Row", null, true);
-		var button = Scenes.Button("Button", root);
-		((RectTransform)button.transform).sizeDelta = new Vector2(80, 100);
-		var mask = Scenes.Obj("Mask", root, true).AddComponent<RectMask2D>();
-		var masked = Scenes.Add<MaskedButton>(root, "baseImage", button.image, "mask", mask, "button", button);
+		using var game = new GameFixture().Open("CombatTextTest");
+		var masked = game.Find("CombatTextTest/MaskedButton").GetComponent<MaskedButton>();
+		var mask = masked.GetComponentInChildren<RectMask2D>();
+		((RectTransform)masked.GetComponentInChildren<Button>().transform).sizeDelta = new Vector2(80, 100);
 		masked.UpdateButton(0.5f);
 		game.Step(0.4f);
 		Assert.Equal(new Vector2(80, 51), mask.rectTransform.sizeDelta);
 		masked.Reset();
 		Assert.Equal(new Vector2(80, 1), mask.rectTransform.sizeDelta);
 
-		TextMeshPro Tmp(string name) => Scenes.Obj(name, root, true).AddComponent<TextMeshPro>();
-		var (text, xp) = (Tmp("Text"), Tmp("Xp"));
-		xp.text = "xp";
-		var exp = Scenes.Add<ExpText>(root, "text", text, "xp", xp);
+		var exp = game.Find("CombatTextTest/ExpText").GetComponent<ExpText>();
+		var (text, xp) = (exp.transform.Find("Text").GetComponent<TextMeshPro>(), exp.transform.Find("Xp").GetComponent<TextMeshPro>());
 		exp.SetText("+120");
 		exp.SetFontSize(10);
 		exp.SetAlpha(0.5f);

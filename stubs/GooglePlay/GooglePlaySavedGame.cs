@@ -1,5 +1,5 @@
-// Stand-in for MelreRio.GooglePlaySavedGame (cloud save service): keeps saved games as files in a local folder
-// that the host sets (CloudFolder); a fetch reads the file and raises OnSavedGameFetched.
+// Stand-in for MelreRio.GooglePlaySavedGame (cloud save service): keeps saved games as files in the cloud/
+// folder of the data folder (GAME_DATA_DIR, default ./data); a fetch reads the file and raises OnSavedGameFetched.
 using System;
 using System.IO;
 
@@ -27,13 +27,10 @@ namespace MelreRio
             generation = StandIn.Engine.Generation;
         }
 
-        static string cloudFolder;
-
-        // Host setting. Default: <GAME_DATA_DIR or ./data>/cloud.
-        public static string CloudFolder
+        // <GAME_DATA_DIR or ./data>/cloud
+        static string CloudFolder
         {
-            get { return cloudFolder ?? Path.Combine(Environment.GetEnvironmentVariable("GAME_DATA_DIR") ?? Path.Combine(".", "data"), "cloud"); }
-            set { cloudFolder = value; }
+            get { return Path.Combine(Environment.GetEnvironmentVariable("GAME_DATA_DIR") ?? Path.Combine(".", "data"), "cloud"); }
         }
 
         static string PathOf(string filename) { return Path.Combine(CloudFolder, filename); }
