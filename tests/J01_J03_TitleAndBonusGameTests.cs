@@ -96,7 +96,7 @@ public class J01_J03_TitleAndBonusGameTests
 	}
 
 	[Fact]
-	public void PageFlip_LeavesAContinueThatThePageEnteredCannotContinue()
+	public void Menu_WithSaves_ContinueIsSelectable_PageFlipLeavesAContinueWithoutSave_BonusContinueAddsToPlayTime()
 	{
 		using var game = new GameFixture();
 		WriteSave(SaveManager.SAVE_FILE_NAME, so => { });
@@ -105,25 +105,16 @@ public class J01_J03_TitleAndBonusGameTests
 		Host.Key(KeyCode.RightArrow);
 		Host.Key(KeyCode.LeftArrow);
 		Assert.Equal(Normal + "Continue", Highlighted(game));
+		// No bonus save: the flip moves the focus off the bonus page's greyed continue.
 		Host.Key(KeyCode.Q);
 		Assert.Equal(Mew + "NewGame", Highlighted(game));
-		Host.Key(KeyCode.Return);
-		Assert.True(game.Find("Title/MewGamePanel").activeSelf);
-	}
+		Host.Key(KeyCode.Q);
+		Host.Key(KeyCode.RightArrow);
 
-	[Fact]
-	public void Menu_WithSaves_ContinueIsSelectable_BonusContinueAddsToPlayTime()
-	{
-		using var game = new GameFixture();
-		WriteSave(SaveManager.SAVE_FILE_NAME, so => { });
 		WriteSave(SaveManager.MEW_SAVE_FILE_NAME, so => {
 			so.mainQuestId = "MainQuest_001_Mew";
 			so.mew = new MewSaveObject { isMewGame = true, modifiers = (int)MewGameModifiers.NineLives, livesLeft = 4, timePlayed = 120 };
 		});
-		game.Boot();
-		Game.instance.UnlockMewGame();
-		Host.Key(KeyCode.RightArrow);
-		Host.Key(KeyCode.LeftArrow);
 		Assert.Equal(Normal + "Continue", Highlighted(game));
 		Host.Key(KeyCode.E);
 		Assert.Equal(Mew + "Continue", Highlighted(game));

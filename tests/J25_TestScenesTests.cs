@@ -41,7 +41,7 @@ public class J25_TestScenesTests
 
 		// Inventory: the window is filled with gear 3 to 32 on its equipment tab.
 		game.Open("InventoryWindowTest");
-		Assert.Equal(30, game.Find("InventoryWindowTest/Window/Panel/EquipmentTab/Items").transform.childCount);
+		Assert.Equal(30, game.Find("InventoryWindowTest/Window/Panel/EquipmentTab/Items").transform.Cast<Transform>().Count());
 		Assert.Empty(Engine.Errors);
 	}
 }

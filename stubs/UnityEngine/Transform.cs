@@ -16,7 +16,6 @@ namespace UnityEngine
         internal Transform() { }
 
         public Transform parent { get => parentTf; set => SetParent(value, true); }
-        public int childCount => children.Count;
         public Transform root => parentTf == null ? this : parentTf.root;
         public IEnumerator GetEnumerator() => children.ToArray().GetEnumerator();
 
