@@ -34,7 +34,8 @@ public class GameData {
 
 	[Serializable]
 	public class MewData {
-		// False once the bonus game has been unlocked in an earlier session or shown as unlocked.
+		// False once the bonus game has been unlocked in an earlier session; true when it is unlocked
+		// for the first time in this one.
 		public bool isFirstUnlocked = true;
 		public BoolReactiveProperty isUnlocked = new BoolReactiveProperty(false);
 		public bool isMewGame;

@@ -103,7 +103,7 @@ public class MewGameManager : MonoBehaviour
 
                                                               Game.gameStream.Publish(new MessageEvent { type = MessageEvent.EventType.SHOW_MESSAGE, block = messageBlock });
 
-                                                              Game.instance.gameData.mew.isFirstUnlocked = false;
+                                                              Game.instance.gameData.mew.isFirstUnlocked = true;
 
                                                               Game.instance.UnlockMewGame();
                                                           }
@@ -197,9 +197,10 @@ public class MewGameManager : MonoBehaviour
             }, 
             err => 
             {
-                // If the save cannot be read, the mew game data is wiped again rather than left
-                // half loaded.
+                // If the save cannot be read, the save data is wiped again and the mew game set up
+                // afresh rather than left half loaded.
                 Game.instance.saveManager.Reset();
+                Game.instance.saveManager.InitMewGame(modifiers);
             });
         }
 

@@ -202,6 +202,9 @@ public class SaveManager : MonoBehaviour {
             .Subscribe(e =>
             {
                 CheckIfMewGameUnlocked();
+                Game.instance.gameData.mew.isUnlocked.Value
+                    = (playerSaveObject.unlocks & PlayerSaveObject.Unlocks.MewGame)
+                    == PlayerSaveObject.Unlocks.MewGame;
             });
     }
 
@@ -639,6 +642,7 @@ public class SaveManager : MonoBehaviour {
 
                     string psoJson = JsonUtility.ToJson(this.playerSaveObject, true);
                     GooglePlaySavedGame.instance.SaveGame(PLAYER_SAVE_FILE_NAME, psoJson);
+                    this.OnGameSaved(true);
                 }, err => {
                     this.OnGameSaved(false);
                 });
@@ -654,6 +658,7 @@ public class SaveManager : MonoBehaviour {
 
                     string psoJson = JsonUtility.ToJson(this.playerSaveObject, true);
                     GooglePlaySavedGame.instance.SaveGame(PLAYER_SAVE_FILE_NAME, psoJson);
+                    this.OnGameSaved(true);
                 }, err =>
                 {
                     this.OnGameSaved(false);

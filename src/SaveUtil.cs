@@ -59,8 +59,8 @@ public class SaveUtil {
 		}
 		if (so != null) {
 			if (Validate(so.version, data)) {
+				Patch(so);
 				if (onSuccess != null) {
-					Patch(so);
 					onSuccess(so);
 				}
 				return so;
@@ -279,6 +279,7 @@ public class SaveUtil {
 		}
 		catch (System.Exception e) {
 			Debug.Log(e.ToString());
+			path = Application.persistentDataPath;
 		}
 
 		return path;
@@ -318,8 +319,8 @@ public class SaveUtil {
 			return null;
 		}
 		if (so != null) {
+			so.Patch();
 			if (onSuccess != null) {
-				so.Patch();
 				onSuccess(so);
 			}
 			return so;

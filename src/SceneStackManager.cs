@@ -338,11 +338,15 @@ public class SceneStackManager : MonoBehaviour {
 		SceneDefinition def = GetSceneInfo(scene.name);
 		SceneType type = def.type;
 		switch (type) {
-		// Non-gameplay scene types pause the game and leave their root objects as they are.
+		// Non-gameplay scene types pause the game; their roots, disabled when a scene was pushed
+		// over them, are enabled again.
 		case SceneType.Loader:
 		case SceneType.Menu:
 		case SceneType.Cutscene:
 			Game.instance.Deactivate();
+			foreach (GameObject root in scene.GetRootGameObjects()) {
+				root.SetActive(true);
+			}
 			break;
 		default:
 			// Always reactivate game

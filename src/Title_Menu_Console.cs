@@ -222,9 +222,6 @@ public class Title_Menu_Console : TitleMenuBase
                     Select();
                 }).AddTo(subs);
         }
-        mewGameNotif.OnPointerClickAsObservable().Subscribe(_ => {
-            RightArrow_OnButtonPress();
-        }).AddTo(subs);
     }
 
     public void HandlePlayerAction(PlayerAction a)
@@ -239,8 +236,9 @@ public class Title_Menu_Console : TitleMenuBase
                 // flip the page and differ only in scroll direction.
                 _pageIndex = 1 - _pageIndex;
                 // A selection resting on continue moves to new game when the page changes and the
-                // page entered has no save to continue, as in the right-page case.
-                if (_pageIndex == 1 && _selectionIndex == 1 && !Game.instance.saveManager.HasSavedMewGame()) {
+                // page entered, either one, has no save to continue, as in the right-page case.
+                if (_selectionIndex == 1 && (_pageIndex == 0 && !Game.instance.saveManager.HasSavedGame()
+                                            || _pageIndex == 1 && !Game.instance.saveManager.HasSavedMewGame())) {
                     _selectionIndex = 0;
                 }
                 ScrollLeft();
@@ -272,7 +270,8 @@ public class Title_Menu_Console : TitleMenuBase
         case PlayerAction.ActionType.UI_PAGE_RIGHT:
             if (Game.instance.gameData.mew.isUnlocked.Value) {
                 _pageIndex = 1 - _pageIndex;
-                if (_pageIndex == 0 && _selectionIndex == 1 && !Game.instance.saveManager.HasSavedGame()) {
+                if (_selectionIndex == 1 && (_pageIndex == 0 && !Game.instance.saveManager.HasSavedGame()
+                                            || _pageIndex == 1 && !Game.instance.saveManager.HasSavedMewGame())) {
                     _selectionIndex = 0;
                 }
                 ScrollRight();

@@ -105,10 +105,15 @@ public class J01_J03_TitleAndBonusGameTests
 		Host.Key(KeyCode.RightArrow);
 		Host.Key(KeyCode.LeftArrow);
 		Assert.Equal(Normal + "Continue", Highlighted(game));
-		// No bonus save: the flip moves the focus off the bonus page's greyed continue.
+		// No bonus save: the flip either way moves the focus off the bonus page's greyed continue.
 		Host.Key(KeyCode.Q);
 		Assert.Equal(Mew + "NewGame", Highlighted(game));
 		Host.Key(KeyCode.Q);
+		Host.Key(KeyCode.RightArrow);
+		Assert.Equal(Normal + "Continue", Highlighted(game));
+		Host.Key(KeyCode.E);
+		Assert.Equal(Mew + "NewGame", Highlighted(game));
+		Host.Key(KeyCode.E);
 		Host.Key(KeyCode.RightArrow);
 
 		WriteSave(SaveManager.MEW_SAVE_FILE_NAME, so => {
@@ -127,6 +132,26 @@ public class J01_J03_TitleAndBonusGameTests
 		game.Step(3);
 		Assert.InRange(mew.timePlayed.Value, 121.5f, 124.5f);
 		Assert.Empty(Engine.Errors);
+	}
+
+	[Fact]
+	public void Menu_BonusSaveOnly_PageFlipLeavesTheGreyedNormalContinue()
+	{
+		using var game = new GameFixture();
+		WriteSave(SaveManager.MEW_SAVE_FILE_NAME, so => {
+			so.mainQuestId = "MainQuest_001_Mew";
+			so.mew = new MewSaveObject { isMewGame = true, modifiers = (int)MewGameModifiers.NineLives, livesLeft = 4 };
+		});
+		game.Boot();
+		Game.instance.UnlockMewGame();
+		foreach (var flip in new[] { KeyCode.E, KeyCode.Q })
+		{
+			Host.Key(KeyCode.E);
+			Host.Key(KeyCode.RightArrow);
+			Assert.Equal(Mew + "Continue", Highlighted(game));
+			Host.Key(flip);
+			Assert.Equal(Normal + "NewGame", Highlighted(game));
+		}
 	}
 
 	[Theory]
@@ -183,6 +208,22 @@ public class J01_J03_TitleAndBonusGameTests
 		Assert.True(data.mew.isMewGame);
 		Assert.Equal(MewGameModifiers.NineLives, data.mew.modifiers);
 		Assert.Equal(9, data.mew.livesLeft.Value);
+		Assert.Equal("MainQuest_001_Mew", data.player.quest.currentMainQuest.id);
+		Assert.Empty(Engine.Errors);
+	}
+
+	[Fact]
+	public void FurryArmored_WithoutANormalSave_StartsAFreshBonusGame()
+	{
+		using var game = new GameFixture();
+		OpenBonusPanel(game);
+		game.Click(Panel + "List/Viewport/Content/#1/Panel");
+		game.Click(Panel + "Start");
+		Host.Key(KeyCode.Return);
+		game.Step(2);
+		var data = Game.instance.gameData;
+		Assert.True(data.mew.isMewGame);
+		Assert.Equal(MewGameModifiers.FurryArmored, data.mew.modifiers);
 		Assert.Equal("MainQuest_001_Mew", data.player.quest.currentMainQuest.id);
 		Assert.Empty(Engine.Errors);
 	}
@@ -275,6 +316,7 @@ public class J01_J03_TitleAndBonusGameTests
 		Assert.Equal(bonus, Game.instance.gameData.mew.isComplete.Value);
 		Assert.Equal(bonus ? 0 : 1, messages.Count);
 		Assert.True(Game.instance.gameData.mew.isUnlocked.Value);
+		Assert.True(Game.instance.gameData.mew.isFirstUnlocked);
 		Assert.Empty(Engine.Errors);
 	}
 }

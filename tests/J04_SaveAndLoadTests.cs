@@ -106,6 +106,10 @@ public class J04_SaveAndLoadTests
 		so.gold = 120;
 		so.mainQuestSubIndex = 0;
 		WriteOldSave(game.DataFile("save.dat"), so, version);
+		// Read with no callback, the save is patched all the same.
+		var read = SaveUtil.Load(SaveManager.SAVE_FILE_NAME);
+		Assert.Equal(4, read.version);
+		Assert.Equal(version < 3 ? -1 : 0, read.mainQuestSubIndex);
 
 		game.Boot();
 		game.Click(Menu + "Continue");

@@ -27,12 +27,15 @@ public class J05_CloudSavesTests
 		Assert.True(File.Exists(save));
 		Assert.False(File.Exists(cloudSave));
 
-		// A catnap: the cat lies down, sleeps, and the game goes up to the cloud.
+		// A catnap: the cat lies down, sleeps, and the game goes up to the cloud; the upload screen ends.
+		events.Clear();
 		game.Publish("PlayerAction CATNAP");
 		Host.Send("Game/Player", "OnSleepAnimationEnd");
-		game.Step(1);
+		game.Step(1.5f);
 		Assert.Equal(File.ReadAllText(save), File.ReadAllText(cloudSave));
 		Assert.Equal("save.dat", game.Read<PlayerSaveObject>("cloud/player.dat").lastSave);
+		Assert.Equal(new[] { SaveEvent.EventType.CLOUD_UPLOAD, SaveEvent.EventType.CLOUD_UPLOADED },
+			events.Select(e => e.type).Where(t => t.ToString().StartsWith("CLOUD_UPLOAD")));
 
 		// The app goes to the background: both saves are sent; the missing bonus save reports an error.
 		File.Delete(cloudSave);

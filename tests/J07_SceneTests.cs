@@ -74,6 +74,24 @@ public class J07_SceneTests
 	}
 
 	[Fact]
+	public void PushFromTheTitle_ThenPop_ShowsTheTitleAgain()
+	{
+		using var game = new GameFixture();
+		var scenes = Game.instance.sceneManager;
+		scenes.PushScene("KitCat");
+		game.Step(2);
+		Assert.False(game.Find("Title").activeSelf);
+
+		scenes.PopScene();
+		game.Step(2);
+		Assert.True(game.Find("Title").activeSelf);
+		Assert.True(game.Find("Loading").activeSelf);
+		Assert.Equal(SceneType.Loader, scenes.currentScene.type);
+		Assert.True(Game.instance.IsPaused);
+		Assert.Empty(Engine.Errors);
+	}
+
+	[Fact]
 	public void SceneNamesMissingFromTheDatabase_FallBackByPrefix()
 	{
 		using var game = new GameFixture();

@@ -78,6 +78,7 @@ namespace UnityEngine
     {
         public static RuntimePlatform platform => RuntimePlatform.Android;
         public static string identifier => "com.example.game";
+        public static string persistentDataPath => StandIn.Engine.DataPath;
 
         // Asks the host to stop; the process keeps running.
         public static void Quit()
