@@ -100,11 +100,11 @@ public class GalleryPanel : MonoBehaviour
             this.image.DOFade(1.0f, 0.5f);
         }
 
-        // An empty caption hides its object, but a null caption still throws on Replace below.
+        // An empty or null caption hides its object.
         this.caption.gameObject.SetActive(!string.IsNullOrEmpty(caption));
 
         // Turns the two-character sequence backslash-n from data into a real line break.
-        this.caption.text = caption.Replace("\\n", "\n");
+        this.caption.text = caption?.Replace("\\n", "\n");
         this.caption.alpha = 0.0f;
         this.caption.DOFade(1.0f, 0.5f);
 

@@ -9,6 +9,7 @@ public class HideSpriteTrigger : MonoBehaviour
 {
     private SpriteRenderer[] renderers;
     private CircleCollider2D collider;
+    private int inside;
 
     private void Awake()
     {
@@ -21,6 +22,7 @@ public class HideSpriteTrigger : MonoBehaviour
 
     private void OnTriggerEnter2D(Collider2D collider)
     {
+        inside++;
         // Any collider that reaches this layer triggers the fade; overlapping tweens are not
         // killed first.
         for (var i = 0; i < renderers.Length; i++)
@@ -31,6 +33,9 @@ public class HideSpriteTrigger : MonoBehaviour
 
     private void OnTriggerExit2D(Collider2D collider)
     {
+        // Fades back in only when the last one inside leaves.
+        if (--inside > 0) return;
+
         for (var i = 0; i < renderers.Length; i++)
         {
             renderers[i].DOFade(1f, .5f);

@@ -63,8 +63,8 @@ public class IconText : MonoBehaviour
 	public void SetText(string text, float duration)
 	{
 		this.text.text = text;
-		// Sets the icon's alpha to 0 and fades in the text.
-		icon.SetAlpha(0);
+		// Sets the text's alpha to 0 and fades it in.
+		this.text.alpha = 0;
 		this.text.DOFade(1, duration);
 	}
 	

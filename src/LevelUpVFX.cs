@@ -30,20 +30,20 @@ public class LevelUpVFX : MonoBehaviour
             animation.PlayAnimation(() => {
                 levelUpVfx.SetActive(false);
             });
-        });
+        }).AddTo(this);
 
         // The effect follows the player on the world map and re-sorts its renderers for each new
         // position so draw order matches depth.
         Game.instance.gameData.player.worldmap.position.Subscribe(v => {
             transform.position = v;
             Formula.SortRenderers(renderers, v, 0);
-        });
+        }).AddTo(this);
 
         Game.gameStream.EventsOfType<SystemEvent>()
             .Where(e => e.type == SystemEvent.EventType.RESET)
             .Subscribe(e => {
                 Reset();
-            });
+            }).AddTo(this);
 
     }
 

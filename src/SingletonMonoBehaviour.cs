@@ -32,8 +32,8 @@ public class SingletonMonoBehaviour<T>: MonoBehaviour where T : SingletonMonoBeh
 	protected virtual void Initialize () { }
 
 	private void Awake () {
-		if (m_instance != null) {
-			// A second copy destroys itself while an instance exists, keeping one per type.
+		if (m_instance != null && m_instance != this) {
+			// A second copy destroys itself while another instance exists, keeping one per type.
 			DestroyImmediate(gameObject);
 		}
 	}

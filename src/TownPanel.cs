@@ -71,7 +71,7 @@ public class TownPanel : MonoBehaviour {
 
         // Re-lays out the panel whenever side-quest status changes, not only on SetData.
         Game.instance.gameData.player.quest.isOnSideQuest
-            .Subscribe(isOnSideQuest => UpdatePanel(isOnSideQuest));
+            .Subscribe(isOnSideQuest => UpdatePanel(isOnSideQuest)).AddTo(this);
 
         this.backgroundButton.OnClickAsObservable()
             .Subscribe(_ => {
@@ -81,14 +81,14 @@ public class TownPanel : MonoBehaviour {
         stream.EventsOfType<SystemEvent>()
             .Where(e => e.type == SystemEvent.EventType.CONFIRMATION_WINDOW_OPENED)
             .Subscribe(e => {
-                backgroundButton.gameObject.transform.localScale = Vector3.one;
-            });
+                backgroundButton.gameObject.transform.localScale = Vector3.zero;
+            }).AddTo(this);
 
         stream.EventsOfType<SystemEvent>()
             .Where(e => e.type == SystemEvent.EventType.CONFIRMATION_WINDOW_CLOSED)
             .Subscribe(e => {
                 backgroundButton.gameObject.transform.localScale = Vector3.one;
-            });
+            }).AddTo(this);
     }
 
     /// <summary>

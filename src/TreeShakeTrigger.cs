@@ -51,6 +51,7 @@ public class TreeShakeTrigger : GameTrigger
         s.Append(rendererTransform.DOScale(scaleBack, .1f));
         s.Append(rendererTransform.DOScale(cachedScale, .1f));
         s.OnKill(() => rendererTransform.localScale = cachedScale);
+        s.SetTarget(rendererTransform);
 
         Game.instance.audioManager.PlayEffect(sfx_rustle);
     }

@@ -261,7 +261,7 @@ public class WorldButton : MonoBehaviour
 			cg.interactable = !v;
 			cg.blocksRaycasts = !v;
 			cg.DOFade(v ? 0f : 1f, 0.3f);
-		});
+		}).AddTo(this);
 
 		button.OnPointerEnterAsObservable().Subscribe(delegate(PointerEventData e)
 		{
@@ -310,7 +310,7 @@ public class WorldButton : MonoBehaviour
 		{
 			var isInCombat = Game.instance.HasFeatureControlFlag(FeatureControls.Triggers) && !Game.instance.gameData.player.combat.isInCombat.Value;
 			wb.ShowButton(trigger, isInCombat);
-		});
+		}).AddTo(this);
 
 		// Entering combat locks the visible button, and leaving combat unlocks it.
 		Game.instance.gameData.player.combat.isInCombat.Subscribe(delegate(bool v)
@@ -319,7 +319,7 @@ public class WorldButton : MonoBehaviour
 			{
 				ShowButton(trigger, !v);
 			}
-		});
+		}).AddTo(this);
 	}
 
 	private void UpdateButtonPosition()

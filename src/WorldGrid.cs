@@ -164,15 +164,6 @@ public class WorldGrid {
 		if(newCell != prevCell) {
 			prevCell.RemoveElement(element);
 			newCell.AddElement(element);
-
-			if(!prevCell.isActive && newCell.isActive) {
-				element.OnGridCellBecameActive();
-			}
-
-			if(prevCell.isActive && !newCell.isActive) {
-				element.OnGridCellBecameInactive();
-			}
-
 		}
 
 	}

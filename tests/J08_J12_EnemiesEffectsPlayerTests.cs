@@ -102,6 +102,7 @@ public class J08_J12_EnemiesEffectsPlayerTests
 		Assert.Equal((true, false), (left.active, stays.active));
 		Assert.Same(grid.GetCellAt(0, 0), left.cell);
 		Assert.DoesNotContain(left, grid.GetCellAt(4, 4).elements);
+		Assert.Equal((2, 1, 1, 2), (left.on, left.off, stays.on, stays.off)); // told once each
 	}
 
 	[Fact]

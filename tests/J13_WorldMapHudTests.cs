@@ -252,4 +252,26 @@ public class J13_WorldMapHudTests
 		w.Step(0.5f);
 		Assert.Empty(tracker.parent.GetComponentsInChildren<Image>());
 	}
+
+	[Fact]
+	public void ADestroyedButton_NoLongerFollowsPauseCombatOrSkills()
+	{
+		using var w = new WorldMap();
+		w.Enter("altar_fireball");
+		var altar = w.Button("altar_fireball");
+		var group = altar.GetComponent<CanvasGroup>();
+		Object.Destroy(altar.gameObject);
+		w.Step(0.1f);
+
+		Data.system.IsPaused.Value = true;
+		Assert.True(group.interactable);
+		Data.system.IsPaused.Value = false;
+		Data.player.combat.isInCombat.Value = true;
+		Assert.True(altar.button.interactable);
+		Data.player.combat.isInCombat.Value = false;
+		var skill = Game.instance.skillManager.GetSkill("fireball");
+		skill.level = skill.data.maxLevel;
+		w.Publish("SkillEvent UPGRADED");
+		Assert.Equal("100", Label(altar));
+	}
 }

@@ -83,4 +83,16 @@ public class J14_TownQuestBoardTests
 		Assert.False(w.Find(Board + "/Background/Abandon").activeSelf);
 		Assert.False(w.Find(Board + "/QuestList").activeSelf);
 	}
+
+	[Fact]
+	public void ADestroyedBoard_NoLongerFollowsTheSideQuest()
+	{
+		using var w = OpenVillageBoard();
+		var questList = w.Find(Board + "/QuestList");
+		Object.Destroy(w.Find(Board));
+		w.Step(0.1f);
+		w.Publish("TownAction START_QUEST questId=lost_kitten");
+		Assert.True(Game.instance.gameData.player.quest.isOnSideQuest.Value);
+		Assert.True(questList.activeSelf);
+	}
 }

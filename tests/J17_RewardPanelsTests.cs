@@ -95,6 +95,11 @@ public class J17_RewardPanelsTests
 		Assert.True(hidden);
 		Assert.Single(actions);
 		Assert.Equal(2, events.Count);
+
+		// An entry with no caption hides it and is still announced.
+		gallery.SetData("map_village", null);
+		Assert.False(gallery.caption.gameObject.activeSelf);
+		Assert.Equal(PanelSystemEvent.EventType.MESSAGE_SHOWN, events[^1].type);
 	}
 
 	[Fact]

@@ -14,6 +14,15 @@ public class J24_SmallHelpersTests
 		protected override void Initialize() => initializations++;
 	}
 
+	// One placed in a scene, and a script of that scene reading it in its own Awake.
+	class SceneService : SingletonMonoBehaviour<SceneService> { }
+
+	class EarlyReader : MonoBehaviour
+	{
+		public SceneService seen;
+		void Awake() => seen = SceneService.Instance;
+	}
+
 	static bool Playing(string container, string name)
 		=> GameObject.Find(container).transform.Cast<Transform>().Any(t => t.name == name + "(Clone)" && t.GetComponent<Animator>().enabled);
 
@@ -139,6 +148,36 @@ public class J24_SmallHelpersTests
 		copy.AddComponent<Service>();
 		Assert.True(copy == null); // destroyed at once
 		Assert.Same(first, Service.Instance);
+	}
+
+	[Fact]
+	public void Singleton_InTheScene_ReadBeforeItsAwake_Stays()
+	{
+		using var game = new GameFixture();
+		Engine.RegisterScene("Services", () => {
+			new GameObject("Reader").AddComponent<EarlyReader>();
+			new GameObject("Service").AddComponent<SceneService>();
+		});
+		Engine.LoadScene("Services");
+		var seen = game.Find("Reader").GetComponent<EarlyReader>().seen;
+		Assert.True(seen != null);
+		Assert.Same(seen, SceneService.Instance);
+	}
+
+	[Fact]
+	public void LevelUpVFX_Destroyed_NoLongerFollowsThePlayerOrPlays()
+	{
+		using var game = new GameFixture().NewGame();
+		var vfx = game.Find("Game/LevelUpVFX");
+		var effect = game.Find("Game/LevelUpVFX/Effect");
+		var at = vfx.transform.position;
+		Object.Destroy(vfx);
+		game.Step(0.1f);
+		Game.instance.gameData.player.worldmap.position.Value = new Vector3(3, -2);
+		game.Publish("PlayerEvent LEVELED_UP");
+		game.Step(0.1f);
+		Assert.Equal(at, vfx.transform.position);
+		Assert.False(effect.activeSelf);
 	}
 
 	[Fact]
