@@ -294,6 +294,7 @@ public class Enemy : MonoBehaviour, ICombatAnimationHandler, ICombatEntity, IWor
 			                                                 // as the interrupted attack is cleared.
 			                                                 data.ai.attackTimeElapsed = 0;
 			                                                 isAttacking = false;
+			                                                 rb.constraints = RigidbodyConstraints2D.FreezeRotation;
 		                                                 });
 
 		float monsterDyingFadeDuration = Game.instance.staticGameData.values.visuals.monsterDyingFadeDuration;
@@ -854,6 +855,7 @@ public class Enemy : MonoBehaviour, ICombatAnimationHandler, ICombatEntity, IWor
 		SetAIActive( false );
 		
 		isActive = false;
+		isAttacking = false;
 		rb.constraints = RigidbodyConstraints2D.FreezeRotation;
 	}
 

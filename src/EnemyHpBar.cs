@@ -86,6 +86,9 @@ public class EnemyHpBar : MonoBehaviour
 		}
 		else
 		{
+			// Pending tweens of an earlier animated update would overwrite the fill set here.
+			foregroundBar.rectTransform.DOKill();
+			midgroundBar.rectTransform.DOKill();
 			foregroundBar.rectTransform.sizeDelta = sizeDelta;
 			midgroundBar.rectTransform.sizeDelta = sizeDelta;
 		}

@@ -42,20 +42,20 @@ public class EnemyTell : MonoBehaviour
                     // range circle's size.
                     durationTransform.localScale = v * rangeTransform.localScale;
                 } );
-        // These subscriptions are not added to this object, so they live past its destruction.
+        // These subscriptions are added to this object, so they end when it is destroyed.
         Game.gameStream.EventsOfType<PlayerAction>().Where( a => a.type == PlayerAction.ActionType.OPEN_MINIMAP ).Subscribe( a =>
         {
             for( int i = 0; i < renderers.Length; i++ )
             {
                 renderers[i].enabled = false;
             }
-        } );
+        } ).AddTo( this );
         Game.gameStream.EventsOfType<PlayerAction>().Where( a => a.type == PlayerAction.ActionType.CLOSE_MINIMAP ).Subscribe( a =>
         {
             for( int i = 0; i < renderers.Length; i++ )
             {
                 renderers[i].enabled = true;
             }
-        } );
+        } ).AddTo( this );
     }
 }

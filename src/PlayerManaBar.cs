@@ -14,8 +14,8 @@ public class PlayerManaBar : MonoBehaviour
 	{
 		var combat = Game.instance.gameData.player.combat;
 
-		// Merges a single stream, so a change to maxMana alone does not redraw the bar.
-		Observable.Merge(combat.currentMana)
+		// A change to either current or max mana redraws the bar.
+		Observable.Merge(combat.currentMana, combat.maxMana)
 			.Subscribe(mana => UpdateManaBar(combat.currentMana.Value, Game.instance.gameData.player.combat.maxMana.Value));
 	}
 

@@ -314,6 +314,30 @@ public class J08_J12_EnemiesEffectsPlayerTests
 		Assert.Same(tell, Tell());
 	}
 
+	[Fact]
+	public void Enemy_AttackCutByPauseOrDespawn_LeavesItFreeAndKeepsNoCircle()
+	{
+		using var game = new GameFixture().NewGame();
+		var cats = Spawner("spawner_cats").enemies.ToArray();
+		EnemyTell Tell() => Game.instance.GetComponentsInChildren<EnemyTell>().SingleOrDefault();
+		cats[0].OnAttackAnimationStart();
+		Game.instance.Deactivate(); // a menu scene pauses the game
+		Game.instance.Activate();
+		Assert.Equal(RigidbodyConstraints2D.FreezeRotation, cats[0].rb.constraints);
+
+		// Despawned mid-attack with its cell, then back: it moves, and its death keeps another's circle.
+		cats[0].OnAttackAnimationStart();
+		var tell = Tell();
+		Place(game, 40, -40);
+		Place(game, 1, -1);
+		Assert.Contains(cats[0], Spawner("spawner_cats").enemies);
+		cats[0].MoveTowards(cats[0].GetPosition() + new Vector3(-1, 0));
+		Assert.True(cats[0].data.worldmap.isMoving.Value);
+		cats[1].OnAttackAnimationStart();
+		Lose(cats[0]);
+		Assert.Same(tell, Tell());
+	}
+
 	static Animator[] Effects(string name, GameObject root = null)
 		=> (root ?? Game.instance.gameObject).GetComponentsInChildren<Animator>(true).Where(a => a.name == name + "(Clone)").ToArray();
 

@@ -67,7 +67,9 @@ public class J18_BarsTests
 		Assert.Equal((22f, 200f), (W(game, "EnemyHp/Foreground"), W(game, "EnemyHp/Midground")));
 		game.Step(0.4f);
 		Assert.Equal(22, W(game, "EnemyHp/Midground"), 1);
-		enemy.UpdateBar(500, 120, false);
+		enemy.UpdateBar(30, 120);
+		enemy.UpdateBar(500, 120, false); // at once: the pending animation is dropped
+		game.Step(0.7f);
 		Assert.Equal((88f, 88f), (W(game, "EnemyHp/Foreground"), W(game, "EnemyHp/Midground")));
 
 		// The resource bar's text shows the value alone; overcharge bar i fills past i+1 full bars.
