@@ -43,7 +43,7 @@ public class SkillOrb : UnityEngine.MonoBehaviour
 			  .Subscribe(e =>
 			  {
 				  UpdateButtonRage();
-			  });
+			  }).AddTo(this);
 	}
 
 	public void UpdateButton(Skill skill)

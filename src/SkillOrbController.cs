@@ -39,9 +39,8 @@ public class SkillOrbController : MonoBehaviour
         {
             // Swiping left advances a page.
             int direction = obj.completedSwipeDirection == TKSwipeDirection.Left ? 1 : -1;
-            // With 3 equipped skills this gives 1, allowing an empty second page; 4 or 5 skills
-            // also give 1.
-            int maxPages = skills.Count / MAX_ORBS_PER_PAGE;
+            // The last page's index: 1 to 3 slots give 0, 4 to 6 give 1.
+            int maxPages = (skills.Count - 1) / MAX_ORBS_PER_PAGE;
 
             var target = Mathf.Clamp(pageIndex + direction, 0, maxPages);
             if (target != pageIndex)
@@ -74,8 +73,8 @@ public class SkillOrbController : MonoBehaviour
     void SwapPages(int direction)
     {
         var skills = Game.instance.gameData.player.skills.equipped;
-        // The hidden page is filled before the 180° rotation brings it into view. Slots past the
-        // last skill keep their old skills here.
+        // The hidden page is filled before the 180° rotation brings it into view; orbs past the
+        // last skill are hidden.
         var orbs = pageTwo.GetComponentsInChildren<SkillOrb>(true);
         for (int i = 0; i < MAX_ORBS_PER_PAGE; ++i)
         {
@@ -83,6 +82,10 @@ public class SkillOrbController : MonoBehaviour
             if (index < skills.Count)
             {
                 orbs[i].UpdateButton(skills[index]);
+            }
+            else
+            {
+                orbs[i].UpdateButton(null);
             }
         }
 
@@ -92,5 +95,10 @@ public class SkillOrbController : MonoBehaviour
         var temp = pageOne;
         pageOne = pageTwo;
         pageTwo = temp;
+    }
+
+    void OnDestroy()
+    {
+        TouchKit.removeGestureRecognizer(recognizer);
     }
 }

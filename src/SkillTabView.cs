@@ -60,9 +60,11 @@ public class SkillTabView : InventoryTabView
         descGroup.SetActive(hasWidget);
 
         if (hasWidget) {
-            // The shared builder is cleared so text from the previously shown skill does not carry
-            // over.
+            // The shared builder, number and label are cleared so text from the previously shown
+            // skill does not carry over.
             sb.Length = 0;            
+            number.text = string.Empty;
+            text.text = string.Empty;
 
             var skill = Game.instance.skillManager.GetSkill(widget.data.id);
             skillName.text = skill.data.name.ToString();
@@ -89,9 +91,8 @@ public class SkillTabView : InventoryTabView
                 } else if(effect is TrapEffect) {
                     var trapEffect = effect as TrapEffect;
 
-                    // Inside a trap only a nested damage effect is shown; the inner break leaves
-                    // just the inner loop, and effect then refers to the last nested effect
-                    // checked.
+                    // Inside a trap only a nested damage effect is shown, which ends the outer loop
+                    // too; otherwise effect then refers to the last nested effect checked.
                     for(int j=0; j<trapEffect.effects.Count; j++) {
                         effect = trapEffect.effects[j];
 
@@ -102,6 +103,9 @@ public class SkillTabView : InventoryTabView
                             text.text = LocalizationManager.instance.GetString(StringKey.GNR_DMG);
                             break;                            
                         }
+                    }
+                    if (effect is DamageEffect) {
+                        break;
                     }
                
                 }

@@ -50,7 +50,7 @@ public class SkillUpgradedPanel : MonoBehaviour {
     arrow.rectTransform.DOLocalMoveY(-15, 0.2f).SetLoops(-1, LoopType.Yoyo);
 
     skillName.text = skill.data.name.ToString();
-    icon.sprite = Game.instance.skillManager.GetSkillIcon(skill.data.skillId);
+    icon.sprite = Game.instance.skillManager.GetSkillIcon(skill.data.iconId);
 
     Color stand = Game.instance.staticGameData.values.typography.brownTextColor;
     Color highlight = Game.instance.staticGameData.values.typography.mediumGreenTextColor;

@@ -59,8 +59,9 @@ public class J16_SkillInventoryTests
 		var equipped = Game.instance.gameData.player.skills.equipped;
 		game.Click(Tab + "Items/#1");
 		Assert.Equal(("+20", "HP"), (T(game, "Desc/Number"), T(game, "Desc/Label")));
+		Game.instance.skillManager.GetSkill("cattrap").data.effects.Add(new HealEffect { value = 5 });
 		game.Click(Tab + "Items/#2");
-		Assert.Equal("14", T(game, "Desc/Number")); // the trap's nested damage: 200%
+		Assert.Equal("14", T(game, "Desc/Number")); // the trap's nested damage: 200%, alone
 		game.Click(Tab + "Items/#3");
 		Assert.Equal("17", T(game, "Desc/Number")); // astropaw: 250%
 

@@ -36,6 +36,7 @@ public class J22_SkillOrbTests
 		// The second page holds slot 3; swiping back fills the first page with slots 0-2.
 		Swipe(game, TKSwipeDirection.Left);
 		Assert.Equal("UI_skill_astropaw", game.Sprite("SkillOrbs/PageTwo/Orb0"));
+		Assert.False(game.Find("SkillOrbs/PageTwo/Orb1").activeSelf);
 		Swipe(game, TKSwipeDirection.Right);
 		Assert.Equal("UI_skill_fireball", game.Sprite("SkillOrbs/PageOne/Orb0"));
 		Assert.True(game.Find("SkillOrbs/PageOne/Orb1").activeSelf);
@@ -82,5 +83,23 @@ public class J22_SkillOrbTests
 		Assert.Equal(0, Turned(game) % 360);
 		Assert.Equal("UI_skill_fireball", game.Sprite("SkillOrbs/PageOne/Orb0"));
 		Assert.Empty(Engine.Errors);
+	}
+
+	[Fact]
+	public void LeavingTheMap_OrbsNoLongerFollowSwipesOrRage()
+	{
+		using var game = WorldMapWithSkills("fireball", null, null, "astropaw");
+		Swipe(game, TKSwipeDirection.Left);
+		Swipe(game, TKSwipeDirection.Right);
+		var button = game.Find("SkillOrbs/PageOne/Orb0/Mask/Button").GetComponent<Button>();
+		var hidden = game.Find("SkillOrbs/PageTwo/Orb0").GetComponent<Image>();
+		game.Publish("SkillAction EQUIP skill=heal slot=3");
+		game.Open("VFXSystemTest");
+		// The destroyed orbs and pages are left alone (the engine would throw on touching them).
+		Swipe(game, TKSwipeDirection.Left);
+		Game.instance.skillManager.GetSkill("fireball").rage = 100;
+		game.Publish("SkillEvent RAGE_GENERATED skill=fireball");
+		Assert.Equal("UI_skill_astropaw", hidden.sprite.name);
+		Assert.False(button.interactable);
 	}
 }

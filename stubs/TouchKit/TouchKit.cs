@@ -76,6 +76,12 @@ namespace Prime31.TouchKit
                 recognizers.Add(recognizer);
         }
 
+        public static void removeGestureRecognizer(TKSwipeRecognizer recognizer)
+        {
+            Sync();
+            recognizers.Remove(recognizer);
+        }
+
         // Host-only: one completed swipe in direction dir (a single direction) at position.
         public static void Swipe(TKSwipeDirection dir, Vector2 position)
         {
