@@ -46,7 +46,7 @@ public class SkillAnimPanel : MonoBehaviour
     public void SetData(Skill skill)
     {
         // Resizes the icon to the sprite's native pixel size.
-        icon.sprite = Game.instance.skillManager.GetSkillIcon(skill.data.skillId);
+        icon.sprite = Game.instance.skillManager.GetSkillIcon(skill.data.iconId);
         ((RectTransform)icon.transform).sizeDelta = icon.sprite.rect.size;
     }
 
