@@ -35,6 +35,16 @@ public class J01_J03_TitleAndBonusGameTests
 		game.Step(1);
 	}
 
+	// The bonus game started from the panel with the modifier item ticked.
+	static void StartBonusGame(GameFixture game, string item)
+	{
+		OpenBonusPanel(game);
+		game.Click(Panel + "List/Viewport/Content/" + item + "/Panel");
+		game.Click(Panel + "Start");
+		Host.Key(KeyCode.Return);
+		game.Step(2);
+	}
+
 	// A save file as the game writes it: the current save object with the given changes.
 	static void WriteSave(string name, System.Action<SaveObject> change)
 	{
@@ -216,11 +226,7 @@ public class J01_J03_TitleAndBonusGameTests
 	public void FurryArmored_WithoutANormalSave_StartsAFreshBonusGame()
 	{
 		using var game = new GameFixture();
-		OpenBonusPanel(game);
-		game.Click(Panel + "List/Viewport/Content/#1/Panel");
-		game.Click(Panel + "Start");
-		Host.Key(KeyCode.Return);
-		game.Step(2);
+		StartBonusGame(game, "#1");
 		var data = Game.instance.gameData;
 		Assert.True(data.mew.isMewGame);
 		Assert.Equal(MewGameModifiers.FurryArmored, data.mew.modifiers);
@@ -232,11 +238,7 @@ public class J01_J03_TitleAndBonusGameTests
 	public void J03_BonusGameRules()
 	{
 		using var game = new GameFixture();
-		OpenBonusPanel(game);
-		game.Click(Panel + "List/Viewport/Content/ModifierItem(Clone)/Panel");
-		game.Click(Panel + "Start");
-		Host.Key(KeyCode.Return);
-		game.Step(2);
+		StartBonusGame(game, "ModifierItem(Clone)");
 		var mew = Game.instance.gameData.mew;
 
 		Die(game);
